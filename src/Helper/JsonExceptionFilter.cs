@@ -1,0 +1,36 @@
+using evrilix.Reporting.Web;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Newtonsoft.Json;
+using System;
+using System.ComponentModel;
+
+namespace evrilix.Reporting.Web.Helper
+{
+    /// <summary>
+    /// Internal filter that returns exceptions as json
+    /// </summary>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    [Browsable(false)]
+    public sealed class JsonExceptionFilter : ExceptionFilterAttribute
+    {
+        public override void OnException(ExceptionContext actionExecutedContext)
+        {
+            var ex = actionExecutedContext.Exception;
+            dynamic re = new System.Dynamic.ExpandoObject();
+            re.Type = ex.GetType().Name;
+            var model = new { Type = ex.GetType().Name, Message = ex.Message, Stack = ex.StackTrace, Exception = ex.InnerException, HResult = ex.HResult, HelpLink = ex.HelpLink };
+
+            string json = JsonConvert.SerializeObject(model);
+
+            actionExecutedContext.Result = new ContentResult
+            {
+                Content = json,
+                ContentType = "application/json",
+                StatusCode = 500
+            };
+
+            actionExecutedContext.ExceptionHandled = true;
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Reflection;
+
+using evrilix.Reporting.Web.WebReportDesigner.Client;
+
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Extensions.Primitives;
+
+namespace evrilix.Reporting.Web.WebReportDesigner.Server
+{
+	/// <summary>
+	/// Binds the designer instance named in the X-Instance header to the controller before the
+	/// action runs.
+	/// </summary>
+	internal sealed class SetClientInstanceAttribute : ActionFilterAttribute
+	{
+		public override void OnActionExecuting(ActionExecutingContext actionContext)
+		{
+			var context = actionContext.Controller as WebReportDesignerController;
+			if (context is null)
+				return;
+
+			var noXIn = (actionContext.ActionDescriptor as ControllerActionDescriptor).MethodInfo.GetCustomAttributes<NoXInstanceRequired>().FirstOrDefault();
+			// Actions marked NoXInstanceRequired, and viewer controller actions, run without an
+			// instance.
+			if (noXIn != null || (actionContext.ActionDescriptor as ControllerActionDescriptor).MethodInfo.DeclaringType.Name == "WebReportViewerController")
+			{
+				base.OnActionExecuting(actionContext);
+				return;
+			}
+			bool hasInstance = false;
+
+			// Only the first header value is used. A missing, empty or unknown ID leaves no
+			// instance bound.
+			if (actionContext.HttpContext.Request.Headers.TryGetValue("X-Instance", out var xInstances) && xInstances.Count() >= 1)
+			{
+				var instanceId = xInstances.FirstOrDefault();
+				if (!string.IsNullOrEmpty(instanceId))
+				{
+					WebReportDesignerConfig.Logger.Debug(LogCategory.Controller, "[WebReportDesigner] Get client instance: " + instanceId);
+					var inst = WebReportDesignerConfig.ClientManager.GetClientInstance(instanceId);
+					if (inst != null)
+					{
+						hasInstance = true;
+						context._currentInstance = inst;
+						base.OnActionExecuting(actionContext);
+					}
+				}
+			}
+
+			if (!hasInstance)
+			{
+				// Returns an empty JSON 400 and stops the action when no instance could be bound.
+				actionContext.Result = new JsonResult("") { StatusCode = 400 };
+			}
+		}
+	}
+}
