@@ -13,6 +13,7 @@ using System.Collections.ObjectModel;
 using System.Net.Http.Headers;
 using evrilix.Reporting.Repository;
 using evrilix.Reporting.Web.Helper;
+using evrilix.Reporting.Web.WebReportViewer;
 
 namespace evrilix.Reporting.Web
 {

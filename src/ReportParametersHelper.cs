@@ -1,4 +1,3 @@
-using evrilix.Reporting.Web.ReportParams;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

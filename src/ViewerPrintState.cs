@@ -8,10 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using evrilix.Reporting.Layout;
-using evrilix.Reporting.Plugins.Export;
-using evrilix.Reporting.Plugins.Export.Xml;
-using evrilix.Reporting.Utility;
 using evrilix.Reporting.Web.Html5Viewer;
 
 namespace evrilix.Reporting.Web

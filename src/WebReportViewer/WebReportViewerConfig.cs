@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using evrilix.Reporting.Web.WebReportDesigner.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Routing;
-using evrilix.Reporting.Text;
 
 #nullable enable
 

@@ -19,6 +19,7 @@ using evrilix.Reporting.Web.WebReportDesigner.Server.Services.Interfaces;
 using evrilix.Reporting.Web.WindowsClientWebDesigner.Server;
 using evrilix.Reporting.Web.WebReportViewer;
 using evrilix.Reporting.Web.WebReportViewer.JsonModels;
+using Instance = evrilix.Reporting.Web.WebReportDesigner.Server.JsonModels.Instance;
 
 #endregion
 
@@ -70,8 +71,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         private readonly IFormulaEditorService _formulaEditorService = new FormulaEditorService();
         private readonly IGenericService _genericService = new GenericService();
         private readonly ILayersService _layersService = new LayersService();
-        private readonly ILicensesService _licensesService = new LicensesService();
-        private readonly ILocalizationService _localizationService = new LocalizationService();
+        private readonly ILicensesService _licensesService = new WebReportViewer.Services.LicensesService();
+        private readonly ILocalizationService _localizationService = new WebReportViewer.Services.LocalizationService();
 
         private readonly IObjectListService _objectListService = new ObjectListService(
             new EvaluationManagerService(_objectListFormulaEditorService),

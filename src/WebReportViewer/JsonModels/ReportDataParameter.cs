@@ -1,4 +1,3 @@
-using session = evrilix.Reporting.Web.WebReportViewer.WebReportViewerSession;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.ComponentModel.DataAnnotations;

@@ -29,7 +29,7 @@ internal class LicensesService : ILicensesService
 
         // Get from manifest; must match to project and license name in project
         var ns = "";
-        if (project == LicenseProjectType.Viewer)
+        if (project == LicenseProjectType.WebReportViewer)
             ns = typeof(WebReportViewerController).Namespace;
         else
             ns = typeof(WebReportDesignerController).Namespace;

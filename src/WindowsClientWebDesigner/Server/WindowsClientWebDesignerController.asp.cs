@@ -1,7 +1,5 @@
 #region Usings
 
-using evrilix.Extensions.Logging;
-using evrilix.Reporting.Cloud.WebDesigner;
 using evrilix.Reporting.DataProviders;
 using evrilix.Reporting.Web.DataProviders;
 using Microsoft.AspNetCore.Authorization;
@@ -121,7 +119,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             }
 
             var newServerTable = new SerializableServerTable(table) { TableGuid = Guid.NewGuid().ToString(), DataProviderGuid = serverTable.DataProviderGuid };
-            (newServerTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger);
+            (newServerTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger, false);
             
             AddObjectToCache(requestId, newServerTable.TableGuid, newServerTable);
 
@@ -250,7 +248,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             foreach (ITable table in dataprovider.Tables)
             {
                 var serTable = new SerializableServerTable(table);
-                (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger);
+                (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger, false);
 
                 result.Tables.Add(serTable);
                 serTable.DataProviderGuid = dataproviderGuid;
@@ -374,12 +372,12 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 
                 if (options.MaximumRecordCount >= 0)
                 {
-                    serTable.SetOption(DataProviders.TableOption.MaximumRecordCount, options.MaximumRecordCount);
+                    serTable.SetOption(TableOption.MaximumRecordCount, options.MaximumRecordCount);
                 }
 
                 if (options.DistinctQuery)
                 {
-                    serTable.SetOption(DataProviders.TableOption.DistinctQuery, true);
+                    serTable.SetOption(TableOption.DistinctQuery, true);
                 }
             }
 
@@ -455,7 +453,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 
             ReadOnlyCollection<ITableRelation> rels = dp.Relations;
             var serTable = new SerializableServerTable(row.GetChildTable(dp.GetRelation(thirdIdentifier)));
-            (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger);
+            (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger, false);
 
             serTable.ChildTable = true;
             serTable.DataProviderGuid = parentServerTable.DataProviderGuid;
@@ -580,10 +578,10 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         {
             var serverTable = GetObjectByIdFromCache<SerializableServerTable>(requestId, id);
 
-            var option = (DataProviders.TableOption)int.Parse(secondIdentifier);
+            var option = (TableOption)int.Parse(secondIdentifier);
 
             object objres = null;
-            bool success = serverTable.GetOption(option, out objres);
+            bool success = serverTable.GetOption(option, ref objres);
 
             return WebControllerHelper.CreateResponse(Request, new GetTableOptionResult() { ReturnValue = success, ResultObject = objres }, HttpStatusCode.OK);
         }

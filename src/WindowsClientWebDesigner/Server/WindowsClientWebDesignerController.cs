@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Mvc.Filters;
 using System.Collections.Generic;
 using evrilix.Reporting.DataProviders;
-using evrilix.Reporting.QueryDesign;
-using evrilix.Reporting.SqlBuilder;
 using System.Net;
 using Newtonsoft.Json;
 using System.IO.Compression;
@@ -15,7 +13,6 @@ using Microsoft.AspNetCore.Routing;
 using System.ComponentModel;
 using Microsoft.AspNetCore.Builder;
 using evrilix.Reporting.Repository;
-using evrilix.Reporting.Jobs;
 using evrilix.Reporting.Web.DataProviders;
 
 namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Text.Json;
 using evrilix.Reporting.Dom;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Enums;
-using evrilix.Reporting.Web.WebReportDesigner.Server.Models;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Services;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;

@@ -26,7 +26,8 @@ public enum EnumPropertyGridObjectType
   Object,
   ReportParameter,
   Region,
-  ProjectSettings
+  ProjectSettings,
+  ProjectParameters
 };
 
 /// <summary>

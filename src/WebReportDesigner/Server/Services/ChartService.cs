@@ -1,5 +1,4 @@
 using evrilix.Reporting.Dom;
-using evrilix.Reporting.Web.WebReportDesigner.Server.Constants;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Enums;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Helper;
 using evrilix.Reporting.Web.WebReportDesigner.Server.JsonModels;

@@ -1,4 +1,3 @@
-using evrilix.Reporting.Designer.Core;
 using evrilix.Reporting.Web.WebReportDesigner.Server.JsonModels;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Services.Interfaces;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using evrilix.Reporting.DataProviders;
 using evrilix.Reporting.Designer;
-using evrilix.Reporting.Designer.Core;
 using evrilix.Reporting.Web.WebReportDesigner.Server.JsonModels;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Services.Interfaces;
 using evrilix.Reporting.Web.Helper;

@@ -7,7 +7,6 @@ using evrilix.Reporting.Dom;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Enums;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Helper;
 using evrilix.Reporting.Web.WebReportDesigner.Server.JsonModels;
-using evrilix.Reporting.Web.WebReportDesigner.Server.Options;
 
 namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 {

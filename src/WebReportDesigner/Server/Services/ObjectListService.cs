@@ -465,6 +465,64 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             return objectList;
         }
 
+        /// <summary>
+        /// Sets the Contents of one item to the new content: a paragraph of a text object, an item
+        /// inside a report container (e.g. a table cell) or, for None, a top-level object. The id may
+        /// carry a "|SectionType" suffix, which is not part of the InternalId. Without
+        /// forceSaveInvalidFormula an invalid formula throws; with it, the formula is stored anyway.
+        /// Returns the changed item, or null when no item has that id.
+        /// </summary>
+        public DomItem ChangeContentOfSubItem(IWebReportDesignerInstance instance, SubItemContentChangeModel contentChangeModel)
+        {
+            if (instance == null || contentChangeModel?.subItemId == null)
+            {
+                return null;
+            }
+
+            string internalId = contentChangeModel.subItemId.Split('|')[0];
+            DomItem subItem = null;
+
+            foreach (ObjectBase item in instance.CurrentProject.Objects)
+            {
+                switch (contentChangeModel.subObjType)
+                {
+                    case EnumPropertyGridSubObjectType.Paragraph:
+                        if (item is ObjectText textObject)
+                        {
+                            subItem = textObject.Paragraphs.FirstOrDefault(paragraph => paragraph.InternalId == internalId);
+                        }
+                        break;
+                    case EnumPropertyGridSubObjectType.ReportContainerSubObject:
+                        if (item.GetType() == typeof(ObjectReportContainer))
+                        {
+                            subItem = ObjectListIterator.FindDomItemInObject(item, internalId, typeof(EnumPropertiesToIterateForSubItem));
+                        }
+                        break;
+                    default:
+                        if (item.InternalId == internalId)
+                        {
+                            subItem = item;
+                        }
+                        break;
+                }
+
+                if (subItem != null)
+                {
+                    break;
+                }
+            }
+
+            if (subItem == null)
+            {
+                return null;
+            }
+
+            PropertyUpdateHelper.ForceUpdateOfProperty(subItem, contentChangeModel.newContent, "Contents",
+                contentChangeModel.forceSaveInvalidFormula, instance.Ll.Core);
+
+            return subItem;
+        }
+
         public bool AssignLayerToObject(IWebReportDesignerInstance instance, string objId, int layerId)
         {
             if (instance == null)

@@ -149,7 +149,7 @@ internal class ProjectAssistantService : IProjectAssistantService
 
         ObjectText? firstPageTitleObject = null;
 
-        if (createStartUpListObjectsModel.CreateTitle != EnumCreateTitleInListProject.No)
+        if (createStartUpListObjectsModel.CreateTitle != EnumCreateTitleInListProject.None)
         {
             firstPageTitleObject = objects.AddNewText();
             var paragraph = firstPageTitleObject.Paragraphs.AddNew();

@@ -175,7 +175,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             {
                 // Project parameters have no single DomItem to fill from, so this branch builds
                 // the groups by hand and returns early.
-                if (objectType == EnumPropertyGridObjectType.ProjectParamaters)
+                if (objectType == EnumPropertyGridObjectType.ProjectParameters)
                 {
                     ProjectBase projectBase = instance.CurrentProject;
                     PropertyGridDefinitionGenerator pgdg = new(projectBase.InternalObjectType, objectType);
@@ -437,7 +437,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                     }
                 }
             }
-            else if(objectType == EnumPropertyGridObjectType.ProjectParamaters)
+            else if(objectType == EnumPropertyGridObjectType.ProjectParameters)
             {
                 foreach (ProjectParameter projectParameter in instance.CurrentProject.ProjectParameters)
                 {

@@ -945,6 +945,42 @@ internal class ReportContainerService : IReportContainerService
         return null;
     }
 
+    /// <summary>
+    /// The same search and copy as UpdateReportContainerSubItem, but ignoreCollections can leave
+    /// the stored sub item's collections untouched, and only whether a sub item with that
+    /// InternalId was found and updated is returned.
+    /// </summary>
+    public bool UpdateReportContainerSubItemBooleanFeedback(IWebReportDesignerInstance instance, DomItem? subItem,
+        bool ignoreCollections, bool forceSaveInvalidFormula)
+    {
+        if (instance == null)
+        {
+            return false;
+        }
+
+        DomItem? searchObject = null;
+
+        foreach (var item in instance.CurrentProject.Objects)
+        {
+            if (item.GetType() == typeof(ObjectReportContainer))
+            {
+                searchObject = ObjectListIterator.FindDomItemInObject(item, subItem.InternalId, typeof(EnumPropertiesToIterateForSubItem));
+                if (searchObject != null)
+                {
+                    break;
+                }
+            }
+        }
+
+        if (searchObject != null)
+        {
+            searchObject.CopyFrom(subItem, ignoreCollections, true, forceSaveInvalidFormula);
+            return true;
+        }
+
+        return false;
+    }
+
     public DomItem? DeleteSubItem(IWebReportDesignerInstance instance, string objectID)
     {
         if (instance == null)

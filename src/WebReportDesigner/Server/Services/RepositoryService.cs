@@ -102,7 +102,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 var rename = RenameRepositoryItem(instance, newName, newProjectRepositoryID, parentFolderId, overwrite, null);
                 if (!rename)
                 {
-                    WebReportDesignerConfig.Logger.Debug(Dom.LogCategory.Default, $"[WebReportDesigner] Project {newProjectRepositoryID} was saved, but renaming to {newName} failed.");
+                    WebReportDesignerConfig.Logger.Debug(LogCategory.Default, $"[WebReportDesigner] Project {newProjectRepositoryID} was saved, but renaming to {newName} failed.");
                 }
                 return newProjectRepositoryID;
             }
@@ -477,7 +477,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                     var rename = RenameRepositoryItem(instance, projectName, repositoryId, parentId, overwrite, null);
                     if (!rename)
                     {
-                        WebReportDesignerConfig.Logger.Debug(Dom.LogCategory.Default, $"[WebReportDesigner] Project {repositoryId} was saved, but renaming to {projectName} failed.");
+                        WebReportDesignerConfig.Logger.Debug(LogCategory.Default, $"[WebReportDesigner] Project {repositoryId} was saved, but renaming to {projectName} failed.");
                     }
                     return repositoryId;
                 }
