@@ -1,0 +1,21 @@
+namespace evrilix.Reporting.Web.Example.Data;
+
+/// <summary>
+/// What the example's controllers hand to the library: the engine with the example data, the repository
+/// (folder from the setting "Repository:Folder", by default "Reports" beside the app) and the export folder.
+/// </summary>
+public static class ExampleSetup
+{
+    public static string RepositoryFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Reports");
+
+    public static string ExportPath { get; set; } = Path.Combine(Path.GetTempPath(), "evrilix.Reporting.Web.Example", "Export");
+
+    public static void Configure(IConfiguration configuration)
+    {
+        RepositoryFolder = configuration["Repository:Folder"] ?? RepositoryFolder;
+    }
+
+    public static ListLabel CreateListLabel() => new ListLabel { DataSource = new ExampleDataProvider() };
+
+    public static FileSystemRepository CreateRepository() => new FileSystemRepository(RepositoryFolder);
+}
