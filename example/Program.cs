@@ -1,20 +1,29 @@
 using evrilix.Reporting.Web.WebReportDesigner.Server;
 using evrilix.Reporting.Web.WebReportViewer;
+using evrilix.Reporting.Web.WindowsClientWebDesigner.Server;
 
 var builder = WebApplication.CreateBuilder(args);
-builder.Services.AddControllersWithViews().AddNewtonsoftJson();
+builder.Services.AddControllersWithViews(options => options.Filters.Add<evrilix.Reporting.Web.HttpResponseExceptionFilter>()).AddNewtonsoftJson();
 builder.Services.AddMemoryCache();
+// The Windows client designer keeps its sessions in the library's cache and its data objects in the DI cache: one cache.
+builder.Services.AddSingleton(evrilix.Reporting.Web.MemoryCacheHelper.Default);
+builder.Services.AddAuthorization(options => options.AddPolicy("AuthorizationMode", policy =>
+    policy.RequireAssertion(_ => WindowsClientWebDesignerConfig.AuthenticationMode == WindowsClientWebDesignerAuthenticationModes.None)));
 
 evrilix.Reporting.Web.Example.Data.ExampleSetup.Configure(builder.Configuration);
 
 var app = builder.Build();
 app.UseStaticFiles();
 app.UseRouting();
+app.UseAuthorization();
 
 #pragma warning disable CS0618 // RegisterRoutes is the registration the library offers
 WebReportViewerConfig.RegisterRoutes(app, "WebReportViewer", "WebReportViewer");
 #pragma warning restore CS0618
 WebReportDesignerConfig.RegisterRoutes(app, "WebReportDesigner", "WebReportDesigner");
+WindowsClientWebDesignerConfig.RegisterRoutes(app);
+// Opens a session of the Windows client designer and shows its id.
+app.MapGet("/WindowsClientDesignerSession", () => evrilix.Reporting.Web.Example.Data.ExampleSetup.OpenWindowsClientSession());
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
 
 app.Run();

@@ -5,12 +5,14 @@ namespace evrilix.Reporting.Web.Example.Data;
 
 /// <summary>
 /// The example's data: two related in-memory tables, Customers and their Orders, joined by the
-/// relation "Customers2Orders" (Customers.CustomerID = Orders.CustomerID).
+/// relation "Customers2Orders" (Customers.CustomerID = Orders.CustomerID). One data source parameter,
+/// "City": once it has a value, the tables with a City column keep only the rows of that city.
 /// </summary>
-public class ExampleDataProvider : IDataProvider
+public class ExampleDataProvider : IDataProvider, ISupportsParameters, IParameterBinder
 {
     private readonly List<ITable> _tables;
     private readonly List<ITableRelation> _relations;
+    private readonly Dictionary<string, object> _parameterValues = new() { ["City"] = null };
 
     public ExampleDataProvider()
     {
@@ -43,13 +45,49 @@ public class ExampleDataProvider : IDataProvider
     public ITableRelation GetRelation(string relationName) => _relations.FirstOrDefault(r => r.RelationName == relationName);
 
     internal ExampleTable GetExampleTable(string tableName) => (ExampleTable)GetTable(tableName);
+
+    internal IReadOnlyDictionary<string, object> ParameterValues => _parameterValues;
+
+    event EventHandler<UpdateDatasourceParametersEventArgs> ISupportsParameters.BeforeUpdateParameterValues { add { } remove { } }
+
+    event EventHandler<UpdateDatasourceParametersEventArgs> ISupportsParameters.AfterUpdateParameterValues { add { } remove { } }
+
+    event EventHandler<UpdateDatasourceParameterEventArgs> ISupportsParameters.BeforeUpdateDatasourceParameter { add { } remove { } }
+
+    public bool IsParametrized => true;
+
+    public IParameterBinder ParameterBinder => this;
+
+    public void RefreshParametersForTable(string tableName)
+    {
+    }
+
+    public bool HasBindings => true;
+
+    public ReadOnlyCollection<DatasourceParameter> GetParameters() => _parameterValues.Keys.Select(_ => new DatasourceParameter()).ToList().AsReadOnly();
+
+    /// <summary>
+    /// Takes the values of the known parameters and reads the tables again with them.
+    /// </summary>
+    public void UpdateParameterValues(Dictionary<string, object> paramValues)
+    {
+        foreach (var pair in paramValues.Where(p => _parameterValues.ContainsKey(p.Key)))
+        {
+            _parameterValues[pair.Key] = pair.Value;
+        }
+
+        _tables.ForEach(t => ((ExampleTable)t).Refresh());
+    }
+
+    public ReadOnlyCollection<string> GetUsedIdentifiers(LlIdentifierType identifierType) => _parameterValues.Keys.ToList().AsReadOnly();
 }
 
 /// <summary>
 /// One table over a list of value rows. A filter "Column = value" keeps the rows whose column equals the
-/// value; a sort "Column ASC" or "Column DESC" orders them.
+/// value; a sort "Column ASC" or "Column DESC" orders them. Table options are kept as they are set;
+/// a MaximumRecordCount above zero limits the rows.
 /// </summary>
-public class ExampleTable : ITable
+public class ExampleTable : ITable, ISupportTableOptions
 {
     private readonly ExampleDataProvider _provider;
     private readonly string[] _columns;
@@ -57,6 +95,7 @@ public class ExampleTable : ITable
     private IEnumerable<object[]> _rows;
     private string _sort;
     private string _filter;
+    private readonly Dictionary<TableOption, object> _options = new();
 
     public ExampleTable(ExampleDataProvider provider, string name, string[] columns, IEnumerable<object[]> rows)
     {
@@ -84,7 +123,9 @@ public class ExampleTable : ITable
 
     public string TableName { get; }
 
-    public IEnumerable<ITableRow> Rows => _rows.Select(values => (ITableRow)new ExampleRow(_provider, this, _columns, values)).ToList();
+    private int MaximumRecordCount => _options.TryGetValue(TableOption.MaximumRecordCount, out var max) && Convert.ToInt32(max) > 0 ? Convert.ToInt32(max) : int.MaxValue;
+
+    public IEnumerable<ITableRow> Rows => _rows.Take(MaximumRecordCount).Select(values => (ITableRow)new ExampleRow(_provider, this, _columns, values)).ToList();
 
     public ITableRow SchemaRow => new ExampleRow(_provider, this, _columns, _allRows[0]);
 
@@ -103,9 +144,23 @@ public class ExampleTable : ITable
         Refresh();
     }
 
-    private void Refresh()
+    public bool SetOption(TableOption option, object value)
+    {
+        _options[option] = value;
+        return true;
+    }
+
+    public bool GetOption(TableOption option, ref object value) => _options.TryGetValue(option, out value);
+
+    internal void Refresh()
     {
         IEnumerable<object[]> rows = _allRows;
+        foreach (var parameter in _provider.ParameterValues.Where(p => p.Value != null && ColumnIndex(p.Key) >= 0))
+        {
+            int column = ColumnIndex(parameter.Key);
+            rows = rows.Where(r => Equals(Convert.ToString(r[column], System.Globalization.CultureInfo.InvariantCulture), Convert.ToString(parameter.Value, System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
         if (!string.IsNullOrWhiteSpace(_filter))
         {
             var parts = _filter.Split('=', 2);

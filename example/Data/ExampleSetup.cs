@@ -1,3 +1,5 @@
+using evrilix.Reporting.Web.WindowsClientWebDesigner.Server;
+
 namespace evrilix.Reporting.Web.Example.Data;
 
 /// <summary>
@@ -18,4 +20,15 @@ public static class ExampleSetup
     public static ListLabel CreateListLabel() => new ListLabel { DataSource = new ExampleDataProvider() };
 
     public static FileSystemRepository CreateRepository() => new FileSystemRepository(RepositoryFolder);
+
+    /// <summary>
+    /// Opens a session of the Windows client designer over the example data and repository; the desktop
+    /// designer sends the returned id with each of its requests.
+    /// </summary>
+    public static string OpenWindowsClientSession()
+    {
+        var session = new WebdesignerInstance { Datasource = new ExampleDataProvider(), FileRepository = CreateRepository() };
+        WindowsClientWebDesignerConfig.ClientManager.AddClientInstance(session);
+        return session.ID;
+    }
 }

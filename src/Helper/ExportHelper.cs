@@ -44,7 +44,11 @@ namespace evrilix.Reporting.Web.Helper
         /// All file export formats that need to be zipped because the result of the export is multiple
         /// files or one file with large size.
         /// </summary>
-        public static readonly LlExportTarget[] FormatsToZip;
+        public static readonly LlExportTarget[] FormatsToZip =
+        {
+            LlExportTarget.Html, LlExportTarget.Xhtml, LlExportTarget.Bmp, LlExportTarget.Emf, LlExportTarget.Gif,
+            LlExportTarget.Jpg, LlExportTarget.Png, LlExportTarget.Tiff
+        };
 
 		/// <summary>
 		/// Changes the passed file extension based on the passed <c>LlExportTarget</c>

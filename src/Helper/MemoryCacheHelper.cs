@@ -5,13 +5,13 @@ namespace evrilix.Reporting.Web
     /// <summary>
     /// The one memory cache of this process that holds the viewer and designer sessions.
     /// </summary>
-    internal static class MemoryCacheHelper
+    public static class MemoryCacheHelper
     {
         private static readonly MemoryCache _default = new MemoryCache(new MemoryCacheOptions());
 
         /// <summary>
         /// The shared cache; every caller gets the same instance.
         /// </summary>
-        internal static IMemoryCache Default => _default;
+        public static IMemoryCache Default => _default;
     }
 }

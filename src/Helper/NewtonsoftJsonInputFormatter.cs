@@ -88,6 +88,16 @@ namespace evrilix.Reporting.Web.Helper
 
         public void Apply(ActionModel action)
         {
+            // A POST action's complex parameter (model, array, list) comes in the request body, as
+            // CreateNewItem spells out with [FromBody]; simple values stay in the query string.
+            if (action.Attributes.OfType<HttpPostAttribute>().Any())
+            {
+                foreach (var parameter in action.Parameters.Where(p => p.BindingInfo?.BindingSource == null && !TypeDescriptor.GetConverter(p.ParameterType).CanConvertFrom(typeof(string))))
+                {
+                    parameter.BindingInfo = new BindingInfo { BindingSource = Microsoft.AspNetCore.Mvc.ModelBinding.BindingSource.Body };
+                }
+            }
+
             var bodyParameters = action.Parameters.Where(p =>
             {
                 return p.BindingInfo?.BindingSource == Microsoft.AspNetCore.Mvc.ModelBinding.BindingSource.Body;

@@ -5,7 +5,7 @@ using evrilix.Reporting.Repository;
 
 namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 {
-    class WebdesignerInstance : IWebDesignerInstance, IDisposable
+    public class WebdesignerInstance : IWebDesignerInstance, IDisposable
     {
         private bool disposedValue;
         private readonly string _instanceID;

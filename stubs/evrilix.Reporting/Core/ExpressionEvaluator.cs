@@ -370,7 +370,10 @@ namespace evrilix.Reporting
                 var provider = _owner.GetDataProvider();
                 if (dot > 0 && provider != null)
                 {
-                    var table = provider.GetTable(name.Substring(0, dot));
+                    // A field of a related table is named by its path through the relations
+                    // ("Customers.Orders.Amount"); its table is the path's last part.
+                    var path = name.Substring(0, dot);
+                    var table = provider.GetTable(path) ?? provider.GetTable(path.Substring(path.LastIndexOf('.') + 1));
                     var column = FindColumn(table, name.Substring(dot + 1));
                     if (column != null)
                     {

@@ -10,6 +10,11 @@ namespace evrilix.Reporting
     /// </summary>
     public class ListLabel : Component
     {
+        static ListLabel()
+        {
+            User32StandIn.Register();
+        }
+
         public ListLabel()
         {
             Core = new LlCore(this);
@@ -138,6 +143,7 @@ namespace evrilix.Reporting
         {
             if (disposing)
             {
+                ReportEngine.Release(Core.Handle);
                 Core.ReleaseExpressions();
             }
             base.Dispose(disposing);

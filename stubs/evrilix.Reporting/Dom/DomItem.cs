@@ -118,7 +118,7 @@ namespace evrilix.Reporting.Dom
         /// Returns the value of a property as text; an unknown property throws when <paramref name="throwIfUnknown"/>
         /// is set and gives an empty string otherwise.
         /// </summary>
-        public string GetProperty(string propertyName, bool throwIfUnknown)
+        public virtual string GetProperty(string propertyName, bool throwIfUnknown)
         {
             var owner = ResolveOwner(propertyName, out var name);
             var property = FindProperty(owner, name);
@@ -149,7 +149,7 @@ namespace evrilix.Reporting.Dom
             {
                 throw new LL_InvalidOperation_Exception("Invalid value for " + propertyName + ": " + value);
             }
-            property.SetValue(owner, converted);
+            property.SetValue(owner, converted, BindingFlags.DoNotWrapExceptions, null, null, null);
         }
 
         /// <summary>
@@ -162,6 +162,51 @@ namespace evrilix.Reporting.Dom
             if (value == null && throwIfUnknown)
                 throw new LL_InvalidOperation_Exception("Unknown object: " + objectName);
             return value;
+        }
+
+        /// <summary>
+        /// The engine option that switches the formula syntax check off (1) while set.
+        /// </summary>
+        internal const int FormulaSyntaxCheckOption = 377;
+
+        /// <summary>
+        /// The engine of the project this item belongs to; null while the item is not part of a project.
+        /// </summary>
+        internal ListLabel FindEngine()
+        {
+            return FindProject()?.Parent;
+        }
+
+        private ProjectBase FindProject()
+        {
+            var item = this;
+            while (item != null && item is not ProjectBase)
+                item = item.ParentComponent;
+            return item as ProjectBase;
+        }
+
+        /// <summary>
+        /// Checks a formula of an item that belongs to a project through the engine's expression
+        /// evaluation (the data's fields and the project's report parameters and variables are known);
+        /// an invalid formula throws <see cref="LL_Expression_Exception"/> unless the engine's syntax
+        /// check is switched off.
+        /// </summary>
+        internal void CheckFormula(string formula)
+        {
+            var project = FindProject();
+            var engine = project?.Parent;
+            if (engine == null || string.IsNullOrWhiteSpace(formula) || engine.Core.LlGetOption(FormulaSyntaxCheckOption) != 0)
+                return;
+            var identifiers = new Dictionary<string, object>();
+            foreach (var parameter in project.ReportParameters)
+                identifiers[parameter.Identifier] = parameter.CurrentContents;
+            foreach (var variable in project.SumVariables)
+                identifiers[variable.Name] = 0d;
+            foreach (var variable in project.UserVariables)
+                identifiers[variable.Name] = "";
+            var evaluator = new ExpressionEvaluator(engine, true) { CurrentRow = identifiers };
+            if (!evaluator.TryEvaluate(formula.Trim(), out _, out _, out var error))
+                throw new LL_Expression_Exception(error);
         }
 
         #endregion
@@ -188,7 +233,18 @@ namespace evrilix.Reporting.Dom
                 return;
             if (overwrite)
                 InternalId = source.InternalId;
-            CopyValues(source, ignoreCollections, overwrite, forceSaveInvalidFormula);
+            // Forcing an invalid formula switches the engine's formula syntax check off for the copy.
+            var core = forceSaveInvalidFormula ? FindEngine()?.Core : null;
+            var syntaxCheckOff = core?.LlGetOption(FormulaSyntaxCheckOption) ?? 0;
+            core?.LlSetOption(FormulaSyntaxCheckOption, 1);
+            try
+            {
+                CopyValues(source, ignoreCollections, overwrite, forceSaveInvalidFormula);
+            }
+            finally
+            {
+                core?.LlSetOption(FormulaSyntaxCheckOption, syntaxCheckOff);
+            }
         }
 
         internal virtual void CopyValues(DomItem source, bool ignoreCollections, bool overwrite, bool forceSaveInvalidFormula)
@@ -206,7 +262,7 @@ namespace evrilix.Reporting.Dom
                 if (IsValueType(property.PropertyType) || property.PropertyType == typeof(byte[]))
                 {
                     if (property.CanWrite && property.PropertyType.IsAssignableFrom(sourceProperty.PropertyType))
-                        property.SetValue(this, sourceValue);
+                        property.SetValue(this, sourceValue, BindingFlags.DoNotWrapExceptions, null, null, null);
                     continue;
                 }
                 var ownValue = property.GetValue(this);
@@ -342,7 +398,7 @@ namespace evrilix.Reporting.Dom
         /// <summary>
         /// The choices of an enumeration property (value -> name); empty for other properties.
         /// </summary>
-        public Dictionary<string, string> GetPropertyValues(string propertyName)
+        public virtual Dictionary<string, string> GetPropertyValues(string propertyName)
         {
             var values = new Dictionary<string, string>();
             var type = Describe(propertyName)?.PropertyType;

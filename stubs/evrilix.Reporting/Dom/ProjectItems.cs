@@ -11,7 +11,22 @@ namespace evrilix.Reporting.Dom
             Font = new PropertyFont(this);
         }
 
-        public string Contents { get; set; } = "";
+        private string _contents = "";
+
+        /// <summary>
+        /// The paragraph's formula; once the paragraph belongs to a project an invalid formula is refused
+        /// (<see cref="LL_Expression_Exception"/>) unless the engine's syntax check is off.
+        /// </summary>
+        public string Contents
+        {
+            get => _contents;
+            set
+            {
+                CheckFormula(value);
+                _contents = value ?? "";
+            }
+        }
+
         public string Alignment { get; set; } = "0";
         public PropertyFont Font { get; }
     }
@@ -38,7 +53,22 @@ namespace evrilix.Reporting.Dom
         [IdentityProperty]
         public string LayerId { get; set; } = "0";
         public string Name { get; set; } = "";
-        public string Condition { get; set; } = "True";
+
+        private string _condition = "True";
+
+        /// <summary>
+        /// The layer's condition (a formula), checked like every formula of a project.
+        /// </summary>
+        public string Condition
+        {
+            get => _condition;
+            set
+            {
+                CheckFormula(value);
+                _condition = value ?? "";
+            }
+        }
+
         public string Visible { get; set; } = "1";
     }
 
@@ -100,7 +130,22 @@ namespace evrilix.Reporting.Dom
         }
 
         public string Name { get; set; } = "";
-        public string Condition { get; set; } = "True";
+
+        private string _condition = "True";
+
+        /// <summary>
+        /// The region's condition (a formula), checked like every formula of a project.
+        /// </summary>
+        public string Condition
+        {
+            get => _condition;
+            set
+            {
+                CheckFormula(value);
+                _condition = value ?? "";
+            }
+        }
+
         public PropertyPaper Paper { get; }
         public PropertyRegionLayout Layout { get; }
     }
@@ -129,11 +174,55 @@ namespace evrilix.Reporting.Dom
             Source = new PropertySource(this);
         }
 
+        private static readonly System.Text.RegularExpressions.Regex IdentifierPattern = new System.Text.RegularExpressions.Regex("^@[A-Za-z_][A-Za-z0-9_]*$");
+        private string _identifier = "";
+
         public string Id { get; set; } = "";
-        public string Identifier { get; set; } = "";
+
+        /// <summary>
+        /// The parameter's name in formulas ("@Name"). A name that is not of that form, or that another
+        /// parameter of the same project already has, is refused: the identifier becomes empty.
+        /// </summary>
+        public string Identifier
+        {
+            get => _identifier;
+            set
+            {
+                var valid = value != null && IdentifierPattern.IsMatch(value)
+                    && !(ParentComponent is CollectionReportParameters list && list.Any(p => !ReferenceEquals(p, this) && string.Equals(p.Identifier, value, StringComparison.OrdinalIgnoreCase)));
+                _identifier = valid ? value : "";
+            }
+        }
+
         public string Prompt { get; set; } = "";
         public string CurrentContents { get; set; } = "";
         public PropertySource Source { get; }
+
+        /// <summary>
+        /// Field (Table.Column) whose distinct values are the keys of the choices; empty for a free text.
+        /// </summary>
+        public string ChoiceKeyField { get; set; } = "";
+
+        /// <summary>
+        /// Field (Table.Column) shown for a choice; empty shows the key.
+        /// </summary>
+        public string ChoiceTextField { get; set; } = "";
+
+        /// <summary>
+        /// Id of the parameter whose selection narrows this one's choices, and the field of the choice
+        /// table that holds the parent's key.
+        /// </summary>
+        public string ParentId { get; set; } = "";
+        public string ParentField { get; set; } = "";
+
+        public bool MultipleChoice { get; set; }
+        public bool MayBeEmpty { get; set; }
+
+        /// <summary>
+        /// Pattern a value must match, and the text shown when a value is not valid.
+        /// </summary>
+        public string MatchPattern { get; set; } = "";
+        public string ValidationFailedHint { get; set; } = "";
     }
 
     public class CollectionReportParameters : DomCollectionBase<ReportParameter>
@@ -322,8 +411,28 @@ namespace evrilix.Reporting.Dom
         public ConditionalFormatterItem AddNew() => AddItem(new ConditionalFormatterItem());
     }
 
+    /// <summary>
+    /// A drill-down link of a table: a click on a data row prints the target project with the rows
+    /// of the child table that the relation gives for that row.
+    /// </summary>
+    public class DrillDownLink : DomItem
+    {
+        public string TargetProject { get; set; } = "";
+        public string Relation { get; set; } = "";
+    }
+
     public class CollectionDrillDownLinks : DomCollectionBase<DomItem>
     {
+        public CollectionDrillDownLinks()
+        {
+        }
+
+        internal CollectionDrillDownLinks(DomItem parent)
+            : base(parent)
+        {
+        }
+
+        public DrillDownLink AddNew() => AddItem(new DrillDownLink());
     }
 
     /// <summary>
@@ -339,6 +448,49 @@ namespace evrilix.Reporting.Dom
 
         [Browsable(false)]
         public bool IsVisible { get; set; } = true;
+
+        internal const string DefaultDesignScheme = "\"Default\"";
+
+        /// <summary>
+        /// The engine's design schemes (the choices of "LL.DesignScheme"): key (a formula) -> name and
+        /// the colours the scheme uses.
+        /// </summary>
+        private static readonly (string Key, string Name, string Colors)[] DesignSchemes =
+        {
+            (DefaultDesignScheme, "Default", "#000000 #808080 #C0C0C0"),
+            ("\"Blue\"", "Blue", "#1F3864 #2E75B6 #BDD7EE"),
+            ("\"Green\"", "Green", "#385723 #70AD47 #C5E0B4"),
+        };
+
+        /// <summary>
+        /// The choices of this parameter ("" stands for the parameter itself): the design schemes for
+        /// "LL.DesignScheme", none for the others.
+        /// </summary>
+        public override Dictionary<string, string> GetPropertyValues(string propertyName)
+        {
+            if (propertyName == "" && Name == "LL.DesignScheme")
+                return DesignSchemes.ToDictionary(s => s.Key, s => s.Name);
+            return base.GetPropertyValues(propertyName);
+        }
+
+        /// <summary>
+        /// "ContentsDetails_&lt;scheme&gt;" gives the description of a design scheme ("Colors⇒..."); other
+        /// names are the parameter's own properties.
+        /// </summary>
+        public override string GetProperty(string propertyName, bool throwIfUnknown)
+        {
+            const string details = "ContentsDetails_";
+            if (Name == "LL.DesignScheme" && propertyName.StartsWith(details, StringComparison.Ordinal))
+            {
+                var key = propertyName.Substring(details.Length);
+                foreach (var scheme in DesignSchemes)
+                {
+                    if (scheme.Key.Trim('"') == key)
+                        return "Colors⇒" + scheme.Colors;
+                }
+            }
+            return base.GetProperty(propertyName, throwIfUnknown);
+        }
     }
 
     public class CollectionProjectParameters : DomCollectionBase<ProjectParameter>

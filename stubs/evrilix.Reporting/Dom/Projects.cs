@@ -83,7 +83,13 @@ namespace evrilix.Reporting.Dom
             followingPages.Condition = "Page() > 1";
             Regions.AddNew();
             ProjectParameters.AddNew("LL.ProjectDescription", "");
+            ProjectParameters.AddNew("LL.DesignScheme", ProjectParameter.DefaultDesignScheme);
         }
+
+        /// <summary>
+        /// The engine the project belongs to.
+        /// </summary>
+        internal ListLabel Parent => _parent;
 
         [JsonProperty]
         public CollectionObjectBases Objects { get; private set; }

@@ -209,8 +209,22 @@ namespace evrilix.Reporting.Dom
         {
         }
 
+        private string _formula = "";
+
         public string Mode { get; set; } = "0";
-        public string Formula { get; set; } = "";
+
+        /// <summary>
+        /// The barcode's value as a formula (Mode 1); checked like every formula of a project.
+        /// </summary>
+        public string Formula
+        {
+            get => _formula;
+            set
+            {
+                CheckFormula(value);
+                _formula = value ?? "";
+            }
+        }
 
         public LlBarcodeType BarcodeType
         {

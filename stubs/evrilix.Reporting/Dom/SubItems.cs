@@ -38,9 +38,11 @@ namespace evrilix.Reporting.Dom
         public SubItemTable()
         {
             Lines = new PropertyTableLines(this);
+            DrillDownLinks = new CollectionDrillDownLinks(this);
         }
 
         public PropertyTableLines Lines { get; }
+        public CollectionDrillDownLinks DrillDownLinks { get; }
     }
 
     public class SubItemStaticTable : SubItemTableBase
@@ -210,7 +212,20 @@ namespace evrilix.Reporting.Dom
 
     public abstract class TableField : TableFieldBase
     {
-        public string Contents { get; set; } = "";
+        private string _contents = "";
+
+        /// <summary>
+        /// The field's formula, checked like every formula of a project.
+        /// </summary>
+        public string Contents
+        {
+            get => _contents;
+            set
+            {
+                CheckFormula(value);
+                _contents = value ?? "";
+            }
+        }
 
         /// <summary>
         /// The height of a field's picture: a line of text.

@@ -94,7 +94,8 @@ namespace evrilix.Reporting.Repository
 
         internal static string NewId()
         {
-            return IdPrefix + Guid.NewGuid().ToString("D");
+            // "repository://{<guid>}": the web layer reads the guid between the braces (AutoBackupHelper).
+            return IdPrefix + Guid.NewGuid().ToString("B");
         }
     }
 
@@ -231,8 +232,8 @@ namespace evrilix.Reporting.Repository
         }
 
         /// <summary>
-        /// Item type of a file by its extension: lst, lbl, crd are projects, anything else a
-        /// sketch image for picture files or the extension itself.
+        /// Item type of a file by its extension: lst, lbl, crd are projects, picture files are image
+        /// resources ("resource/image"), anything else "repos/file/" and the extension.
         /// </summary>
         internal static string FromFileExtension(string extension)
         {
@@ -250,7 +251,7 @@ namespace evrilix.Reporting.Repository
                 case "gif":
                 case "bmp":
                 case "svg":
-                    return SketchImage.Value;
+                    return "resource/image";
                 default:
                     return "repos/file/" + (extension ?? string.Empty).TrimStart('.').ToLowerInvariant();
             }

@@ -49,7 +49,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                     duplicate++;
                 }
 
-                tempFilename = tempDirectory + @"\";
+                tempFilename = tempDirectory + Path.DirectorySeparatorChar;
                 if (duplicate != 0)
                     tempFilename += $"{origFilename} ({duplicate}){Path.GetExtension(uploadFilename)}";
                 else

@@ -100,7 +100,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 ltFileName = $"cmll{llVersion}01.ltpl";
             }
             
-            var ltPlFile = $"{mainDllPath}\\{ltFileName}";
+            var ltPlFile = Path.Combine(mainDllPath, ltFileName);
 
             if (!File.Exists(ltPlFile))
             {
@@ -147,7 +147,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 ltFileName = $"cmll{llVersion}01.ltpl";
             }
             
-            var ltPlFile = $"{mainDllPath}\\{ltFileName}";
+            var ltPlFile = Path.Combine(mainDllPath, ltFileName);
 
             if (!File.Exists(ltPlFile))
             {

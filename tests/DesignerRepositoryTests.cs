@@ -1,0 +1,126 @@
+using System.Net;
+using System.Text;
+using evrilix.Reporting.Web.Tests.Support;
+using evrilix.Reporting.Web.WebReportDesigner.Server;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace evrilix.Reporting.Web.Tests;
+
+/// <summary>
+/// The designer's repository, its project open/save/close and the automatic backups (D2, D3, D4) through the
+/// example host's file-system repository.
+/// </summary>
+public class DesignerRepositoryTests : IClassFixture<ExampleHost>
+{
+    // A 1x1 pixel PNG.
+    private static readonly byte[] Png = Convert.FromBase64String(
+        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+
+    private readonly ExampleHost _host;
+
+    public DesignerRepositoryTests(ExampleHost host)
+    {
+        _host = host;
+    }
+
+    private static IEnumerable<string> Names(JArray items) => items.Select(i => (string)i["UIName"]);
+
+    [Fact]
+    public async Task ItemsAreCreatedRenamedCopiedMovedAndDeleted()
+    {
+        var designer = await DesignerClient.StartAsync(_host);
+        string project = await designer.CreateProjectAsync("R-Alpha");
+        Assert.StartsWith("repository://{", project);
+        Assert.True((bool)await designer.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Folder", parentFolderId = "", merge = false }));
+        string folder = await designer.FindIdAsync("R-Folder");
+
+        Assert.True((bool)await designer.PostJsonAsync("RenameRepositoryItem", null,
+            new { repositoryItemNewName = "R-Beta", repositoryItemInternalID = project, parentFolderId = "", merge = false }));
+        Assert.Contains("R-Beta", Names(await designer.ListAsync()));
+        Assert.Equal("R-Beta", (string)(await designer.GetJsonAsync("GetActiveRepositoryItemInformation", new { defaultProjectId = project }))["UIName"]);
+
+        Assert.True((bool)await designer.PostJsonAsync("CopyRepositoryItemsToFolder", new[] { project }, new { folderId = folder }));
+        Assert.True((bool)await designer.PostJsonAsync("MoveRepositoryItemsToFolder", new[] { project }, new { folderId = folder }));
+        Assert.Equal(new[] { "R-Beta", "R-Beta" }, Names(await designer.ListAsync(folder)));
+        Assert.DoesNotContain("R-Beta", Names(await designer.ListAsync()));
+
+        Assert.True((bool)await designer.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Other", parentFolderId = "", merge = false }));
+        string other = await designer.FindIdAsync("R-Other");
+        var duplicates = (JArray)await designer.GetJsonAsync("CheckForMergeDuplicates", new { repositoryItemNewName = "R-Folder", repoItemId = other, parentId = "" });
+        Assert.Equal(new[] { folder, other }, duplicates.Select(i => (string)i["InternalID"]));
+
+        Assert.True((bool)await designer.PostJsonAsync("DeleteItems", new[] { folder }));
+        Assert.True((bool)await designer.PostJsonAsync("DeleteProjects", new[] { other }));
+        Assert.DoesNotContain(Directory.GetFiles(_host.RepositoryFolder), f => File.ReadAllText(f).Contains("R-Beta"));
+        Assert.DoesNotContain("R-Other", Names(await designer.ListAsync()));
+    }
+
+    [Fact]
+    public async Task FilesAndProjectsAreUploadedAndDownloaded()
+    {
+        var designer = await DesignerClient.StartAsync(_host);
+        string image = (string)await DesignerClient.ReadJsonAsync(await designer.PostFileAsync("UploadFile", "R-Logo.png", Png, new { parentId = "" }));
+        Assert.Contains("R-Logo", Names(await designer.ListAsync("", "resource/image")));
+        string base64 = (string)await designer.GetJsonAsync("GetItemBase64String", new { repositoryId = image });
+        Assert.StartsWith("iVBOR", base64);
+
+        string project = await designer.CreateProjectAsync("R-Download");
+        await designer.OpenAsync(project);
+        var layer = await designer.GetJsonAsync("AddDefaultLayer");
+        await designer.GetJsonAsync("SaveProject");
+        var download = await designer.PostAsync("DownloadFile", null, new { repositoryId = project });
+        Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+        string fileName = Encoding.UTF8.GetString(Convert.FromBase64String(download.Headers.GetValues("X-Filename").Single()));
+        Assert.StartsWith("R-Download.", fileName);
+        byte[] content = await download.Content.ReadAsByteArrayAsync();
+
+        string uploaded = (string)await DesignerClient.ReadJsonAsync(await designer.PostFileAsync("UploadProject", "R-Uploaded" + Path.GetExtension(fileName), content, new { parentId = "" }));
+        Assert.Contains("R-Uploaded", Names(await designer.ListAsync()));
+        await designer.OpenAsync(uploaded);
+        Assert.Contains((string)layer["InternalId"], (await designer.GetJsonAsync("GetLayers")).ToString());
+    }
+
+    [Fact]
+    public async Task OpenProjectIsLockedForOtherSessionsUntilClosedOrForceUnlocked()
+    {
+        var first = await DesignerClient.StartAsync(_host);
+        var second = await DesignerClient.StartAsync(_host);
+        Assert.True((bool)await first.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Locks", parentFolderId = "", merge = false }));
+        string folder = await first.FindIdAsync("R-Locks");
+        string project = await first.CreateProjectAsync("R-Locked", parentFolderId: folder);
+
+        await first.OpenAsync(project);
+        Assert.Equal(new[] { "R-Locked" }, (await second.PostJsonAsync("GetLockedRepositoryItems", new[] { project })).Values<string>());
+        Assert.Equal(new[] { "R-Locked" }, (await second.PostJsonAsync("AnyFolderContainsLockedRepositoryItems", new[] { folder })).Values<string>());
+        Assert.Equal(HttpStatusCode.Conflict, (await second.GetAsync("LoadListLabelRepositoryProject", new { repositoryItemID = project })).StatusCode);
+
+        Assert.True((bool)await first.GetJsonAsync("CloseListLabelRepositoryProject"));
+        Assert.Empty(await second.PostJsonAsync("GetLockedRepositoryItems", new[] { project }));
+        await second.OpenAsync(project);
+
+        Assert.Equal(HttpStatusCode.Conflict, (await first.GetAsync("LoadListLabelRepositoryProject", new { repositoryItemID = project })).StatusCode);
+        Assert.True((bool)await first.GetJsonAsync("ForceUnlockRepositoryItem", new { repositoryItemID = project }));
+        await first.OpenAsync(project);
+    }
+
+    [Fact]
+    public async Task SavedChangesAreThereOnTheNextLoadAndSaveAsWritesACopy()
+    {
+        var designer = await DesignerClient.StartAsync(_host);
+        string project = await designer.CreateProjectAsync("R-Save");
+        await designer.OpenAsync(project);
+        var layer = await designer.GetJsonAsync("AddDefaultLayer");
+        Assert.True((bool)await designer.GetJsonAsync("SaveProject"));
+        string copy = (string)await designer.GetJsonAsync("SaveProjectAs", new { projectName = "R-SaveCopy", parentId = "", overwrite = false });
+        Assert.True((bool)await designer.GetJsonAsync("CloseListLabelRepositoryProject"));
+
+        var fresh = await DesignerClient.StartAsync(_host);
+        foreach (string id in new[] { project, copy })
+        {
+            await fresh.OpenAsync(id);
+            Assert.Contains((string)layer["InternalId"], (await fresh.GetJsonAsync("GetLayers")).ToString());
+        }
+        Assert.Contains("R-SaveCopy", Names(await fresh.ListAsync()));
+    }
+}
