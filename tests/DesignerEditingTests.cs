@@ -164,7 +164,7 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
         Assert.Equal("ConditionalFormatter", (string)item["PropertyName"]);
         Assert.Contains(item["Children"], c => (string)c["PropertyName"] == "Condition");
         Assert.True((bool)await d.PostJsonAsync("RemoveLocalConditionalFormatterItems", new JArray(berlin), ids));
-        Field(await d.GetJsonAsync("GetObject", new { objectID = rc }), out var formatters);
+        var formatters = (await d.GetJsonAsync("GetObject", new { objectID = rc }))["SubItems"][0]["Lines"]["Data"][0]["Fields"][1]["ConditionalFormatter"];
         Assert.Equal(new[] { (string)pasted["InternalId"] }, formatters.Select(f => (string)f["InternalId"]));
 
         var ofIds = new { mainItemId = rc, subItemId = fieldId, objectType = "Object" };
@@ -177,13 +177,6 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
             new { mainItemId = rc, subItemId = fieldId, propertyToUpdate = "OutputFormatter", outputFormatterId = (string)formatter["InternalId"], objectType = "Object" });
         Assert.Equal("OutputFormatter", (string)grid["PropertyName"]);
         Assert.Equal("3", (string)(await d.GetJsonAsync("GetUpdatedOutputFormatter", ofIds))["FormatterType"]);
-
-        static JObject Field(JToken rcObject, out JToken formatters)
-        {
-            var f = (JObject)rcObject["SubItems"][0]["Lines"]["Data"][0]["Fields"][1];
-            formatters = f["ConditionalFormatter"];
-            return f;
-        }
     }
 
     [Fact]
@@ -236,5 +229,107 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
         dg = await d.GetJsonAsync("RemoveColorRangeItem", new { dataGraphicId = graphic, colorRangeItemId = color });
         Assert.Empty(dg["Definition"]["Bar"]["ColorRanges"]["List"]["Items"]);
         Assert.Single(dg["Definition"]["Icon"]["IconRanges"]["List"]["Items"]);
+    }
+
+    [Fact]
+    public async Task ProjectSettingsParametersIdentifiersAndRulerGuidesChange()
+    {
+        var d = await OpenNewAsync("F-Settings");
+        var project = await d.GetJsonAsync("GetProjectObject");
+        var scheme = Find(project["Parameters"], "Name", "LL.DesignScheme");
+        scheme["Contents"] = "\"Blue\"";
+        Assert.True((bool)await d.PostJsonAsync("UpdateProjectParameter", scheme));
+        var description = Find(project["Parameters"], "Name", "LL.ProjectDescription");
+        description["Contents"] = "\"Customer list\"";
+        Assert.True((bool)await d.PostJsonAsync("UpdateProjectObject", project["Parameters"]));
+        var parameters = (await d.GetJsonAsync("GetProjectObject"))["Parameters"];
+        Assert.Equal("\"Blue\"", (string)Find(parameters, "Name", "LL.DesignScheme")["Contents"]);
+        Assert.Equal("\"Customer list\"", (string)Find(parameters, "Name", "LL.ProjectDescription")["Contents"]);
+        Assert.Contains(await d.GetJsonAsync("GetDesignSchemes"), s => (string)s["InternalValue"] == "\"Blue\"" && ((string)s["DisplayName"]).StartsWith("Blue|"));
+
+        var options = await d.GetJsonAsync("GetProjectOptions");
+        ((JObject)options).Remove("$type"); // the designer's binder takes "$type" only of the engine's types
+        options["Decimals"] = "3";
+        options["DefaultFont"]["Color"] = "#0000FF";
+        Assert.True((bool)await d.PostJsonAsync("UpdateProjectOptions", options));
+        options = await d.GetJsonAsync("GetProjectOptions");
+        Assert.Equal(("3", "255"), ((string)options["Decimals"], (string)options["DefaultFont"]["Color"]));
+
+        await d.GetJsonAsync("AddDefaultSumVariable");
+        await d.GetJsonAsync("AddDefaultUserVariable");
+        await d.GetJsonAsync("AddDefaultReportParameter");
+        var identifiers = await d.GetJsonAsync("GetIdentifiersInProject");
+        Assert.Equal(new[] { "@Sum01", "@Variable01", "@Parameter1" }, identifiers.Select(i => (string)i["Id"]));
+
+        var guide = new JObject { ["CatchRangePixels"] = 5, ["Locked"] = true, ["Position"] = 25000 };
+        var guides = await d.PostJsonAsync("UpdateAllRulerGuides", new JObject { ["VerticalList"] = new JArray(guide), ["HorizontalList"] = new JArray(guide, guide) });
+        Assert.Equal((1, 2), (guides["Vertical"].Count(), guides["Horizontal"].Count()));
+        guide["Position"] = 40000;
+        await d.PostJsonAsync("UpdateRulerGuides", new JArray(guide), new { useVertical = true });
+        var layout = (await d.GetJsonAsync("GetProjectOptions"))["Layout"];
+        Assert.Equal(40000, (int)layout["RulerGuides"]["Vertical"].SelectTokens("..Position").Single());
+        layout["RulerGuides"]["Horizontal"] = layout["RulerGuides"]["Vertical"];
+        Assert.True((bool)await d.PostJsonAsync("SetProjectPropertyRulerGuides", layout["RulerGuides"]));
+        Assert.Equal(40000, (int)(await d.GetJsonAsync("GetProjectOptions"))["Layout"]["RulerGuides"]["Horizontal"].SelectTokens("..Position").Single());
+    }
+
+    [Fact]
+    public async Task ProjectAssistantLaysOutLabelListAndCardProjects()
+    {
+        var label = await OpenNewAsync("F-Labels", 1);
+        var definitions = await label.GetJsonAsync("GetLabelDefinitions");
+        var format = Find(definitions["LabelDefinitions"], "ProductCode", "EO-3x8");
+        Assert.Equal(("Evrilix Office", 70000f, 3), ((string)format["Manufacturer"], (float)format["SizeWidth"], (int)format["LabelsPerRow"]));
+        Assert.Equal(5, definitions["LabelDefinitions"].Count());
+        Assert.Equal((string)definitions["Hash"], (string)await label.GetJsonAsync("GetLabelDefinitionsHash"));
+        Assert.NotEmpty((string)definitions["Hash"]);
+
+        var labels = await label.PostJsonAsync("CreateNewLabelObjects", new JObject { ["CreateTitle"] = true, ["LabelsPerRow"] = 2, ["LabelsPerColumn"] = 3 });
+        Assert.Equal(2 + 6, labels.Count());
+        Assert.Equal(new[] { "ObjectText", "ObjectLine" }, labels.Take(2).Select(o => (string)o["ObjectTypeForPropertyGrid"]));
+        Assert.Equal("63000", (string)labels[2]["Position"]["Width"]); // 90 % of 210000 across 3
+
+        var list = await OpenNewAsync("F-List");
+        var objects = await list.PostJsonAsync("CreateNewListObjects", new JObject { ["CreatePageNumber"] = true, ["CreateTitle"] = "OnlyOnFirstPage" });
+        Assert.Equal(new[] { "ObjectText", "ObjectReportContainer", "ObjectText" }, objects.Select(o => (string)o["ObjectTypeForPropertyGrid"]));
+        var title = await list.GetJsonAsync("GetObject", new { objectID = (string)objects[0]["InternalId"] });
+        var container = await list.GetJsonAsync("GetObject", new { objectID = (string)objects[1]["InternalId"] });
+        Assert.Equal((string)title["UUID"], (string)container["LinkUUID"]);
+        Assert.Equal(1, (int)title["LayerId"]);
+        Assert.Equal("\"Page \" + Page()", (string)(await list.GetJsonAsync("GetObject", new { objectID = (string)objects[2]["InternalId"] }))["Paragraphs"][0]["Contents"]);
+
+        var card = await OpenNewAsync("F-Cards", 3);
+        var cards = await card.PostJsonAsync("CreateNewCardObjects", new JObject { ["CreateTitle"] = false, ["ObjectsPerRow"] = 2, ["ObjectsPerColumn"] = 2 });
+        Assert.Equal(4, cards.Count());
+        Assert.Equal("\"Card\"", (string)(await card.GetJsonAsync("GetObject", new { objectID = (string)cards[3]["InternalId"] }))["Paragraphs"][0]["Contents"]);
+    }
+
+    [Fact]
+    public async Task PropertyGridDescribesObjectsParagraphsRegionsAndProjectParameters()
+    {
+        var d = await OpenNewAsync("F-Grid");
+        var text = await NewObjectAsync(d, "ObjectText");
+        string textId = (string)text["InternalId"];
+        var grid = await d.GetJsonAsync("GetPropertyGridDefinition", new { objectID = textId, objectType = "Object", subItemType = "None" });
+        Assert.Equal(textId, (string)grid["ItemID"]);
+        var items = grid["Groups"].SelectMany(g => g["Items"]).ToList();
+        var position = items.Single(i => (string)i["PropertyName"] == "Position");
+        Assert.Equal(new[] { "Height", "Left", "Top", "Width" }, position["Children"].Select(c => (string)c["PropertyName"]).OrderBy(n => n));
+        Assert.DoesNotContain(items, i => (string)i["PropertyName"] is "UUID" or "LayerId" or "Paragraphs");
+
+        var single = await d.GetJsonAsync("FetchSinglePropertyGridItem", new { objectInternalId = textId, propertyName = "Position", propertyInternalId = (string)position["UUID"], objectType = "Object", subObjectType = "None" });
+        Assert.Equal(("Position", 4), ((string)single["PropertyName"], single["Children"].Count()));
+
+        var paragraph = await d.GetJsonAsync("AddNewParagraph", new { objectID = textId, paragraphContent = "\"Hi\"" });
+        var paragraphGrid = await d.GetJsonAsync("GetPropertyGridDefinition", new { objectID = (string)paragraph["InternalId"], objectType = "Object", subItemType = "Paragraph" });
+        Assert.Contains(paragraphGrid["Groups"].SelectMany(g => g["Items"]), i => (string)i["PropertyName"] == "Font");
+
+        string region = (string)(await d.GetJsonAsync("GetRegions"))[0]["InternalId"];
+        var regionGrid = await d.GetJsonAsync("GetPropertyGridDefinition", new { objectID = region, objectType = "Region", subItemType = "None" });
+        Assert.Contains(regionGrid["Groups"].SelectMany(g => g["Items"]), i => (string)i["PropertyName"] == "Paper");
+
+        var projectGrid = await d.GetJsonAsync("GetPropertyGridDefinition", new { objectID = "", objectType = "ProjectParameters", subItemType = "None" });
+        var scheme = projectGrid["Groups"].SelectMany(g => g["Items"]).Single(i => (string)i["PropertyName"] == "LL.DesignScheme");
+        Assert.Equal(new[] { "Default", "Blue", "Green", "(Formula)" }, scheme["Values"].Select(v => (string)v["DisplayName"]));
     }
 }

@@ -36,11 +36,24 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
     private static async Task<string[]> Names(DesignerClient c) =>
         (await c.GetJsonAsync("GetObjectList")).Select(o => (string)o["Name"]).ToArray();
 
-    [Fact]
-    public async Task ObjectsAreCreatedChangedMovedAndKeptAfterSave()
+    /// <summary>Runs the steps on a sample opened in a new session, and closes it (the lock goes) at the end.</summary>
+    internal static async Task OnSample(ExampleHost host, string name, Func<DesignerClient, string, Task> steps)
     {
-        var c = await DesignerClient.StartAsync(_host);
-        string id = await c.OpenByNameAsync("Orders");
+        var c = await DesignerClient.StartAsync(host);
+        string id = await c.OpenByNameAsync(name);
+        try
+        {
+            await steps(c, id);
+        }
+        finally
+        {
+            var rr = await c.GetAsync("CloseListLabelRepositoryProject"); Console.WriteLine("CLOSE " + (int)rr.StatusCode + await rr.Content.ReadAsStringAsync());
+        }
+    }
+
+    [Fact]
+    public Task ObjectsAreCreatedChangedMovedAndKeptAfterSave() => OnSample(_host, "Orders", async (c, id) =>
+    {
         Assert.Equal(new[] { "Title", "PageNumber", "OrderTable" }, await Names(c));
 
         // Each kind the client asks for is added at the given rectangle, on the first visible layer.
@@ -119,12 +132,11 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
         Assert.Equal("\"Dear \" + Orders.Product", (string)objects[0]["Paragraphs"][0]["Contents"]);
         Assert.Equal(new[] { 1, 2 }, objects.Select(o => (int)o["LayerId"]));
         Assert.Equal(new[] { "Greeting", "Copy", "Title", "PageNumber", "OrderTable" }, (await Names(c)).Take(5));
-    
+    });
+
     [Fact]
-    public async Task LayersAreAddedChangedPastedAndRemoved()
+    public Task LayersAreAddedChangedPastedAndRemoved() => OnSample(_host, "Orders", async (c, id) =>
     {
-        var c = await DesignerClient.StartAsync(_host);
-        string id = await c.OpenByNameAsync("Orders");
         var layers = (JArray)await c.GetJsonAsync("GetLayers");
         Assert.Equal(new[] { "Base", "First page", "Following pages" }, layers.Select(l => (string)l["Name"]));
         string titleId = (string)(await c.GetJsonAsync("GetObjectList"))[0]["InternalId"];
@@ -155,5 +167,5 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
         Assert.Equal(new[] { "Background", "First page", "Following pages", "First page" }, saved.Select(l => (string)l["Name"]));
         Assert.Equal("Page() > 2", (string)saved[2]["Condition"]);
         Assert.Equal(2, (int)(await c.GetJsonAsync("GetObject", new { objectID = titleId }))["LayerId"]);
-    }
+    });
 }

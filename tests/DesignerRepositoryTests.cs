@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text;
+using evrilix.Reporting.Dom;
 using evrilix.Reporting.Web.Tests.Support;
 using evrilix.Reporting.Web.WebReportDesigner.Server;
 using Newtonsoft.Json.Linq;
@@ -122,5 +123,71 @@ public class DesignerRepositoryTests : IClassFixture<ExampleHost>
             Assert.Contains((string)layer["InternalId"], (await fresh.GetJsonAsync("GetLayers")).ToString());
         }
         Assert.Contains("R-SaveCopy", Names(await fresh.ListAsync()));
+    }
+
+    [Fact]
+    public async Task ProjectWithBrokenFormulaIsRefusedUnlessErrorsAreAccepted()
+    {
+        var designer = await DesignerClient.StartAsync(_host);
+        string project = await designer.CreateProjectAsync("R-Broken");
+        await designer.OpenAsync(project);
+        var text = await designer.PostJsonAsync("CreateNewObject", new PropertyRect { Width = "50000", Height = "5000" }, new { objectType = "ObjectText" });
+        await designer.GetJsonAsync("AddNewParagraph", new { objectID = (string)text["InternalId"], paragraphContent = "1 + 2" });
+        await designer.GetJsonAsync("SaveProject");
+        Assert.Equal(0, (int)await designer.GetJsonAsync("LoadListLabelRepositoryProject", new { repositoryItemID = project }));
+        Assert.False((bool)await designer.GetJsonAsync("GetHasExpressionErrorsForCurrentProject"));
+        await designer.GetJsonAsync("CloseListLabelRepositoryProject");
+
+        // The stored formula is broken behind the designer's back, in the example repository's content file.
+        string file = Path.Combine(_host.RepositoryFolder, Uri.EscapeDataString(project) + ".content");
+        File.WriteAllText(file, File.ReadAllText(file).Replace("\"1 + 2\"", "\"1 + \""));
+
+        Assert.Equal(2, (int)await designer.GetJsonAsync("LoadListLabelRepositoryProject", new { repositoryItemID = project }));
+        var error = (await designer.GetJsonAsync("GetExpressionErrorList")).Single();
+        Assert.Equal("1 + ", (string)error["Contents"]);
+        Assert.False(string.IsNullOrEmpty((string)error["ErrorText"]));
+        Assert.Empty(await designer.PostJsonAsync("GetLockedRepositoryItems", new[] { project }));
+
+        Assert.Equal(1, (int)await designer.GetJsonAsync("LoadListLabelRepositoryProjectWithExpressionErrors", new { repositoryItemID = project }));
+        Assert.True((bool)await designer.GetJsonAsync("GetHasExpressionErrorsForCurrentProject"));
+    }
+
+    [Fact]
+    public async Task BackupIsOfferedToTheRestoreTokenRestoredAndRemoved()
+    {
+        var first = await DesignerClient.StartAsync(_host);
+        string project = await first.CreateProjectAsync("R-Backup");
+        string other = await first.CreateProjectAsync("R-Other-Open");
+        await first.OpenAsync(project);
+        var layer = await first.GetJsonAsync("AddDefaultLayer");
+        Assert.True((bool)await first.GetJsonAsync("CreateBackup"));
+        string projectId = project.Substring("repository://{".Length).TrimEnd('}');
+        string backup = Path.Combine(WebReportDesignerConfig.BackupDirectory, first.RestoreToken + "_" + projectId);
+        Assert.True(File.Exists(backup));
+
+        // The first session goes on with another project; a session with the same restore token is offered the backup.
+        await first.OpenAsync(other);
+        Assert.True((bool)await first.GetJsonAsync("CreateBackup"));
+        var second = await DesignerClient.StartAsync(_host, first.RestoreToken);
+        var offered = (JArray)second.Init["BackupFiles"];
+        Assert.Equal(projectId, (string)offered.Single()["ProjectID"]);
+        Assert.Equal("R-Backup", (string)offered.Single()["ProjectName"]);
+
+        Assert.True((bool)await second.GetJsonAsync("RestoreAutoBackupFile", new { projectID = projectId, newFileName = "R-Restored" }));
+        await second.OpenByNameAsync("R-Restored");
+        Assert.Contains((string)layer["InternalId"], (await second.GetJsonAsync("GetLayers")).ToString());
+
+        Assert.True((bool)await second.GetJsonAsync("RemoveAutoBackupFile", new { projectID = projectId }));
+        Assert.False(File.Exists(backup));
+
+        // RemoveAllAutoBackupFiles keeps the backup of a project a running session of the token has open.
+        string otherBackup = Path.Combine(WebReportDesignerConfig.BackupDirectory, first.RestoreToken + "_" + other.Substring(14).TrimEnd('}'));
+        await first.OpenAsync(project);
+        Assert.True((bool)await first.GetJsonAsync("CreateBackup"));
+        await first.OpenAsync(other);
+        Assert.True((bool)await second.GetJsonAsync("RemoveAllAutoBackupFiles"));
+        Assert.False(File.Exists(backup));
+        Assert.True(File.Exists(otherBackup));
+        File.Delete(otherBackup);
     }
 }

@@ -10,6 +10,7 @@ namespace evrilix.Reporting.Web.Example.Data;
 /// </summary>
 public class FileSystemRepository : IRepository
 {
+    // Locks are shared by all repository objects of the process, keyed by the item's file (folder and id).
     private static readonly ConcurrentDictionary<string, bool> Locks = new();
     private readonly string _folder;
 
@@ -46,7 +47,7 @@ public class FileSystemRepository : IRepository
     {
         File.Delete(MetaPath(id));
         File.Delete(ContentPath(id));
-        Locks.TryRemove(id, out _);
+        Locks.TryRemove(MetaPath(id), out _);
     }
 
     public void LoadItem(string id, Stream destinationStream, CancellationToken cancelToken)
@@ -58,7 +59,7 @@ public class FileSystemRepository : IRepository
         }
     }
 
-    public bool LockItem(string id) => Locks.TryAdd(id, true);
+    public bool LockItem(string id) => Locks.TryAdd(MetaPath(id), true);
 
-    public void UnlockItem(string id) => Locks.TryRemove(id, out _);
+    public void UnlockItem(string id) => Locks.TryRemove(MetaPath(id), out _);
 }

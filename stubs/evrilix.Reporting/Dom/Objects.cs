@@ -181,9 +181,7 @@ namespace evrilix.Reporting.Dom
             var replacement = PropertyBarcodeSource.Create(source.BarcodeType, false, this);
             if (replacement.GetType() == source.GetType())
                 return;
-            replacement.InternalId = source.InternalId;
-            replacement.Mode = source.Mode;
-            replacement.Formula = source.Formula;
+            replacement.TakeOver(source);
             Source = replacement;
         }
 

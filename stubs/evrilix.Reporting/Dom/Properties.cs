@@ -237,6 +237,16 @@ namespace evrilix.Reporting.Dom
             }
         }
 
+        /// <summary>
+        /// Takes over id, mode and formula of the source this one replaces (the formula as it is, unchecked).
+        /// </summary>
+        internal void TakeOver(PropertyBarcodeSource source)
+        {
+            InternalId = source.InternalId;
+            Mode = source.Mode;
+            _formula = source._formula;
+        }
+
         internal static PropertyBarcodeSource Create(LlBarcodeType type, bool forTableField, DomItem parent)
         {
             PropertyBarcodeSource source;

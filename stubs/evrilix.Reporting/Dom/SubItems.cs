@@ -286,9 +286,7 @@ namespace evrilix.Reporting.Dom
             var replacement = PropertyBarcodeSource.Create(source.BarcodeType, true, this);
             if (replacement.GetType() == source.GetType())
                 return;
-            replacement.InternalId = source.InternalId;
-            replacement.Mode = source.Mode;
-            replacement.Formula = source.Formula;
+            replacement.TakeOver(source);
             Source = replacement;
         }
     }

@@ -1,0 +1,183 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using evrilix.Reporting.Web.Tests.Support;
+using evrilix.Reporting.Web.WebReportViewer;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace evrilix.Reporting.Web.Tests;
+
+/// <summary>
+/// The browser report viewer's jobs V1-V7 over HTTP through the example host, with the sample projects
+/// "Customers" (parameters @City/@Customer, drill-down to "Orders") and "Orders".
+/// </summary>
+public class ViewerTests : IClassFixture<ExampleHost>
+{
+    private readonly ViewerClient _viewer;
+
+    public ViewerTests(ExampleHost host)
+    {
+        _viewer = new ViewerClient(host.CreateClient());
+    }
+
+    private static string Parameters(string city, string customer) =>
+        JsonConvert.SerializeObject(new Dictionary<string, string> { [ViewerClient.CityGuid] = city, [ViewerClient.CustomerGuid] = customer });
+
+    [Fact]
+    public async Task V1_SessionLivesUntilCleanup()
+    {
+        var id = await _viewer.Start();
+        Assert.Equal("true", await _viewer.Text("TouchWRV", ("instanceId", id)));
+        Assert.Equal("true", await _viewer.Text("PreventViewerPrintCacheExpiration", ("instanceId", id)));
+        Assert.Equal("false", await _viewer.Text("TouchWRV", ("instanceId", "unknown")));
+        Assert.Equal("true", await _viewer.Text("FrontendVersionWRV", ("frontendVersion", "28.0.0")));
+        Assert.Equal("false", await _viewer.Text("FrontendVersionWRV", ("frontendVersion", "27.0.0")));
+
+        await _viewer.Text("Cleanup", ("instanceId", id));
+        Assert.Equal("false", await _viewer.Text("PreventViewerPrintCacheExpiration", ("instanceId", id)));
+    }
+
+    [Fact]
+    public async Task V2_PagesHoldTheCustomersOfTheData()
+    {
+        var id = await _viewer.Start();
+        Assert.Equal(new[] { "1", "Alfred Muller", "Berlin", "2", "Ana Trujillo", "Madrid" }, ViewerClient.Cells(await _viewer.Page(1)));
+        var pages = await _viewer.Json("Pages", ("instanceId", id), ("fromPage", 1), ("toPage", 2), ("isBack", false));
+        Assert.Contains("Thomas Hardy", (string)pages[1]["PageHtml"]);
+        var state = await _viewer.Json("PrintState", ("instanceId", id));
+        Assert.Equal(2, (int)state["PageCount"]);
+        Assert.True((bool)state["Finished"]);
+        Assert.Equal("2", await _viewer.Text("PageIdToNumber", ("instanceId", id), ("pageId", "page2")));
+
+        // The barcode is printed as a picture with its formula's value on each page.
+        var picture = await _viewer.Http.GetAsync(ViewerClient.Url("Picture", ("instanceId", id), ("picName", "page2_2.svg")));
+        Assert.Equal("image/svg+xml", picture.Content.Headers.ContentType.MediaType);
+        Assert.Contains("CUSTOMERS-2", await picture.Content.ReadAsStringAsync());
+        Assert.Equal("true", await _viewer.Text("PrintNotAborted", ("instanceId", id)));
+
+        var cancel = await _viewer.Http.GetAsync(ViewerClient.Url("CancelPrint", ("instanceId", id)));
+        Assert.Equal("True", cancel.Headers.GetValues("Aborted").Single());
+    }
+
+    [Fact]
+    public async Task V3_ParametersOfferTheDataAndFilterThePrint()
+    {
+        var id = await _viewer.Start();
+        await _viewer.Page(1);
+        var parameters = await _viewer.Json("InitReportParameters", ("instanceId", id));
+        Assert.Equal(new[] { "Berlin", "Madrid", "London" }, parameters[0]["Choices"].Select(c => (string)c["Key"]));
+        var customers = await _viewer.Json("RefreshReportParameter", ("instanceId", id), ("parameterId", ViewerClient.CustomerGuid), ("selection", "Berlin"));
+        Assert.Equal(new[] { "Alfred Muller", "Maria Larsson" }, customers.Select(c => (string)c["Value"]));
+
+        var (_, page) = await _viewer.TriggerPrint("undefined", false, Parameters("Berlin", ""));
+        Assert.Equal(new[] { "1", "Alfred Muller", "Berlin", "4", "Maria Larsson", "Berlin" }, ViewerClient.Cells((string)page["PageHtml"]));
+        Assert.Equal(1, (int)(await _viewer.Json("PrintState", ("instanceId", id)))["PageCount"]);
+    }
+
+    [Fact]
+    public async Task V3_WrongValuesGiveTheParametersErrorText()
+    {
+        await _viewer.Start();
+        await _viewer.Page(1);
+
+        var (response, body) = await _viewer.TriggerPrint("undefined", false, Parameters("Paris", ""));
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.Equal("City: Choose a city from the list.", (string)body["Message"]);
+
+        // A customer that is not in the chosen city is refused by the dependency.
+        (_, body) = await _viewer.TriggerPrint("undefined", false, Parameters("Berlin", "3"));
+        Assert.Equal("Customer: Choose a customer of the chosen city.", (string)body["Message"]);
+
+        // The parameters may also come as a list of Key/Value pairs.
+        var pairs = "[{\"Key\":\"" + ViewerClient.CityGuid + "\",\"Value\":\"London\"},{\"Key\":\"" + ViewerClient.CustomerGuid + "\",\"Value\":\"\"}]";
+        (_, body) = await _viewer.TriggerPrint("undefined", false, pairs);
+        Assert.Equal(new[] { "3", "Thomas Hardy", "London" }, ViewerClient.Cells((string)body["PageHtml"]));
+    }
+
+    [Fact]
+    public async Task V4_DrillDownOpensTheCustomersOrdersAndGoesBack()
+    {
+        var id = await _viewer.Start();
+        var link = ViewerClient.DrillDowns(await _viewer.Page(1))[1];
+
+        var (_, page) = await _viewer.TriggerPrint(link, true);
+        var html = (string)page["PageHtml"];
+        Assert.Contains("Orders of Ana Trujillo", html);
+        Assert.Equal(new[] { "103", "Chocolate", "7.25" }, ViewerClient.Cells(html));
+        Assert.True((bool)page["EnableBackButton"]);
+
+        var cancel = await _viewer.Http.GetAsync(ViewerClient.Url("CancelPrint", ("instanceId", id), ("isDrillDown", true)));
+        Assert.Equal(HttpStatusCode.OK, cancel.StatusCode);
+        var back = await _viewer.Page(1, isBack: true);
+        Assert.Contains("Alfred Muller", back);
+        Assert.DoesNotContain("Orders of", back);
+    }
+
+    [Fact]
+    public async Task V5_ExportIsMadeFromTheReportsPages()
+    {
+        var id = await _viewer.Start();
+        await _viewer.Page(1);
+        var targets = await _viewer.Json("GetExportTargets", ("instanceId", id));
+        var pdf = targets.SelectMany(g => g).First(t => (string)t["Format"] == "PDF");
+        // The export list's names come from the engine's strings through the user32 LoadString stand-in.
+        Assert.Equal("Close", (string)pdf["Text"]);
+        Assert.Contains(targets.SelectMany(g => g), t => (string)t["Format"] == "XML");
+
+        Assert.Equal("report.xml", await _viewer.Text("TriggerExport", ("instanceId", id), ("target", "XML"), ("data", "")));
+        var download = await _viewer.Http.GetAsync(ViewerClient.Url("Download", ("instanceId", id), ("target", "XML")));
+        Assert.Equal("application/octet-stream", download.Content.Headers.ContentType.MediaType);
+        var xml = System.Xml.Linq.XDocument.Parse(await download.Content.ReadAsStringAsync());
+        Assert.Equal(2, xml.Root.Elements("Page").Count());
+        Assert.Contains(xml.Descendants("Cell"), c => c.Value == "Maria Larsson");
+
+        await _viewer.Text("TriggerExport", ("instanceId", id), ("target", "PDF"), ("data", ""));
+        var bytes = await _viewer.Http.GetByteArrayAsync(ViewerClient.Url("Download", ("instanceId", id), ("target", "PDF")));
+        var text = Encoding.Latin1.GetString(bytes);
+        Assert.StartsWith("%PDF-", text);
+        Assert.Contains("(Thomas Hardy) Tj", text);
+    }
+
+    [Fact]
+    public async Task V6_TextsHashAndLicence()
+    {
+        var resources = await _viewer.Json("ResourcesWRV");
+        Assert.Equal("OK", (string)resources["Resources"]["OK"]);
+        Assert.Equal("Submit", (string)resources["Resources"]["ToolbarTooltipButtonSubmit"]);
+        var texts = resources["Resources"].ToObject<Dictionary<string, string>>();
+        var hash = Convert.ToBase64String(MD5.HashData(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(texts))));
+        Assert.Equal(JsonConvert.SerializeObject(hash), await _viewer.Text("HashWRV"));
+
+        var licence = JsonConvert.DeserializeObject<string>(await _viewer.Text("FetchLicenseWRV", ("licenseName", "evrilixLicense"), ("project", "WebReportViewer")));
+        Assert.StartsWith("evrilix.Reporting.Web - Web Report Viewer", licence);
+    }
+
+    [Fact]
+    public async Task V7_PageCarriesTheViewerScriptWhichCanBeExtracted()
+    {
+        var page = await _viewer.Http.GetStringAsync("/Home/Viewer");
+        Assert.Contains("<ll-webreportviewer backendUrl='/WebReportViewer' defaultProject='Customers'", page);
+        Assert.Contains("customElements.define('ll-webreportviewer'", page);
+
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        Assert.True(WebReportViewerHelper.ExtractWebReportViewerScript(folder, "viewer.js"));
+        Assert.Contains(File.ReadAllText(Path.Combine(folder, "viewer.js")), page);
+        Assert.Throws<DirectoryNotFoundException>(() => WebReportViewerHelper.ExtractWebReportViewerScript(Path.Combine(folder, "missing"), "viewer.js"));
+    }
+
+    [Fact]
+    public async Task UnknownInstanceAndForeignPictureAreRefused()
+    {
+        Assert.Equal(HttpStatusCode.Gone, (await _viewer.Http.GetAsync(ViewerClient.Url("CancelPrint", ("instanceId", "unknown")))).StatusCode);
+        Assert.Equal(HttpStatusCode.Gone, (await _viewer.Http.GetAsync(ViewerClient.Url("TriggerExport", ("instanceId", "unknown"), ("target", "PDF")))).StatusCode);
+        Assert.Equal(0, (int)(await _viewer.Json("PrintState", ("instanceId", "unknown")))["PageCount"]);
+
+        var id = await _viewer.Start();
+        await _viewer.Page(1);
+        var outside = await _viewer.Http.GetAsync(ViewerClient.Url("Picture", ("instanceId", id), ("picName", "../" + id + "/page1_2.svg")));
+        Assert.Equal(HttpStatusCode.OK, outside.StatusCode);
+        outside = await _viewer.Http.GetAsync(ViewerClient.Url("Picture", ("instanceId", id), ("picName", "../other/page1_2.svg")));
+        Assert.Equal(HttpStatusCode.NotFound, outside.StatusCode);
+    }
+}
