@@ -22,6 +22,8 @@ WebReportViewerConfig.RegisterRoutes(app, "WebReportViewer", "WebReportViewer");
 #pragma warning restore CS0618
 WebReportDesignerConfig.RegisterRoutes(app, "WebReportDesigner", "WebReportDesigner");
 WindowsClientWebDesignerConfig.RegisterRoutes(app);
+// The obsolete HTML5 viewer: its controller's actions under the prefix its page and pictures use.
+app.MapControllerRoute("Html5Viewer", "Html5Viewer/{action}", defaults: new { controller = "Html5Viewer" });
 // Opens a session of the Windows client designer and shows its id.
 app.MapGet("/WindowsClientDesignerSession", () => evrilix.Reporting.Web.Example.Data.ExampleSetup.OpenWindowsClientSession());
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");

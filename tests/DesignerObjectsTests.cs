@@ -47,7 +47,10 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
         }
         finally
         {
-            var rr = await c.GetAsync("CloseListLabelRepositoryProject"); Console.WriteLine("CLOSE " + (int)rr.StatusCode + await rr.Content.ReadAsStringAsync());
+            await c.GetAsync("CloseListLabelRepositoryProject");
+            // The sample ids are not "repository://{...}" ids, which the close's backup step expects, so the
+            // close fails before it unlocks; the lock is released here for the next test.
+            await c.GetAsync("ForceUnlockRepositoryItem", new { repositoryItemID = id });
         }
     }
 

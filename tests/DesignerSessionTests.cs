@@ -94,7 +94,16 @@ public class DesignerSessionTests : IClassFixture<ExampleHost>
     public async Task SettingsAndTextsComeFromEngineAndConfiguration()
     {
         var designer = await DesignerClient.StartAsync(_host);
-        await designer.GetJsonAsync("GetLoadedModules");
+        Assert.Equal("", (string)await designer.GetJsonAsync("GetLoadedModules"));
+        WebReportDesignerConfig.Debug = true;
+        try
+        {
+            Assert.Contains("evrilix.ListLabel28", (string)await designer.GetJsonAsync("GetLoadedModules"));
+        }
+        finally
+        {
+            WebReportDesignerConfig.Debug = false;
+        }
 
         var documentation = await designer.GetJsonAsync("GetDocumentationConfig");
         Assert.Equal(WebReportDesignerConfig.DocumentationURL, (string)documentation["DocumentationUrl"]);
@@ -106,6 +115,11 @@ public class DesignerSessionTests : IClassFixture<ExampleHost>
 
         string licence = (string)await designer.GetJsonAsync("FetchLicense", new { licenseName = "evrilix", project = LicenseProjectType.WebReportDesigner });
         Assert.Contains("Web Report Designer", licence);
+
+        await designer.OpenAsync(await designer.CreateProjectAsync("S-Label", projectType: 1));
+        var settings = await designer.GetJsonAsync("GetLLSettings");
+        Assert.Equal("ProjectLabel", (string)settings["ProjectType"]);
+        Assert.True((bool)settings["Printerless"]);
     }
 
     [Fact]

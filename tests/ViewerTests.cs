@@ -1,6 +1,7 @@
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using evrilix.Reporting.Web.Example.Data;
 using evrilix.Reporting.Web.Tests.Support;
 using evrilix.Reporting.Web.WebReportViewer;
 using Newtonsoft.Json;
@@ -157,7 +158,7 @@ public class ViewerTests : IClassFixture<ExampleHost>
     public async Task V7_PageCarriesTheViewerScriptWhichCanBeExtracted()
     {
         var page = await _viewer.Http.GetStringAsync("/Home/Viewer");
-        Assert.Contains("<ll-webreportviewer backendUrl='/WebReportViewer' defaultProject='Customers'", page);
+        Assert.Contains("<ll-webreportviewer backendUrl='/WebReportViewer' defaultProject='" + ExampleSetup.CustomersReport + "'", page);
         Assert.Contains("customElements.define('ll-webreportviewer'", page);
 
         var folder = Directory.CreateTempSubdirectory().FullName;

@@ -9,4 +9,6 @@ public class HomeController : Controller
     public IActionResult Viewer() => View();
 
     public IActionResult Designer() => View();
+
+    public IActionResult Html5Viewer() => View();
 }

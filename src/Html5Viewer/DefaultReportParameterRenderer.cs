@@ -130,8 +130,9 @@ namespace evrilix.Reporting.Web.Html5Viewer
             html.Append(visible ? ">" : " hidden>");
             html.Append($"<label for='{Encode(inputId)}' title='{Encode(reportParameter.Tooltip)}'>{Encode(label)}</label>");
 
+            // A parameter with choices keeps its list even when its parents' selection allows none of them.
             var choices = GetChoices(reportParameter, reportParameters, reportParameterDependencies);
-            if (reportParameter.MultipleChoice || choices.Count > 0)
+            if (reportParameter.MultipleChoice || reportParameter.Choices.Count > 0)
             {
                 html.Append(RenderChoices(reportParameter, inputId, choices));
             }
@@ -152,7 +153,7 @@ namespace evrilix.Reporting.Web.Html5Viewer
                     placeholder = reportParameter.ControlType == ReportParameterControlType.DateTimePicker ? DatePattern + TimePattern : DatePattern;
                 }
                 html.Append($"<input type='text' id='{Encode(inputId)}' name='{Encode(inputId)}' data-rp-guid='{Encode(guid)}'");
-                html.Append($" value='{Encode(reportParameter.Selection.FirstOrDefault())}' placeholder='{Encode(placeholder)}'");
+                html.Append($" value='{Encode(GetSelection(reportParameter).FirstOrDefault())}' placeholder='{Encode(placeholder)}'");
                 if (!string.IsNullOrEmpty(reportParameter.MatchPattern))
                 {
                     html.Append($" pattern='{Encode(reportParameter.MatchPattern)}'");
@@ -173,14 +174,21 @@ namespace evrilix.Reporting.Web.Html5Viewer
             }
             html.Append($"<select id='{Encode(inputId)}' name='{Encode(inputId)}' data-rp-guid='{Encode(reportParameter.Guid)}'");
             html.Append(reportParameter.MultipleChoice ? $" multiple title='{Encode(StringSelectValues)}'>" : ">");
+            var selection = GetSelection(reportParameter);
             if (!reportParameter.MultipleChoice && reportParameter.MayBeNull)
             {
-                bool nullSelected = reportParameter.Selection.Count == 0 || reportParameter.Selection.Contains(reportParameter.NullKey);
+                bool nullSelected = selection.Count == 0 || selection.Contains(reportParameter.NullKey);
                 html.Append($"<option value='{Encode(reportParameter.NullKey)}'{(nullSelected ? " selected" : "")}>{Encode(EmptyValuePlaceholder)}</option>");
+            }
+            else if (!reportParameter.MultipleChoice && reportParameter.MayBeEmpty)
+            {
+                // The empty value (for example "all") of a parameter that may be empty.
+                bool emptySelected = selection.Count == 0 || selection.Contains(string.Empty);
+                html.Append($"<option value=''{(emptySelected ? " selected" : "")}>{Encode(EmptyValuePlaceholder)}</option>");
             }
             foreach (var choice in choices)
             {
-                bool selected = reportParameter.Selection.Any(s => string.Equals(s, choice.Key, StringComparison.OrdinalIgnoreCase));
+                bool selected = selection.Any(s => string.Equals(s, choice.Key, StringComparison.OrdinalIgnoreCase));
                 html.Append($"<option value='{Encode(choice.Key)}'{(selected ? " selected" : "")}>{Encode(choice.Value)}</option>");
             }
             html.Append("</select>");
@@ -234,7 +242,7 @@ namespace evrilix.Reporting.Web.Html5Viewer
                 Dictionary<string, IEnumerable> nextLevel = null;
                 foreach (DictionaryEntry entry in level)
                 {
-                    if (!ancestor.Selection.Contains(entry.Key as string))
+                    if (!GetSelection(ancestor).Contains(entry.Key as string))
                     {
                         continue;
                     }
@@ -259,6 +267,19 @@ namespace evrilix.Reporting.Web.Html5Viewer
                 return null;
             }
             return new HashSet<string>(current.Cast<object>().Select(v => v?.ToString()));
+        }
+
+        /// <summary>
+        /// The selection as values: the engine gives the selection of an editable string parameter as
+        /// expression text (a quoted string), the form shows and sends the plain value.
+        /// </summary>
+        private static List<string> GetSelection(ReportParameterWithData reportParameter)
+        {
+            if (reportParameter.SourceMode != ReportParameterSourceMode.EditableText || reportParameter.SourceType != ReportParameterSourceType.String)
+            {
+                return reportParameter.Selection;
+            }
+            return reportParameter.Selection.Select(s => LlCore.GetVariantFromProfContents(s)?.ToString() ?? string.Empty).ToList();
         }
 
         private static CultureInfo GetCulture(string languageKey)

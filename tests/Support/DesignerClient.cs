@@ -113,10 +113,15 @@ public sealed class DesignerClient
     public async Task<JToken> OpenAsync(string repositoryItemID) =>
         await GetJsonAsync("LoadListLabelRepositoryProject", new { repositoryItemID, printerless = true });
 
-    /// <summary>Opens the project of that name (a sample of example/Reports, see SAMPLES.md) and returns its id.</summary>
+    /// <summary>
+    /// Opens the project of that name (a sample of example/Reports, see SAMPLES.md) and returns its id. The tests of a
+    /// class share one repository copy, so the lock an earlier test's session may still hold is taken over first
+    /// (ForceUnlockRepositoryItem).
+    /// </summary>
     public async Task<string> OpenByNameAsync(string uiName)
     {
         string id = await FindIdAsync(uiName);
+        await GetJsonAsync("ForceUnlockRepositoryItem", new { repositoryItemID = id });
         await OpenAsync(id);
         return id;
     }

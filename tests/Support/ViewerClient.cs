@@ -1,4 +1,5 @@
 using System.Text;
+using evrilix.Reporting.Web.Example.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -28,7 +29,7 @@ public class ViewerClient
 
     public async Task<JToken> Json(string action, params (string, object)[] query) => JToken.Parse(await Text(action, query));
 
-    public async Task<string> Start(string project = "Customers")
+    public async Task<string> Start(string project = ExampleSetup.CustomersReport)
     {
         InstanceId = (string)(await Json("InitWRV", ("projectName", project)))["InstanceID"];
         return InstanceId;

@@ -16,6 +16,12 @@ namespace evrilix.Reporting
         private int _pos;
         private bool _isConstant;
 
+        /// <summary>
+        /// Nesting of variables evaluated inside variables; deeper nesting is taken as a self-reference.
+        /// </summary>
+        private const int MaxDepth = 16;
+        private int _depth;
+
         public ExpressionEvaluator(ListLabel owner, bool includeTableFields)
         {
             _owner = owner;
@@ -360,6 +366,10 @@ namespace evrilix.Reporting
             {
                 return Normalize(rowValue);
             }
+            if (TryGetProjectIdentifier(name, out var projectValue))
+            {
+                return Normalize(projectValue);
+            }
             if (_owner != null && _owner.Dictionary.TryGetValue(name, out var value))
             {
                 return Normalize(value);
@@ -382,6 +392,42 @@ namespace evrilix.Reporting
                 }
             }
             throw new FormatException("Unknown identifier '" + name + "'.");
+        }
+
+        /// <summary>
+        /// Report parameters and user variables of the project opened with the engine give the value
+        /// of their formula (a parameter its current contents), sum variables 0 outside of a job.
+        /// </summary>
+        private bool TryGetProjectIdentifier(string name, out object value)
+        {
+            value = null;
+            var project = Dom.ProjectBase.GetOpenedProject(_owner);
+            if (project == null)
+            {
+                return false;
+            }
+            var parameter = project.ReportParameters.FirstOrDefault(p => string.Equals(p.Identifier, name, StringComparison.OrdinalIgnoreCase));
+            var userVariable = project.UserVariables.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (parameter != null || userVariable != null)
+            {
+                if (_depth > MaxDepth)
+                {
+                    throw new FormatException("'" + name + "' refers to itself.");
+                }
+                var inner = new ExpressionEvaluator(_owner, _includeTableFields) { _depth = _depth + 1, CurrentPage = CurrentPage, CurrentRow = CurrentRow };
+                var formula = (parameter != null ? parameter.CurrentContents : userVariable.Contents) ?? string.Empty;
+                if (!inner.TryEvaluate(formula.Trim(), out value, out _, out var error))
+                {
+                    throw new FormatException(error);
+                }
+                return true;
+            }
+            if (project.SumVariables.Any(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase)))
+            {
+                value = 0d;
+                return true;
+            }
+            return false;
         }
 
         private static ITableColumn FindColumn(ITable table, string columnName)

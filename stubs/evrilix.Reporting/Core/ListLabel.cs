@@ -17,12 +17,13 @@ namespace evrilix.Reporting
 
         public ListLabel()
         {
+            // The language first: the core takes its Language options from it.
+            Language = LlLanguage.English;
             Core = new LlCore(this);
             ExportOptions = new ExportOptionCollection();
             Dictionary = new LlDictionary();
             DesignerWorkspace = new DesignerWorkspace();
             FileExtensions = new FileExtensions();
-            Language = LlLanguage.English;
             Unit = LlUnits.SysDefault;
         }
 

@@ -27,6 +27,8 @@ namespace evrilix.Reporting
             _optionStrings[(int)LlOptionString.SupportedExportFormats] = ExportEnumHelper.SupportedFormats;
             _optionStrings[(int)LlOptionString.SupportedPrintFormats] = ExportEnumHelper.SupportedFormats;
             _optionStrings[(int)LlOptionString.ExportsAvailable] = ExportEnumHelper.SupportedFormats;
+            // Option string 90: the engine's loaded modules (file name and version of each).
+            _optionStrings[90] = string.Join(";", new[] { typeof(LlCore).Assembly }.Select(a => Path.GetFileName(a.Location) + " " + a.GetName().Version));
         }
 
         /// <summary>

@@ -184,9 +184,10 @@ namespace evrilix.Reporting
 
         /// <summary>
         /// Raises ReportParametersCollected with the project's parameters, their choices from the data and
-        /// their errors, as long as the handler asks to search again (it may change the values through the
-        /// active project); then ReportParametersCollectionFinished. A cancel aborts the job, an error nobody
-        /// cancelled fails it. The values go into <paramref name="values"/> under the parameters' identifiers.
+        /// their errors, as long as the handler asks to search again (ReSearchReportParameters, or
+        /// FilterExpressionParameterError after it changed the values through the active project); then
+        /// ReportParametersCollectionFinished. A cancel aborts the job, an error nobody cancelled fails it.
+        /// The values go into <paramref name="values"/> under the parameters' identifiers.
         /// </summary>
         private static void CollectReportParameters(ListLabel listLabel, PrintRequest request, ProjectBase project, Dictionary<string, object> values)
         {
@@ -221,7 +222,8 @@ namespace evrilix.Reporting
                     ParameterToErrorTextMapping = string.Join("%0a", errors.Select(x => x.Key.Guid + "=" + x.Value))
                 };
                 listLabel.OnReportParametersCollected(e);
-                if (e.ReturnType == ReportParametersCollectedReturnType.ReSearchReportParameters && round < 10)
+                if ((e.ReturnType == ReportParametersCollectedReturnType.ReSearchReportParameters
+                    || e.ReturnType == ReportParametersCollectedReturnType.FilterExpressionParameterError) && round < 10)
                 {
                     continue;
                 }

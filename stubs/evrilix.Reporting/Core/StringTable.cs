@@ -6,7 +6,7 @@ namespace evrilix.Reporting
         private static readonly Dictionary<int, string> _strings = new Dictionary<int, string>
         {
             { 5, "No data available" },
-            { 773, "The expression has the type %s, but one of these types is expected: %s" },
+            { 773, "One of these types is expected: %s, but the expression has the type %s" },
             { 800, "From" },
             { 801, "To" },
             { 802, "Starts with" },

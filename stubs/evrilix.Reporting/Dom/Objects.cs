@@ -54,7 +54,7 @@ namespace evrilix.Reporting.Dom
         /// </summary>
         public void RenderAsSvg(string fileName)
         {
-            SvgRenderer.Write(fileName, Position.Width, Position.Height, GetDisplayLines());
+            SvgRenderer.Write(fileName, Position.Left, Position.Top, Position.Width, Position.Height, GetDisplayLines());
         }
     }
 
@@ -246,9 +246,33 @@ namespace evrilix.Reporting.Dom
 
         public CollectionSubItemBases SubItems { get; }
 
+        /// <summary>
+        /// The engine's string option that names the sub-item (by its index) the designer draws; empty
+        /// draws the first one.
+        /// </summary>
+        internal const int TableRenderLayerOption = 89;
+
+        /// <summary>
+        /// The drawn sub-item's name and, for a table, one line per table line with its fields' contents.
+        /// </summary>
         internal override IEnumerable<string> GetDisplayLines()
         {
-            return SubItems.Select(s => s is SubItemBase b && !string.IsNullOrEmpty(b.TableId) ? b.TableId : s.InternalObjectType);
+            int.TryParse(FindEngine()?.Core.LlGetOptionString(TableRenderLayerOption), out var index);
+            if (index < 0 || index >= SubItems.Count)
+            {
+                return base.GetDisplayLines();
+            }
+            var subItem = SubItems[index];
+            var lines = new List<string> { subItem is SubItemBase b && !string.IsNullOrEmpty(b.TableId) ? b.TableId : subItem.InternalObjectType };
+            IEnumerable<TableLineBase> tableLines = subItem switch
+            {
+                SubItemTable table => table.Lines.Header.Cast<TableLineBase>().Concat(table.Lines.GroupHeader).Concat(table.Lines.Data)
+                    .Concat(table.Lines.GroupFooter).Concat(table.Lines.Footer),
+                SubItemStaticTable staticTable => staticTable.Lines.Data,
+                _ => Enumerable.Empty<TableLineBase>()
+            };
+            lines.AddRange(tableLines.Select(line => string.Join(" | ", line.Fields.OfType<TableField>().Select(f => f.Contents))));
+            return lines;
         }
     }
 

@@ -43,6 +43,7 @@ namespace evrilix.Reporting.Dom
     public abstract class ProjectBase : DomItem, IDisposable
     {
         private static readonly ConditionalWeakTable<ListLabel, ProjectBase> ActiveProjects = new ConditionalWeakTable<ListLabel, ProjectBase>();
+        private static readonly ConditionalWeakTable<ListLabel, ProjectBase> OpenedProjects = new ConditionalWeakTable<ListLabel, ProjectBase>();
 
         private ListLabel _parent;
         private string _repositoryId;
@@ -191,6 +192,16 @@ namespace evrilix.Reporting.Dom
             }
             _repositoryId = repositoryId;
             _accessMode = accessMode;
+            OpenedProjects.AddOrUpdate(_parent, this);
+        }
+
+        /// <summary>
+        /// The project last opened with the engine: its report parameters and variables are known to
+        /// the engine's expressions. Null when none was opened.
+        /// </summary>
+        internal static ProjectBase GetOpenedProject(ListLabel parent)
+        {
+            return parent != null && OpenedProjects.TryGetValue(parent, out var project) ? project : null;
         }
 
         /// <summary>
