@@ -17,8 +17,6 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         _host = host;
     }
 
-    private static string S(JToken token) => token.ToString(Newtonsoft.Json.Formatting.None);
-
     [Fact]
     public Task RegionsAreAddedMovedUpdatedAndRemoved() => OnSample(_host, "Orders", async (c, id) =>
     {
@@ -42,7 +40,7 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         var parameter = (JObject)(await c.GetJsonAsync("GetProjectObject"))["Parameters"][0];
         first["Name"] = "Portrait";
         var model = new JObject { ["RegionsList"] = new JArray(first, added), ["ActiveRegionProjectParameter"] = parameter };
-        var result = await c.PostJsonAsync("UpdateRegions", S(model));
+        var result = await c.PostJsonAsync("UpdateRegions", model.ToString());
         Assert.Equal(new[] { "Portrait", "Landscape" }, result["RegionsList"].Select(r => (string)r["Name"]));
         Assert.Equal((string)first["InternalId"], (string)result["RegionsList"][0]["InternalId"]);
 
@@ -69,6 +67,9 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         // Fields: a text field, a chart, fields from the data structure (a related table's path names the column).
         var line = await c.GetJsonAsync("CreateNewTableField", new { destinationLineID = dataId, objectType = "TableFieldText", objectContent = "Orders.CustomerID", objectContentMode = "", fieldIndex = -1 });
         Assert.Equal("Orders.CustomerID", Contents(line)[3]);
+        var change = new { SubItemId = (string)line["Fields"][3]["InternalId"] + "|Data", NewContent = "Orders.Amount * 2", SubObjType = "ReportContainerSubObject" };
+        Assert.Equal("Orders.Amount * 2", (string)(await c.PostJsonAsync("ChangeContentOfSubItem", JObject.FromObject(change).ToString()))["Contents"]);
+        Assert.Equal("OrderTable", (string)(await c.GetJsonAsync("GetObject", new { objectID = dataId }))["Name"]);
         var chart = await c.GetJsonAsync("CreateNewTableFieldChart", new { destinationLineID = dataId, objectType = "CircleDonut", fieldIndex = 0 });
         Assert.Equal((string)chart["ChartInternalId"], (string)chart["ResultTableLine"]["Fields"][1]["InternalId"]);
         line = await c.PostJsonAsync("CreateTableFieldsFromDataStructures", new JArray("Customers.Orders.Amount", "Customers.Name").ToString(), new { destinationLineID = dataId, fieldIndex = -2 });
@@ -108,10 +109,10 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
     {
         // A container made from the data structure: header captions, data fields naming the columns, a sum of an int column.
         var rect = JObject.FromObject(new { Left = "0", Top = "0", Width = "60000", Height = "50000" });
-        string Model(string table, string relation, params string[] columns) => S(new JObject
+        string Model(string table, string relation, params string[] columns) => new JObject
         {
             ["contents"] = new JArray(columns), ["tableId"] = table, ["position"] = rect, ["addObjAs"] = "SubTable", ["relationId"] = relation
-        });
+        }.ToString();
         var made = await c.PostJsonAsync("CreateReportContainerWithFields", Model("Customers", "", "Customers.CustomerID", "Customers.Name"));
         var lines = made["SubItems"][0]["Lines"];
         Assert.Equal(new[] { "\"CustomerID\"", "\"Name\"" }, Contents(lines["Header"][0]));
@@ -126,11 +127,11 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         var sub = withSub["SubItems"][0]["SubItems"][0];
         Assert.Equal(("Orders", "Customers2Orders", "Customers.Orders.Product"), ((string)sub["TableId"], (string)sub["RelationId"], Contents(sub["Lines"]["Data"][0])[0]));
         var tables = new JArray(JObject.FromObject(new { TableName = "Orders", RelationName = "", DisplayName = "Orders", Children = new JArray(), Expandable = false, ID = "" }));
-        var newTable = await c.PostJsonAsync("CreateNewTable", S(new JObject { ["Columns"] = new JArray("Orders.Amount"), ["Tables"] = tables }),
+        var newTable = await c.PostJsonAsync("CreateNewTable", new JObject { ["Columns"] = new JArray("Orders.Amount"), ["Tables"] = tables }.ToString(),
             new { lineName = "Amounts", filterCondition = "Orders.Amount > 5", parentID = containerId });
         Assert.Equal(("Orders", "Orders.Amount > 5"), ((string)newTable["SubItems"][1]["TableId"], (string)newTable["SubItems"][1]["Filter"]));
         Assert.Equal("Orders.Amount", Contents(newTable["SubItems"][1]["Lines"]["Data"][0])[0]);
-        await c.PostJsonAsync("CreateNewSubItem", S(new JObject { ["SubItemType"] = "SubItemChart", ["Tables"] = tables }), new { filterCondition = "", parentID = containerId });
+        await c.PostJsonAsync("CreateNewSubItem", new JObject { ["SubItemType"] = "SubItemChart", ["Tables"] = tables }.ToString(), new { filterCondition = "", parentID = containerId });
         var changed = await c.GetJsonAsync("ChangeTableId", new { subItemInternalId = (string)sub["InternalId"], newTableId = "Customers" });
         Assert.Equal("Customers", (string)changed["TableId"]);
         var container = await c.GetJsonAsync("GetObject", new { objectID = containerId });

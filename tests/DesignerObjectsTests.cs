@@ -48,9 +48,6 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
         finally
         {
             await c.GetAsync("CloseListLabelRepositoryProject");
-            // The sample ids are not "repository://{...}" ids, which the close's backup step expects, so the
-            // close fails before it unlocks; the lock is released here for the next test.
-            await c.GetAsync("ForceUnlockRepositoryItem", new { repositoryItemID = id });
         }
     }
 

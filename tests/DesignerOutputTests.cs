@@ -23,8 +23,8 @@ public class DesignerOutputTests : IClassFixture<ExampleHost>
     private Task OnCustomers(Func<DesignerClient, string, JArray, Task> steps) =>
         DesignerObjectsTests.OnSample(_host, "Customers", async (c, id) => await steps(c, id, (JArray)await c.GetJsonAsync("PrefetchObjects")));
 
-    private static string Id(JArray objects, string type, int skip = 0) =>
-        (string)objects.Where(o => (string)o["ObjectTypeForPropertyGrid"] == type).Skip(skip).First()["InternalId"];
+    private static string Id(JArray objects, string type) =>
+        (string)objects.First(o => (string)o["ObjectTypeForPropertyGrid"] == type)["InternalId"];
 
     /// <summary>Changes the title's first paragraph and moves it, as the client does with UpdateObject (not saved).</summary>
     private static async Task ChangeTitle(DesignerClient c, string titleId, string contents)

@@ -42,7 +42,6 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
     {
         var id = await Start();
         var first = await Text("Page", id, "&pageNum=1&isBack=false");
-        Console.Error.WriteLine("DBG " + first);
         Assert.Contains("Alfred Muller", first);
         Assert.DoesNotContain("Thomas Hardy", first);
         var thumbnail = await Text("PageThumbnail", id, "&pageNum=2&isBack=false&isTN=true");
