@@ -37,17 +37,29 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         _http.PostAsync($"/Html5Viewer/TriggerPrint?instanceId={id}&data={Uri.EscapeDataString(data)}&pageNum=1&isDrillDown={isDrillDown}",
             new FormUrlEncodedContent(new Dictionary<string, string> { ["reportParams"] = reportParams }));
 
+    // PageCount answers "_n" once the job has finished, the pages so far before.
+    private async Task<string> Finished(string id)
+    {
+        var count = await Text("PageCount", id);
+        for (int i = 0; i < 50 && !count.StartsWith('_'); i++)
+        {
+            await Task.Delay(100);
+            count = await Text("PageCount", id);
+        }
+        return count;
+    }
+
     [Fact]
     public async Task H1_PagesDrillDownAndSession()
     {
         var id = await Start();
         var first = await Text("Page", id, "&pageNum=1&isBack=false");
-        Assert.Contains("Alfred Muller", first);
+        Assert.True(first.Contains("Alfred Muller"), first);
         Assert.DoesNotContain("Thomas Hardy", first);
         var thumbnail = await Text("PageThumbnail", id, "&pageNum=2&isBack=false&isTN=true");
         Assert.StartsWith("<!DOCTYPE html>", thumbnail);
         Assert.Contains("Thomas Hardy", thumbnail);
-        Assert.Equal("_2", await Text("PageCount", id));
+        Assert.Equal("_2", await Finished(id));
         Assert.Equal("2", await Text("PageIdToNumber", id, "&pageId=page2"));
         Assert.Contains("CUSTOMERS-2", await Text("Picture", id, "&picName=page2_2.svg"));
         Assert.Equal("true", await Text("PrintNotAborted", id));
@@ -107,7 +119,7 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         var berlin = await (await Print(id, "undefined", false, $"{City}{{:}}Berlin{{-}}{Customer}{{:}}")).Content.ReadAsStringAsync();
         Assert.Contains("Maria Larsson", berlin);
         Assert.DoesNotContain("Ana Trujillo", berlin);
-        Assert.Equal("_1", await Text("PageCount", id));
+        Assert.Equal("_1", await Finished(id));
         var one = await (await Print(id, "undefined", false, $"{City}{{:}}{{-}}{Customer}{{:}}3")).Content.ReadAsStringAsync();
         Assert.Contains("Thomas Hardy", one);
         Assert.DoesNotContain("Alfred Muller", one);
