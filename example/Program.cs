@@ -19,8 +19,8 @@ app.UseAuthorization();
 
 #pragma warning disable CS0618 // RegisterRoutes is the registration the library offers
 WebReportViewerConfig.RegisterRoutes(app, "WebReportViewer", "WebReportViewer");
-#pragma warning restore CS0618
 WebReportDesignerConfig.RegisterRoutes(app, "WebReportDesigner", "WebReportDesigner");
+#pragma warning restore CS0618
 WindowsClientWebDesignerConfig.RegisterRoutes(app);
 // The obsolete HTML5 viewer: its controller's actions under the prefix its page and pictures use.
 app.MapControllerRoute("Html5Viewer", "Html5Viewer/{action}", defaults: new { controller = "Html5Viewer" });
