@@ -1,4 +1,5 @@
 using evrilix.Reporting.Web.Tests.Support;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static evrilix.Reporting.Web.Tests.DesignerObjectsTests;
@@ -163,5 +164,27 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         Assert.Equal(("Clients", "Customers.CustomerID > 1"), ((string)saved[1]["Name"], (string)saved[1]["Filter"]));
         Assert.Equal(new[] { "Customers.CustomerID", "Customers.City" }, Contents(saved[1]["Lines"]["Data"][0]));
         Assert.Equal("Customers", (string)saved[1]["SubItems"][0]["TableId"]);
+    });
+
+    [Fact]
+    public Task FooterSumAndSumVariableGiveTheTotalsOfThePrintedRows() => OnSample(_host, "Orders", async (c, id) =>
+    {
+        // The footer of a container from the data structure sums the int columns; its third cell shows a sum variable.
+        var rect = JObject.FromObject(new { Left = "0", Top = "240000", Width = "90000", Height = "50000" });
+        var made = await c.PostJsonAsync("CreateReportContainerWithFields", new JObject
+        {
+            ["contents"] = new JArray("Orders.OrderID", "Orders.CustomerID", "Orders.Amount"), ["tableId"] = "Orders", ["position"] = rect, ["addObjAs"] = "SubTable", ["relationId"] = ""
+        }.ToString());
+        var footer = made["SubItems"][0]["Lines"]["Footer"][0]["Fields"];
+        await c.PostJsonAsync("UpdateSumVariables", new JArray(new JObject { ["Name"] = "@Sum01", ["Contents"] = "Orders.Amount" }).ToString());
+        var change = new { SubItemId = (string)footer[2]["InternalId"] + "|Footer", NewContent = "@Sum01", SubObjType = "ReportContainerSubObject" };
+        await c.PostJsonAsync("ChangeContentOfSubItem", JObject.FromObject(change).ToString());
+        await c.GetJsonAsync("SaveProject");
+
+        var response = await c.PostAsync("ExportAs", new JObject { ["exportTarget"] = "XML", ["pdfConformance"] = "" }.ToString());
+        var rows = XDocument.Parse(await response.Content.ReadAsStringAsync()).Descendants("Row").Select(r => r.Elements("Cell").Select(e => e.Value));
+        // Sums of the table: 101 + ... + 106, 1 + 1 + 2 + 3 + 3 + 4; the sum variable adds the amounts (66) of both
+        // tables printed, the sample's OrderTable and the new one.
+        Assert.Contains(rows, r => r.SequenceEqual(new[] { "621", "14", "132" }));
     });
 }

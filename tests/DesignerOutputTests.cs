@@ -102,7 +102,8 @@ public class DesignerOutputTests : IClassFixture<ExampleHost>
         var fstr = methods.Single(m => (string)m["FunctionName"] == "Fstr$");
         Assert.Equal(new[] { "Value", "Format" }, fstr["ParametersInfo"].Select(p => (string)p));
         Assert.Equal(3, (int)fstr["FunctionInfo"]["ReturnType"]);
-        Assert.Equal(new[] { DateTime.Now.Year.ToString(), DateTime.Now.ToString("MM/yy") },
+        var now = DateTime.Now;
+        Assert.Equal(new[] { now.Year.ToString(), now.ToString("MM'/'yy") },
             (await c.PostJsonAsync("GetDateFormatDescriptions", new[] { "%Y", "%m/%y" })).Select(t => (string)t));
         Assert.Equal(new[] { "3145.2", "3145" }, (await c.PostJsonAsync("GetNumberFormatDescriptions", new[] { "####.#", "####" })).Select(t => (string)t));
     });

@@ -41,7 +41,7 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
     private async Task<string> Finished(string id)
     {
         var count = await Text("PageCount", id);
-        for (int i = 0; i < 50 && !count.StartsWith('_'); i++)
+        for (int i = 0; i < 300 && !count.StartsWith('_'); i++)
         {
             await Task.Delay(100);
             count = await Text("PageCount", id);

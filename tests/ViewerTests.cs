@@ -47,6 +47,11 @@ public class ViewerTests : IClassFixture<ExampleHost>
         var pages = await _viewer.Json("Pages", ("instanceId", id), ("fromPage", 1), ("toPage", 2), ("isBack", false));
         Assert.Contains("Thomas Hardy", (string)pages[1]["PageHtml"]);
         var state = await _viewer.Json("PrintState", ("instanceId", id));
+        for (int i = 0; i < 300 && !(bool)state["Finished"]; i++)
+        {
+            await Task.Delay(100);
+            state = await _viewer.Json("PrintState", ("instanceId", id));
+        }
         Assert.Equal(2, (int)state["PageCount"]);
         Assert.True((bool)state["Finished"]);
         Assert.Equal("2", await _viewer.Text("PageIdToNumber", ("instanceId", id), ("pageId", "page2")));

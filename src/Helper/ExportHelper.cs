@@ -46,8 +46,7 @@ namespace evrilix.Reporting.Web.Helper
         /// </summary>
         public static readonly LlExportTarget[] FormatsToZip =
         {
-            LlExportTarget.Html, LlExportTarget.Xhtml, LlExportTarget.Bmp, LlExportTarget.Emf, LlExportTarget.Gif,
-            LlExportTarget.Jpg, LlExportTarget.Png, LlExportTarget.Tiff
+            LlExportTarget.Csv, LlExportTarget.TextApproximated, LlExportTarget.Multidoc, LlExportTarget.Msg, LlExportTarget.Mapi
         };
 
 		/// <summary>

@@ -38,6 +38,18 @@ namespace evrilix.Reporting
         /// </summary>
         public IDictionary<string, object> CurrentRow { get; set; }
 
+        /// <summary>
+        /// The rows (identifier to value) of the table being printed, printed so far; Sum() adds its
+        /// argument over them. Null outside of a table of a job.
+        /// </summary>
+        public IEnumerable<IDictionary<string, object>> TableRows { get; set; }
+
+        /// <summary>
+        /// The rows of the job's tables printed so far; a sum variable adds its formula over them.
+        /// Null outside of a job.
+        /// </summary>
+        public IEnumerable<IDictionary<string, object>> JobRows { get; set; }
+
         public bool TryEvaluate(string text, out object value, out bool isConstant, out string error)
         {
             value = null;
@@ -298,14 +310,26 @@ namespace evrilix.Reporting
             if (Accept("("))
             {
                 var args = new List<object>();
+                var firstArg = _pos;
+                var firstArgEnd = _pos;
                 if (!Accept(")"))
                 {
                     do
                     {
                         args.Add(ParseOr());
+                        if (args.Count == 1)
+                        {
+                            firstArgEnd = _pos;
+                        }
                     }
                     while (Accept(","));
                     Expect(")");
+                }
+                if (TableRows != null && string.Equals(token, "Sum", StringComparison.OrdinalIgnoreCase))
+                {
+                    // In a table of a job: the running total of the argument over the rows printed so far.
+                    CallFunction(token, args);
+                    return SumOver(TableRows, _tokens.GetRange(firstArg, firstArgEnd - firstArg));
                 }
                 return CallFunction(token, args);
             }
@@ -344,11 +368,35 @@ namespace evrilix.Reporting
                 case "SUM":
                     CheckCount(name, args, 1, 2);
                     _isConstant = false;
-                    // Outside of a job the sum covers the current value only.
+                    // The second argument is a flag (the library writes false); it does not change the total.
+                    if (args.Count > 1)
+                    {
+                        ToBool(args[1]);
+                    }
+                    // Outside of a table of a job the sum covers the current value only.
                     return ToNumber(args[0]);
                 default:
                     throw new FormatException("Unknown function '" + name + "'.");
             }
+        }
+
+        /// <summary>
+        /// Adds the expression of <paramref name="tokens"/> evaluated against each of the rows.
+        /// </summary>
+        private double SumOver(IEnumerable<IDictionary<string, object>> rows, List<string> tokens)
+        {
+            double total = 0;
+            foreach (var row in rows)
+            {
+                var inner = new ExpressionEvaluator(_owner, _includeTableFields) { _depth = _depth + 1, CurrentPage = CurrentPage, CurrentRow = row, _tokens = tokens };
+                var value = inner.ParseOr();
+                if (inner._pos != tokens.Count)
+                {
+                    throw new FormatException("Unexpected '" + tokens[inner._pos] + "'.");
+                }
+                total += ToNumber(value);
+            }
+            return total;
         }
 
         private static void CheckCount(string name, List<object> args, int min, int max)
@@ -396,7 +444,8 @@ namespace evrilix.Reporting
 
         /// <summary>
         /// Report parameters and user variables of the project opened with the engine give the value
-        /// of their formula (a parameter its current contents), sum variables 0 outside of a job.
+        /// of their formula (a parameter its current contents); sum variables the total of their formula
+        /// over the rows printed so far (0 outside of a job).
         /// </summary>
         private bool TryGetProjectIdentifier(string name, out object value)
         {
@@ -414,7 +463,7 @@ namespace evrilix.Reporting
                 {
                     throw new FormatException("'" + name + "' refers to itself.");
                 }
-                var inner = new ExpressionEvaluator(_owner, _includeTableFields) { _depth = _depth + 1, CurrentPage = CurrentPage, CurrentRow = CurrentRow };
+                var inner = new ExpressionEvaluator(_owner, _includeTableFields) { _depth = _depth + 1, CurrentPage = CurrentPage, CurrentRow = CurrentRow, TableRows = TableRows, JobRows = JobRows };
                 var formula = (parameter != null ? parameter.CurrentContents : userVariable.Contents) ?? string.Empty;
                 if (!inner.TryEvaluate(formula.Trim(), out value, out _, out var error))
                 {
@@ -422,9 +471,21 @@ namespace evrilix.Reporting
                 }
                 return true;
             }
-            if (project.SumVariables.Any(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase)))
+            var sumVariable = project.SumVariables.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (sumVariable != null)
             {
-                value = 0d;
+                double total = 0;
+                foreach (var row in JobRows ?? Enumerable.Empty<IDictionary<string, object>>())
+                {
+                    // Only the row's own identifiers count: a row of another table, whose fields the
+                    // formula does not find, adds nothing.
+                    var inner = new ExpressionEvaluator(_owner, false) { CurrentPage = CurrentPage, CurrentRow = row };
+                    if (inner.TryEvaluate((sumVariable.Contents ?? "").Trim(), out var rowValue, out _, out _))
+                    {
+                        total += ToNumber(rowValue);
+                    }
+                }
+                value = total;
                 return true;
             }
             return false;

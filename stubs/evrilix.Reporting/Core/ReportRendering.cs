@@ -63,14 +63,16 @@ namespace evrilix.Reporting
         /// Evaluates an expression against the given identifiers (fields, parameters) and page; an
         /// expression with an error gives the error text.
         /// </summary>
-        public static string Evaluate(ListLabel listLabel, string expression, IDictionary<string, object> values, int page)
+        public static string Evaluate(ListLabel listLabel, string expression, IDictionary<string, object> values, int page,
+            IEnumerable<IDictionary<string, object>> tableRows = null, IEnumerable<IDictionary<string, object>> jobRows = null)
         {
-            return TryEvaluate(listLabel, expression, values, page, out var value, out var error) ? ExpressionText.ToDisplayString(value) : error;
+            return TryEvaluate(listLabel, expression, values, page, out var value, out var error, tableRows, jobRows) ? ExpressionText.ToDisplayString(value) : error;
         }
 
-        private static bool TryEvaluate(ListLabel listLabel, string expression, IDictionary<string, object> values, int page, out object value, out string error)
+        private static bool TryEvaluate(ListLabel listLabel, string expression, IDictionary<string, object> values, int page, out object value, out string error,
+            IEnumerable<IDictionary<string, object>> tableRows = null, IEnumerable<IDictionary<string, object>> jobRows = null)
         {
-            var evaluator = new ExpressionEvaluator(listLabel, true) { CurrentRow = values, CurrentPage = page };
+            var evaluator = new ExpressionEvaluator(listLabel, true) { CurrentRow = values, CurrentPage = page, TableRows = tableRows, JobRows = jobRows };
             return evaluator.TryEvaluate(expression ?? "", out value, out _, out error);
         }
 
@@ -100,9 +102,11 @@ namespace evrilix.Reporting
         public static List<PrintedPage> Build(ListLabel listLabel, PrintJob job, PrintRequest request, ProjectBase project, Dictionary<string, object> values)
         {
             var containerPages = new Dictionary<ObjectReportContainer, List<List<PrintedRow>>>();
+            // The rows printed by the tables, with their page numbers (for the sum variables).
+            var printedRows = new List<(int Page, IDictionary<string, object> Values)>();
             foreach (var container in project.Objects.OfType<ObjectReportContainer>())
             {
-                containerPages[container] = LayOutContainer(listLabel, job, request, container, values);
+                containerPages[container] = LayOutContainer(listLabel, job, request, container, values, printedRows);
             }
             var pageCount = Math.Max(1, containerPages.Values.Select(p => p.Count).DefaultIfEmpty(0).Max());
             var pages = new List<PrintedPage>();
@@ -124,11 +128,12 @@ namespace evrilix.Reporting
                         Width = Number(item.Position.Width),
                         Height = Number(item.Position.Height)
                     };
+                    var rowsUpToPage = printedRows.Where(r => r.Page <= number).Select(r => r.Values);
                     switch (item)
                     {
                         case ObjectText text:
                             printed.Kind = "Text";
-                            printed.Lines.AddRange(text.Paragraphs.Select(p => Evaluate(listLabel, p.Contents, values, number)));
+                            printed.Lines.AddRange(text.Paragraphs.Select(p => Evaluate(listLabel, p.Contents, values, number, null, rowsUpToPage)));
                             break;
                         case ObjectReportContainer container:
                             printed.Kind = "Table";
@@ -139,7 +144,7 @@ namespace evrilix.Reporting
                             break;
                         case ObjectBarcode barcode:
                             printed.Kind = "Picture";
-                            printed.Lines.Add(Evaluate(listLabel, barcode.Source.Formula, values, number));
+                            printed.Lines.Add(Evaluate(listLabel, barcode.Source.Formula, values, number, null, rowsUpToPage));
                             break;
                         default:
                             printed.Kind = "Picture";
@@ -153,8 +158,10 @@ namespace evrilix.Reporting
             return pages;
         }
 
-        private static List<List<PrintedRow>> LayOutContainer(ListLabel listLabel, PrintJob job, PrintRequest request, ObjectReportContainer container, Dictionary<string, object> values)
+        private static List<List<PrintedRow>> LayOutContainer(ListLabel listLabel, PrintJob job, PrintRequest request, ObjectReportContainer container, Dictionary<string, object> values,
+            List<(int Page, IDictionary<string, object> Values)> printedRows)
         {
+            var jobRows = printedRows.Select(r => r.Values);
             var capacity = Math.Max(1, (int)(Number(container.Position.Height) / LineHeight));
             var pages = new List<List<PrintedRow>>();
             foreach (var table in container.SubItems.OfType<SubItemTable>())
@@ -162,6 +169,7 @@ namespace evrilix.Reporting
                 var current = pages.LastOrDefault();
                 var headerShown = false;
                 var link = table.DrillDownLinks.OfType<DrillDownLink>().FirstOrDefault(l => !string.IsNullOrEmpty(l.TargetProject));
+                var tableRows = new List<IDictionary<string, object>>();
                 foreach (var row in SourceRows(listLabel, request, table))
                 {
                     if (listLabel.Core.AbortRequested)
@@ -203,12 +211,14 @@ namespace evrilix.Reporting
                     }
                     if (!headerShown)
                     {
-                        current.AddRange(table.Lines.Header.Select(line => PrintLine(listLabel, line, values, pages.Count, true)));
+                        current.AddRange(table.Lines.Header.Select(line => PrintLine(listLabel, line, values, pages.Count, true, tableRows, jobRows)));
                         headerShown = true;
                     }
+                    tableRows.Add(rowValues);
+                    printedRows.Add((pages.Count, rowValues));
                     foreach (var line in table.Lines.Data)
                     {
-                        var printed = PrintLine(listLabel, line, rowValues, pages.Count, false);
+                        var printed = PrintLine(listLabel, line, rowValues, pages.Count, false, tableRows, jobRows);
                         printed.DrillDown = drillDown;
                         current.Add(printed);
                     }
@@ -221,18 +231,32 @@ namespace evrilix.Reporting
                         current = new List<PrintedRow>();
                         pages.Add(current);
                     }
-                    current.AddRange(table.Lines.Header.Select(line => PrintLine(listLabel, line, values, pages.Count, true)));
+                    current.AddRange(table.Lines.Header.Select(line => PrintLine(listLabel, line, values, pages.Count, true, tableRows, jobRows)));
+                }
+                if (table.Lines.Footer.Count > 0)
+                {
+                    // The footer follows the table's last row (with that row's values), on a new page
+                    // with the header when it does not fit.
+                    if (current.Count + table.Lines.Footer.Count > capacity)
+                    {
+                        current = new List<PrintedRow>();
+                        pages.Add(current);
+                        current.AddRange(table.Lines.Header.Select(line => PrintLine(listLabel, line, values, pages.Count, true, tableRows, jobRows)));
+                    }
+                    var last = tableRows.LastOrDefault() ?? values;
+                    current.AddRange(table.Lines.Footer.Select(line => PrintLine(listLabel, line, last, pages.Count, false, tableRows, jobRows)));
                 }
             }
             return pages;
         }
 
-        private static PrintedRow PrintLine(ListLabel listLabel, TableLineBase line, IDictionary<string, object> values, int page, bool isHeader)
+        private static PrintedRow PrintLine(ListLabel listLabel, TableLineBase line, IDictionary<string, object> values, int page, bool isHeader,
+            IEnumerable<IDictionary<string, object>> tableRows = null, IEnumerable<IDictionary<string, object>> jobRows = null)
         {
             var row = new PrintedRow { IsHeader = isHeader };
             foreach (var field in line.Fields)
             {
-                row.Cells.Add(field is TableField f ? Evaluate(listLabel, f.Contents, values, page) : "");
+                row.Cells.Add(field is TableField f ? Evaluate(listLabel, f.Contents, values, page, tableRows, jobRows) : "");
                 row.Widths.Add(Number(field.Width));
             }
             return row;
