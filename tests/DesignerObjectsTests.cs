@@ -55,6 +55,9 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
     public Task ObjectsAreCreatedChangedMovedAndKeptAfterSave() => OnSample(_host, "Orders", async (c, id) =>
     {
         Assert.Equal(new[] { "Title", "PageNumber", "OrderTable" }, await Names(c));
+        var listed = (await c.GetJsonAsync("GetProject")).Single();
+        Assert.Equal("Orders", (string)listed["Name"]);
+        Assert.Equal(await Names(c), listed["Children"].Select(o => (string)o["Name"]));
 
         // Each kind the client asks for is added at the given rectangle, on the first visible layer.
         string[] kinds = { "ObjectText", "ObjectRectangle", "ObjectLine", "ObjectEllipse", "ObjectDrawing", "ObjectBarcode",

@@ -88,6 +88,7 @@ public class DesignerOutputTests : IClassFixture<ExampleHost>
         Assert.Equal(new[] { "Alfred Muller", "3", "City: Berlin", "False", "2.50" }, results.Select(r => (string)r["FeedbackMessage"]));
         Assert.Equal(new[] { 3, 1, 3, 4, 3 }, results.Select(r => (int)r["ReturnTypes"][0]));
         Assert.Equal(new[] { false, true, false, false, false }, results.Select(r => (bool)r["ExpressionIsConstant"]));
+        Assert.Equal(3, (int)await c.GetJsonAsync("GetRetRepresentationCode"));
         Assert.True((bool)await c.GetJsonAsync("ExpressionIsConstant", new { expression = "\"a\" + \"b\"" }));
         Assert.False((bool)await c.GetJsonAsync("ExpressionIsConstant", new { expression = "Page()" }));
         Assert.Equal(2, (int)await c.GetJsonAsync("GetExpressionType", new { content = "Now()" }));
