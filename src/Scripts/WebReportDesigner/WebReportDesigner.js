@@ -83,7 +83,17 @@
             return fetch(url, init).then(function (response) {
                 return response.text().then(function (text) {
                     if (!response.ok) {
-                        var error = new Error(action + ': ' + response.status + (text ? ' ' + text : ''));
+                        // An error answer carries its text as {"error": "..."}; other answers show as they are.
+                        var message = text;
+                        try {
+                            var answer = JSON.parse(text);
+                            if (answer && answer.error) {
+                                message = answer.error;
+                            }
+                        } catch (e) {
+                            // not JSON
+                        }
+                        var error = new Error(message || (action + ': ' + response.status));
                         error.status = response.status;
                         throw error;
                     }
