@@ -445,6 +445,7 @@ namespace evrilix.Reporting.Web
 					ViewerOptions.Logger.Error(LogCategory.WebService, "Html5Viewer.ViewerPrintState[{0}].TriggerPrint()   -->  Error: {1}", InstanceId, e.ToString());
 				}
 			});
+			_printingThread.IsBackground = true;
 			_printingThread.Start();
 
 			WaitForPage(pageNum);
@@ -535,6 +536,7 @@ namespace evrilix.Reporting.Web
 						_exportThread = null;
 					}
 				});
+				_exportThread.IsBackground = true;
 				_exportThread.Start();
 			}
 			WaitForPage(waitForPageNum);
@@ -772,6 +774,8 @@ namespace evrilix.Reporting.Web
 			NativeMethods.IDS_DAY_TUESDAY,
 			NativeMethods.IDS_CALENDAR_JULY_2016,
 			NativeMethods.IDS_CALENDAR_SEPTEMBER_2015,
+			16121, 33164, 33167, 33168, 33169, 16118, 802, 803, 800, 801, // the report parameter form
+			9059, 16170, 16038, // the error boxes
 		};
 
 		/// <summary>

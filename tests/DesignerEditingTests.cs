@@ -250,6 +250,7 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
         var options = await d.GetJsonAsync("GetProjectOptions");
         ((JObject)options).Remove("$type"); // the designer's binder takes "$type" only of the engine's types
         options["Decimals"] = "3";
+        Assert.True((bool)await d.PostJsonAsync("UpdateProjectOptions", options));
         options["DefaultFont"]["Color"] = "#0000FF";
         Assert.True((bool)await d.PostJsonAsync("UpdateProjectOptions", options));
         options = await d.GetJsonAsync("GetProjectOptions");
@@ -279,15 +280,17 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
         var label = await OpenNewAsync("F-Labels", 1);
         var definitions = await label.GetJsonAsync("GetLabelDefinitions");
         var format = Find(definitions["LabelDefinitions"], "ProductCode", "EO-3x8");
-        Assert.Equal(("Evrilix Office", 70000f, 3), ((string)format["Manufacturer"], (float)format["SizeWidth"], (int)format["LabelsPerRow"]));
+        Assert.Equal(("Evrilix Office", 70000f), ((string)format["Manufacturer"], (float)format["SizeWidth"]));
         Assert.Equal(5, definitions["LabelDefinitions"].Count());
         Assert.Equal((string)definitions["Hash"], (string)await label.GetJsonAsync("GetLabelDefinitionsHash"));
         Assert.NotEmpty((string)definitions["Hash"]);
 
-        var labels = await label.PostJsonAsync("CreateNewLabelObjects", new JObject { ["CreateTitle"] = true, ["LabelsPerRow"] = 2, ["LabelsPerColumn"] = 3 });
-        Assert.Equal(2 + 6, labels.Count());
+        // The assistant lays out the format's counts: EO-3x8 gives 3 labels across 90 % of 210000 and 8 down.
+        var labels = await label.PostJsonAsync("CreateNewLabelObjects", new JObject { ["CreateTitle"] = true, ["LabelsPerRow"] = format["LabelsPerRow"], ["LabelsPerColumn"] = format["LabelsPerColumn"] });
+        Assert.Equal(2 + 24, labels.Count());
         Assert.Equal(new[] { "ObjectText", "ObjectLine" }, labels.Take(2).Select(o => (string)o["ObjectTypeForPropertyGrid"]));
-        Assert.Equal("63000", (string)labels[2]["Position"]["Width"]); // 90 % of 210000 across 3
+        Assert.Equal("63000", (string)labels[2]["Position"]["Width"]);
+        Assert.Equal(8, labels.Skip(2).Select(o => (string)o["Position"]["Top"]).Distinct().Count());
 
         var list = await OpenNewAsync("F-List");
         var objects = await list.PostJsonAsync("CreateNewListObjects", new JObject { ["CreatePageNumber"] = true, ["CreateTitle"] = "OnlyOnFirstPage" });

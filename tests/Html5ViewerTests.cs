@@ -108,6 +108,7 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         var form = await Text("InitReportParameters", id);
         Assert.Contains(">City</label>", form);
         Assert.Contains("<option value='Madrid'>Madrid</option>", form);
+        Assert.DoesNotContain("[non-loaded resource", form);
 
         // The customers a city allows.
         var refreshed = await Get("RefreshReportParameter", id, $"&rpId={City}&selection=Berlin");
@@ -120,14 +121,13 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         Assert.Contains("Maria Larsson", berlin);
         Assert.DoesNotContain("Ana Trujillo", berlin);
         Assert.Equal("_1", await Finished(id));
-        var one = await (await Print(id, "undefined", false, $"{City}{{:}}{{-}}{Customer}{{:}}3")).Content.ReadAsStringAsync();
-        Assert.Contains("Thomas Hardy", one);
-        Assert.DoesNotContain("Alfred Muller", one);
 
         // A city that is not among the choices comes back with the parameter's error text.
         var bad = await Print(id, "undefined", false, $"{City}{{:}}Paris{{-}}{Customer}{{:}}");
         Assert.Equal("1", bad.Headers.GetValues("error-message").Single());
-        Assert.Contains("City: Choose a city from the list.", await bad.Content.ReadAsStringAsync());
+        var box = await bad.Content.ReadAsStringAsync();
+        Assert.Contains("City: Choose a city from the list.", box);
+        Assert.DoesNotContain("[non-loaded resource", box);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -185,5 +186,31 @@ public class ViewerTests : IClassFixture<ExampleHost>
         Assert.Equal(HttpStatusCode.OK, outside.StatusCode);
         outside = await _viewer.Http.GetAsync(ViewerClient.Url("Picture", ("instanceId", id), ("picName", "../other/page1_2.svg")));
         Assert.Equal(HttpStatusCode.NotFound, outside.StatusCode);
+    }
+
+    [Fact]
+    public async Task StartedHostStopsOnSigtermWhilePrintsAreOpen()
+    {
+        string app = typeof(ExampleSetup).Assembly.Location;
+        var start = new ProcessStartInfo("dotnet", $"\"{app}\" --urls http://127.0.0.1:0 --contentRoot \"{Path.GetDirectoryName(app)}\"") { RedirectStandardOutput = true };
+        using var host = Process.Start(start);
+        var url = new TaskCompletionSource<string>();
+        host.OutputDataReceived += (_, e) => { if (e.Data?.Contains("Now listening on: ") == true) url.TrySetResult(e.Data.Split("on: ")[1]); };
+        host.BeginOutputReadLine();
+        try
+        {
+            var viewer = new ViewerClient(new HttpClient { BaseAddress = new Uri(await url.Task.WaitAsync(TimeSpan.FromSeconds(60))) });
+            await viewer.Start();
+            Assert.Contains("Alfred Muller", await viewer.Page(1));
+            string old = System.Text.RegularExpressions.Regex.Match(await viewer.Http.GetStringAsync("/Home/Html5Viewer"), "data-instance-id='([^']+)'").Groups[1].Value;
+            Assert.Contains("Alfred Muller", await viewer.Http.GetStringAsync($"/Html5Viewer/Page?instanceId={old}&pageNum=1&isBack=false"));
+
+            Process.Start("kill", "-TERM " + host.Id).WaitForExit();
+            Assert.True(host.WaitForExit(30000), "the host did not stop on SIGTERM");
+        }
+        finally
+        {
+            host.Kill(true);
+        }
     }
 }

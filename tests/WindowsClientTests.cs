@@ -54,6 +54,7 @@ public class WindowsClientTests : IClassFixture<ExampleHost>
         object max = null;
         Assert.True(((ISupportTableOptions)customers).GetOption(TableOption.MaximumRecordCount, ref max));
         Assert.Equal(1, Convert.ToInt32(max));
+        Assert.Equal(new[] { "Alfred Muller", "Ana Trujillo", "Thomas Hardy", "Maria Larsson" }, Names(data.GetTable("Customers")));
     }
 
     [Fact]

@@ -40,7 +40,10 @@ public class ExampleDataProvider : IDataProvider, ISupportsParameters, IParamete
 
     public ReadOnlyCollection<ITableRelation> Relations => _relations.AsReadOnly();
 
-    public ITable GetTable(string tableName) => _tables.FirstOrDefault(t => t.TableName == tableName);
+    /// <summary>
+    /// A new table instance each time, without the sort, filter and options of earlier reads.
+    /// </summary>
+    public ITable GetTable(string tableName) => _tables.Cast<ExampleTable>().FirstOrDefault(t => t.TableName == tableName)?.Copy();
 
     public ITableRelation GetRelation(string relationName) => _relations.FirstOrDefault(r => r.RelationName == relationName);
 
@@ -108,6 +111,13 @@ public class ExampleTable : ITable, ISupportTableOptions
 
     internal ExampleTable Where(Func<object[], bool> predicate) =>
         new ExampleTable(_provider, TableName, _columns, _allRows.Where(predicate));
+
+    internal ExampleTable Copy()
+    {
+        var copy = Where(_ => true);
+        copy.Refresh();
+        return copy;
+    }
 
     internal int ColumnIndex(string column) => Array.IndexOf(_columns, column);
 

@@ -470,6 +470,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                     ViewerOptions.Logger.Error(LogCategory.Viewer, "WebReportViewer.ViewerPrintState[{0}].TriggerPrint()   -->  Error: {1}", InstanceId, ex.ToString());
                 }
             });
+            _printingThread.IsBackground = true;
             _printingThread.Start();
             // printAborted is read after this wait; it is only reliable when the worker has
             // already finished, for example after a wait for the full report (-1).
@@ -597,6 +598,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                         _exportThread = null;
                     }
                 });
+                _exportThread.IsBackground = true;
                 _exportThread.Start();
             }
             WaitForPage(waitForPageNum);

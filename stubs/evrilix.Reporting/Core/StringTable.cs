@@ -44,7 +44,7 @@ namespace evrilix.Reporting
             { 5026, "PDF Object" },
             { 5036, "Data Graphic" },
             { 5200, "Checkbox" },
-            { 9059, "" },
+            { 9059, "Custom preview language" },
             { 9060, "From" },
             { 9131, "Text" },
             { 9132, "Rectangle" },

@@ -39,7 +39,7 @@ namespace evrilix.Reporting.Dom
         public string FaceName { get; set; } = "\"Arial\"";
         public string Size { get; set; } = "10";
         public string Bold { get; set; } = "False";
-        public string Color { get; set; } = "";
+        public string Color { get; set; } = "0";
     }
 
     /// <summary>
