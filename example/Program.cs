@@ -4,7 +4,6 @@ using evrilix.Reporting.Web.WindowsClientWebDesigner.Server;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddControllersWithViews(options => options.Filters.Add<evrilix.Reporting.Web.HttpResponseExceptionFilter>()).AddNewtonsoftJson();
-builder.Services.AddMemoryCache();
 // The Windows client designer keeps its sessions in the library's cache and its data objects in the DI cache: one cache.
 builder.Services.AddSingleton(evrilix.Reporting.Web.MemoryCacheHelper.Default);
 builder.Services.AddAuthorization(options => options.AddPolicy("AuthorizationMode", policy =>
@@ -13,7 +12,6 @@ builder.Services.AddAuthorization(options => options.AddPolicy("AuthorizationMod
 evrilix.Reporting.Web.Example.Data.ExampleSetup.Configure(builder.Configuration);
 
 var app = builder.Build();
-app.UseStaticFiles();
 app.UseRouting();
 app.UseAuthorization();
 

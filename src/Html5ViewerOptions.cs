@@ -41,8 +41,7 @@ namespace evrilix.Reporting.Web
         public object CustomData { get; set; }
 
         /// <summary>
-        /// Handler that provides the ListLabel instance and export path for this viewer. If it is
-        /// null, the handlers of <see cref="Html5ViewerConfig.OnListLabelRequest"/> are asked.
+        /// Handler that provides the ListLabel instance and export path for this viewer.
         /// </summary>
         public EventHandler<ListLabelRequestEventArgs> OnListLabelRequestDelegate { get; set; }
 

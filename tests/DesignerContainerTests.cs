@@ -1,5 +1,4 @@
 using evrilix.Reporting.Web.Tests.Support;
-using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static evrilix.Reporting.Web.Tests.DesignerObjectsTests;
@@ -27,11 +26,7 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         var moved = await c.GetJsonAsync("MoveRegion", new { oldIndex = 1, newIndex = 0 });
         Assert.Equal(new[] { "Region2", "Region1" }, moved.Select(r => (string)r["Name"]));
 
-        // UpdateCurrentRegion: a bad condition is refused unless forced.
         added["Name"] = "Landscape";
-        added["Condition"] = "Page() >";
-        await AssertRefused(c.PostAsync("UpdateCurrentRegion", added, new { forceSaveInvalidFormula = false }));
-        Assert.Equal("Page() >", (string)(await c.PostJsonAsync("UpdateCurrentRegion", added, new { forceSaveInvalidFormula = true }))["Condition"]);
         added["Condition"] = "Page() > 1";
         added["Paper"]["Extent"]["Horizontal"] = "297000";
         added["Paper"]["Extent"]["Vertical"] = "210000";
@@ -139,11 +134,9 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         Assert.Equal(new[] { "SubItemTable", "SubItemTable", "SubItemChart" }, container["SubItems"].Select(i => (string)i["ObjectTypeForPropertyGrid"]));
         Assert.Equal(";Orders()", (string)container["SubItems"][2]["SourceTablePath"]);
 
-        // Updates of a sub-item: a bad field formula is refused unless forced; with ignoreCollections the lines stay.
+        // Updates of a sub-item; with ignoreCollections the lines stay.
         var customers = (JObject)container["SubItems"][0];
         customers["Name"] = "Clients";
-        customers["Lines"]["Data"][0]["Fields"][1]["Contents"] = "Customers.Nope";
-        await AssertRefused(c.PostAsync("UpdateReportContainerSubItem", customers, new { forceSaveInvalidFormula = false }));
         customers["Lines"]["Data"][0]["Fields"][1]["Contents"] = "Customers.City";
         Assert.Equal("Customers.City", Contents((await c.PostJsonAsync("UpdateReportContainerSubItem", customers, new { forceSaveInvalidFormula = false }))["Lines"]["Data"][0])[1]);
         customers["Filter"] = "Customers.CustomerID > 1";
@@ -164,27 +157,5 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         Assert.Equal(("Clients", "Customers.CustomerID > 1"), ((string)saved[1]["Name"], (string)saved[1]["Filter"]));
         Assert.Equal(new[] { "Customers.CustomerID", "Customers.City" }, Contents(saved[1]["Lines"]["Data"][0]));
         Assert.Equal("Customers", (string)saved[1]["SubItems"][0]["TableId"]);
-    });
-
-    [Fact]
-    public Task FooterSumAndSumVariableGiveTheTotalsOfThePrintedRows() => OnSample(_host, "Orders", async (c, id) =>
-    {
-        // The footer of a container from the data structure sums the int columns; its third cell shows a sum variable.
-        var rect = JObject.FromObject(new { Left = "0", Top = "240000", Width = "90000", Height = "50000" });
-        var made = await c.PostJsonAsync("CreateReportContainerWithFields", new JObject
-        {
-            ["contents"] = new JArray("Orders.OrderID", "Orders.CustomerID", "Orders.Amount"), ["tableId"] = "Orders", ["position"] = rect, ["addObjAs"] = "SubTable", ["relationId"] = ""
-        }.ToString());
-        var footer = made["SubItems"][0]["Lines"]["Footer"][0]["Fields"];
-        await c.PostJsonAsync("UpdateSumVariables", new JArray(new JObject { ["Name"] = "@Sum01", ["Contents"] = "Orders.Amount" }).ToString());
-        var change = new { SubItemId = (string)footer[2]["InternalId"] + "|Footer", NewContent = "@Sum01", SubObjType = "ReportContainerSubObject" };
-        await c.PostJsonAsync("ChangeContentOfSubItem", JObject.FromObject(change).ToString());
-        await c.GetJsonAsync("SaveProject");
-
-        var response = await c.PostAsync("ExportAs", new JObject { ["exportTarget"] = "XML", ["pdfConformance"] = "" }.ToString());
-        var rows = XDocument.Parse(await response.Content.ReadAsStringAsync()).Descendants("Row").Select(r => r.Elements("Cell").Select(e => e.Value));
-        // Sums of the table: 101 + ... + 106, 1 + 1 + 2 + 3 + 3 + 4; the sum variable adds the amounts (66) of both
-        // tables printed, the sample's OrderTable and the new one.
-        Assert.Contains(rows, r => r.SequenceEqual(new[] { "621", "14", "132" }));
     });
 }

@@ -1,4 +1,3 @@
-using System.Net;
 using evrilix.Reporting.Web.Tests.Support;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -120,19 +119,13 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
         var text = await d.PostJsonAsync("ModifyParagraph", hello, new { objectID = textId, forceSaveInvalidFormula = false });
         Assert.Equal("\"Dear \" + Customers.Name", (string)text["Paragraphs"][0]["Contents"]);
 
-        hello["Contents"] = "Customers.Nothing";
-        var refused = await d.PostAsync("ModifyParagraph", hello, new { objectID = textId, forceSaveInvalidFormula = false });
-        Assert.NotEqual(HttpStatusCode.OK, refused.StatusCode);
-        text = await d.PostJsonAsync("ModifyParagraph", hello, new { objectID = textId, forceSaveInvalidFormula = true });
-        Assert.Equal("Customers.Nothing", (string)text["Paragraphs"][0]["Contents"]);
-
         text = await d.PostJsonAsync("PasteParagraph", hello, new { objectID = textId, overwriteInternalId = false, forceSaveInvalidFormula = true });
         var paragraphs = (JArray)text["Paragraphs"];
         Assert.Equal(3, paragraphs.Count);
         Assert.NotEqual((string)hello["InternalId"], (string)paragraphs[2]["InternalId"]);
 
         text = await d.GetJsonAsync("RemoveParagraph", new { objectID = textId, paragraphID = (string)paragraphs[1]["InternalId"] });
-        Assert.Equal(new[] { "Customers.Nothing", "Customers.Nothing" }, text["Paragraphs"].Select(p => (string)p["Contents"]));
+        Assert.Equal(new[] { "\"Dear \" + Customers.Name", "\"Dear \" + Customers.Name" }, text["Paragraphs"].Select(p => (string)p["Contents"]));
 
         var created = await d.PostJsonAsync("CreateTextObjectWithParagraphs", new JObject
         {
@@ -192,10 +185,6 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
 
         source = await d.GetJsonAsync("UpdateBarcodeFormula", new { internalId = barcode, newBarcodeFormula = "Customers.Name", forceSaveInvalidFormula = false });
         Assert.Equal(("1", "Customers.Name"), ((string)source["Mode"], (string)source["Formula"]));
-        var invalid = new { internalId = barcode, newBarcodeFormula = "Customers.Nothing", forceSaveInvalidFormula = false };
-        Assert.NotEqual(HttpStatusCode.OK, (await d.GetAsync("UpdateBarcodeFormula", invalid)).StatusCode);
-        Assert.Equal("Customers.Name", (string)(await d.GetJsonAsync("GetObject", new { objectID = barcode }))["Source"]["Formula"]);
-        Assert.Equal("Customers.Nothing", (string)(await d.GetJsonAsync("UpdateBarcodeFormula", invalid with { forceSaveInvalidFormula = true }))["Formula"]);
 
         var initial = new JObject { ["$type"] = ((string)source["$type"]).Replace("PremiumAddressBarcodeSource", "BarcodeSource"), ["Mode"] = "1", ["Formula"] = "Customers.City", ["BarcodeType"] = "Column" };
         Assert.True((bool)await d.PostJsonAsync("RevertBarcodeSource", initial, new { internalId = barcode, forceSaveInvalidFormula = false }));

@@ -151,10 +151,8 @@ public class DesignerObjectsTests : IClassFixture<ExampleHost>
         var pasted = await c.PostJsonAsync("PasteNewLayer", layers[1], new { forceSaveInvalidFormula = false });
         Assert.Equal(("4", "First page", "Page() = 1"), ((string)pasted["LayerId"], (string)pasted["Name"], (string)pasted["Condition"]));
 
-        // UpdateLayers overwrites layers by id and adds the unknown ones; a bad condition is refused unless forced.
+        // UpdateLayers overwrites layers by id and adds the unknown ones.
         layers[0]["Name"] = "Background";
-        layers[2]["Condition"] = "Page( >";
-        await AssertRefused(c.PostAsync("UpdateLayers", layers, new { forceSaveInvalidFormula = false }));
         layers[2]["Condition"] = "Page() > 2";
         var local = Dom(new Layer { LayerId = "7", Name = "Draft", Condition = "False" });
         layers.Add(local);

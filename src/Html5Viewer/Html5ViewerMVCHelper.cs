@@ -8,8 +8,7 @@ namespace evrilix.Reporting.Web.Html5Viewer
     {
         /// <summary>
         /// Creates an HTML5 viewer instance for the report and renders the viewer's page inside a MVC view.
-        /// The options' <see cref="Html5ViewerOptions.OnListLabelRequestDelegate"/> (or the event
-        /// <see cref="Html5ViewerConfig.OnListLabelRequest"/>) provides the engine and the export folder.
+        /// The options' <see cref="Html5ViewerOptions.OnListLabelRequestDelegate"/> provides the engine and the export folder.
         /// The routes "Html5Viewer/{action}" must lead to <see cref="Html5ViewerController"/>.
         /// </summary>
         /// <param name="html">MVC HTML helper</param>

@@ -114,7 +114,7 @@ public sealed class DesignerClient
         await GetJsonAsync("LoadListLabelRepositoryProject", new { repositoryItemID, printerless = true });
 
     /// <summary>
-    /// Opens the project of that name (a sample of example/Reports, see SAMPLES.md) and returns its id. The tests of a
+    /// Opens the project of that name (a sample of example/Reports, see README.md) and returns its id. The tests of a
     /// class share one repository copy, so the lock an earlier test's session may still hold is taken over first
     /// (ForceUnlockRepositoryItem).
     /// </summary>

@@ -22,8 +22,7 @@ public class DictionaryJsonConverter : JsonConverter
             return JToken.ReadFrom(reader).Where(t => t.HasValues).ToDictionary(t => t["Key"]!.ToString(), t => t["Value"]?.ToString() ?? "");
         }
 
-        // Any other shape is read as an ordinary JSON object (through JObject, because the serializer
-        // itself would hand the dictionary back to this converter).
+        // Any other shape is read as an ordinary JSON object.
         return JObject.Load(reader).ToObject<Dictionary<string, string>>()!;
     }
 

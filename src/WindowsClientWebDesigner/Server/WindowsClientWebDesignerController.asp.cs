@@ -119,7 +119,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             }
 
             var newServerTable = new SerializableServerTable(table) { TableGuid = Guid.NewGuid().ToString(), DataProviderGuid = serverTable.DataProviderGuid };
-            (newServerTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger, false);
+            (newServerTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger);
             
             AddObjectToCache(requestId, newServerTable.TableGuid, newServerTable);
 
@@ -248,7 +248,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             foreach (ITable table in dataprovider.Tables)
             {
                 var serTable = new SerializableServerTable(table);
-                (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger, false);
+                (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger);
 
                 result.Tables.Add(serTable);
                 serTable.DataProviderGuid = dataproviderGuid;
@@ -453,7 +453,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 
             ReadOnlyCollection<ITableRelation> rels = dp.Relations;
             var serTable = new SerializableServerTable(row.GetChildTable(dp.GetRelation(thirdIdentifier)));
-            (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger, false);
+            (serTable as ISupportsLogger)?.SetLogger(WindowsClientWebDesignerConfig.Logger);
 
             serTable.ChildTable = true;
             serTable.DataProviderGuid = parentServerTable.DataProviderGuid;

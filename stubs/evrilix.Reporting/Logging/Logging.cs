@@ -41,7 +41,7 @@ namespace evrilix.Reporting
     /// </summary>
     public interface ISupportsLogger
     {
-        void SetLogger(ILlLogger logger, bool overrideExisting);
+        void SetLogger(ILlLogger logger, bool overrideExisting = false);
     }
 
     /// <summary>
