@@ -22,12 +22,6 @@ namespace evrilix.Reporting
     /// </summary>
     public class ReportStateItemEventArgs : EventArgs
     {
-        public ReportStateItemEventArgs(string stateId, object stateObject)
-        {
-            StateId = stateId;
-            StateObject = stateObject;
-        }
-
         public string StateId { get; }
 
         public object StateObject { get; set; }

@@ -10,11 +10,6 @@ namespace evrilix.Reporting
             : base(message)
         {
         }
-
-        public ListLabelException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
     }
 
     /// <summary>

@@ -125,16 +125,6 @@ namespace evrilix.Reporting
             ReportParametersCollectionFinished?.Invoke(this, e);
         }
 
-        internal void OnSaveReportStateItem(ReportStateItemEventArgs e)
-        {
-            SaveReportStateItem?.Invoke(this, e);
-        }
-
-        internal void OnRestoreReportStateItem(ReportStateItemEventArgs e)
-        {
-            RestoreReportStateItem?.Invoke(this, e);
-        }
-
         internal void OnPrintingFinished()
         {
             PrintingFinished?.Invoke(this, EventArgs.Empty);

@@ -20,11 +20,6 @@ namespace evrilix.Reporting
     {
         private readonly Dictionary<(string Name, int Lcid), string> _displayNames = new Dictionary<(string Name, int Lcid), string>();
 
-        public void Add(string name, string displayName, int lcid = 0)
-        {
-            _displayNames[(name, lcid)] = displayName;
-        }
-
         public string GetItemDisplayName(string name, bool returnNameIfNotFound)
         {
             return GetItemDisplayName(name, returnNameIfNotFound, 0);
@@ -69,19 +64,6 @@ namespace evrilix.Reporting
 
         public TranslationList Identifiers { get; } = new TranslationList();
 
-        /// <summary>
-        /// Defines a variable; a variable of the same name is replaced.
-        /// </summary>
-        public void AddVariable(string name, object value)
-        {
-            Add(EntryKind.Variable, name, value);
-        }
-
-        public void AddConstant(string name, object value)
-        {
-            Add(EntryKind.Constant, name, value);
-        }
-
         internal bool TryGetValue(string name, out object value)
         {
             foreach (var entry in _entries)
@@ -94,36 +76,6 @@ namespace evrilix.Reporting
             }
             value = null;
             return false;
-        }
-
-        private void Add(EntryKind kind, string name, object value)
-        {
-            _entries.RemoveAll(e => e.Kind == kind && string.Equals(e.Name, name, StringComparison.OrdinalIgnoreCase));
-            _entries.Add(new Entry { Kind = kind, Name = name, Value = value, FieldType = FieldTypeOf(value) });
-        }
-
-        internal static LlFieldType FieldTypeOf(object value)
-        {
-            switch (value)
-            {
-                case bool _:
-                    return LlFieldType.Boolean;
-                case DateTime _:
-                case DateTimeOffset _:
-                    return LlFieldType.Date;
-                case byte _:
-                case short _:
-                case int _:
-                case long _:
-                case float _:
-                case double _:
-                case decimal _:
-                    return LlFieldType.Numeric;
-                case byte[] _:
-                    return LlFieldType.Drawing;
-                default:
-                    return LlFieldType.Text;
-            }
         }
 
         internal static LlFieldType FieldTypeOf(Type type)

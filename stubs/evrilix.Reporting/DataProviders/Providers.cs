@@ -11,11 +11,6 @@ namespace evrilix.Reporting.DataProviders
     {
         private readonly List<IDataProvider> _providers = new List<IDataProvider>();
 
-        public void Add(IDataProvider provider)
-        {
-            _providers.Add(provider);
-        }
-
         public ReadOnlyCollection<ITable> Tables => _providers.SelectMany(p => p.Tables).ToList().AsReadOnly();
 
         public ReadOnlyCollection<ITableRelation> Relations => _providers.SelectMany(p => p.Relations ?? Enumerable.Empty<ITableRelation>()).ToList().AsReadOnly();

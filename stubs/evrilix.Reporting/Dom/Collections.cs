@@ -158,11 +158,6 @@ namespace evrilix.Reporting.Dom
         {
         }
 
-        protected DomArrayBase(DomItem parent)
-            : base(parent)
-        {
-        }
-
         [Browsable(false), JsonIgnore]
         public T[] Items => _items.ToArray();
 

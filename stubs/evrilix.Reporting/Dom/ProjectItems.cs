@@ -431,8 +431,6 @@ namespace evrilix.Reporting.Dom
             : base(parent)
         {
         }
-
-        public DrillDownLink AddNew() => AddItem(new DrillDownLink());
     }
 
     /// <summary>

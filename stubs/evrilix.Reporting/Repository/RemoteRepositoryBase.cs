@@ -28,14 +28,6 @@ namespace evrilix.Reporting.Repository
 
         protected ILlLogger Logger => _logger ?? LoggingHelper.LlCoreDebugOutputLogger;
 
-        public void SetLogger(ILlLogger logger, bool overrideExisting)
-        {
-            if (_logger == null || overrideExisting)
-            {
-                _logger = logger;
-            }
-        }
-
         protected abstract bool TryHttpGet<TResponse>(string url, out TResponse responseBody) where TResponse : class;
 
         protected abstract bool TryHttpPost<TResponse>(string url, string requestBody, bool isJsonContent, out TResponse responseBody) where TResponse : class;
