@@ -14,7 +14,6 @@ namespace evrilix.Reporting.Repository
     public abstract class RemoteRepositoryBase<T> : IRepository where T : RepositoryItem
     {
         private readonly object _options;
-        private ILlLogger _logger;
 
         protected RemoteRepositoryBase(object options)
         {
@@ -26,7 +25,7 @@ namespace evrilix.Reporting.Repository
         /// </summary>
         protected Dictionary<string, T> RepoItems { get; } = new Dictionary<string, T>();
 
-        protected ILlLogger Logger => _logger ?? LoggingHelper.LlCoreDebugOutputLogger;
+        protected ILlLogger Logger => LoggingHelper.LlCoreDebugOutputLogger;
 
         protected abstract bool TryHttpGet<TResponse>(string url, out TResponse responseBody) where TResponse : class;
 
