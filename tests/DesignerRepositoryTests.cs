@@ -58,6 +58,34 @@ public class DesignerRepositoryTests : IClassFixture<ExampleHost>
     }
 
     [Fact]
+    public async Task NameClashesOnRenameAndMoveAndMovesIntoOwnSubfolders()
+    {
+        var designer = await DesignerClient.StartAsync(_host);
+        Assert.True((bool)await designer.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Clash", parentFolderId = "", merge = false }));
+        string clash = await designer.FindIdAsync("R-Clash");
+        string one = await designer.CreateProjectAsync("R-One", parentFolderId: clash);
+        string two = await designer.CreateProjectAsync("R-Two", parentFolderId: clash);
+        Assert.True((bool)await designer.PostJsonAsync("RenameRepositoryItem", new[] { one },
+            new { repositoryItemNewName = "R-One", repositoryItemInternalID = two, parentFolderId = clash, merge = false }));
+        Assert.Equal(new[] { "R-One", "R-One (1)" }, Names(await designer.ListAsync(clash)).Order());
+
+        // A folder clashing in the target is merged, and the items after it are moved all the same.
+        Assert.True((bool)await designer.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Sub", parentFolderId = clash, merge = false }));
+        await designer.CreateProjectAsync("R-Inner", parentFolderId: await designer.FindIdAsync("R-Sub", clash));
+        Assert.True((bool)await designer.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Sub", parentFolderId = "", merge = false }));
+        string sub = await designer.FindIdAsync("R-Sub");
+        string loose = await designer.CreateProjectAsync("R-Loose");
+        Assert.True((bool)await designer.PostJsonAsync("MoveRepositoryItemsToFolder", new[] { sub, loose }, new { folderId = clash }));
+        Assert.Equal(new[] { "R-Loose", "R-One", "R-One (1)", "R-Sub" }, Names(await designer.ListAsync(clash)).Order());
+        Assert.Equal(new[] { "R-Inner" }, Names(await designer.ListAsync(sub)));
+
+        // A folder is not moved into itself or into one of its subfolders.
+        Assert.False((bool)await designer.PostJsonAsync("MoveRepositoryItemsToFolder", new[] { clash }, new { folderId = clash }));
+        Assert.False((bool)await designer.PostJsonAsync("MoveRepositoryItemsToFolder", new[] { clash }, new { folderId = sub }));
+        Assert.Contains("R-Clash", Names(await designer.ListAsync()));
+    }
+
+    [Fact]
     public async Task FilesAndProjectsAreUploadedAndDownloaded()
     {
         var designer = await DesignerClient.StartAsync(_host);
@@ -65,6 +93,13 @@ public class DesignerRepositoryTests : IClassFixture<ExampleHost>
         Assert.Contains("R-Logo", Names(await designer.ListAsync("", "resource/image")));
         string base64 = (string)await designer.GetJsonAsync("GetItemBase64String", new { repositoryId = image });
         Assert.StartsWith("iVBOR", base64);
+
+        // A file that is neither a project nor a picture is copied into a folder.
+        string pdf = (string)await DesignerClient.ReadJsonAsync(await designer.PostFileAsync("UploadFile", "R-Doc.pdf", Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n"), new { parentId = "" }));
+        Assert.True((bool)await designer.GetJsonAsync("CreateNewFolder", new { newFolderName = "R-Files", parentFolderId = "", merge = false }));
+        string files = await designer.FindIdAsync("R-Files");
+        Assert.True((bool)await designer.PostJsonAsync("CopyRepositoryItemsToFolder", new[] { pdf }, new { folderId = files }));
+        Assert.Equal(new[] { "R-Doc" }, Names(await designer.ListAsync(files, "repos/file/pdf")));
 
         string project = await designer.CreateProjectAsync("R-Download");
         await designer.OpenAsync(project);

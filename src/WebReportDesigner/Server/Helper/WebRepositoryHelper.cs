@@ -35,7 +35,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                     Directory.CreateDirectory(tempDirectory);
 
                 var uploadFilename = Path.GetFileName(file.FileName);
-                var origFilename = uploadFilename.Replace(Path.GetExtension(uploadFilename), "");
+                var origFilename = Path.GetFileNameWithoutExtension(uploadFilename);
                 var items = clientInstance.FileRepository.GetAllItems().ToList();
                 int duplicate = 0;
                 for (var i = 0; i < items.Count; i++)
@@ -164,7 +164,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
         public static bool MergeRepositoryItems(IWebReportDesignerInstance instance, IRepositoryService _repositoryService,
             RepositoryImportUtil repo, List<RepositoryItem> allItems, string repositoryItemNewName, string repositoryItemInternalID)
         {
-            var duplicate = allItems.First(item => item.UIName == repositoryItemNewName);
+            var duplicate = allItems.FirstOrDefault(item => item.UIName == repositoryItemNewName);
             if (duplicate != null)
             {
                 var duplicateItems = _repositoryService.GetSpecificRepositoryItems(instance.FileRepository, null, duplicate.InternalID);
@@ -195,15 +195,21 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
 
             var copyFilePath = WebHelper.PathCombine(WebReportDesignerConfig.TempDirectory, copyFile.Item2);
             File.WriteAllBytes(copyFilePath, copyFile.Item1);
-            using (var repoImport = new RepositoryImportUtil(repository))
+            try
             {
-                var newItem = repoImport.ImportFileByExtension(ll, copyFilePath, folderId);
+                using (var repoImport = new RepositoryImportUtil(repository))
+                {
+                    var newItem = repoImport.ImportFileByExtension(ll, copyFilePath, folderId);
 
-                List<RepositoryItem> repoItems = WebRepositoryHelper.GetSynchronisedItems(repository);
-                var uniqueUIName = WebRepositoryHelper.FindUniqueUIName(repoItems, newItem);
-                repoImport.SetItemUIName(newItem, uniqueUIName, System.Globalization.CultureInfo.InvariantCulture.LCID);
+                    List<RepositoryItem> repoItems = WebRepositoryHelper.GetSynchronisedItems(repository);
+                    var uniqueUIName = WebRepositoryHelper.FindUniqueUIName(repoItems, newItem);
+                    repoImport.SetItemUIName(newItem, uniqueUIName, System.Globalization.CultureInfo.InvariantCulture.LCID);
+                }
             }
-            File.Delete(copyFilePath);
+            finally
+            {
+                File.Delete(copyFilePath);
+            }
         }
 
         public static void CopyNonProjectItemToFolder(ListLabel ll, IRepository repository, string folderId, RepositoryItem currentRepoItem, string tempDirectory)
@@ -213,11 +219,17 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
             RepositoryItemDescriptor.SyncItemFromRepository(currentRepoItem);
             var filePath = WebHelper.PathCombine(WebReportDesignerConfig.TempDirectory, currentRepoItem.UIName + "." + extension);
             File.WriteAllBytes(filePath, Convert.FromBase64String(file));
-            using (var repoImport = new RepositoryImportUtil(repository))
+            try
             {
-                repoImport.ImportFileByExtension(ll, filePath, folderId);
+                using (var repoImport = new RepositoryImportUtil(repository))
+                {
+                    repoImport.ImportFileByExtension(ll, filePath, folderId);
+                }
             }
-            File.Delete(filePath);
+            finally
+            {
+                File.Delete(filePath);
+            }
         }
 
         public static void CopyNonFolderItemToFolder(ListLabel ll, IRepository repository, string tempDirectory, string folderId, RepositoryItem currentRepoItem)
@@ -294,6 +306,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                     using var stream = new MemoryStream(10 * 1024);
                     string imageBase64String = "";
                     repository.LoadItem(item.InternalID, stream);
+                    stream.Position = 0;
                     switch (item.Type)
                     {
                         case "resource/image":
@@ -316,6 +329,9 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
 
                                 return string.Empty;
                             }
+                            break;
+                        default:
+                            imageBase64String = Convert.ToBase64String(stream.ToArray());
                             break;
                     }
                     return imageBase64String;

@@ -19,15 +19,14 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
         /// </summary>
         private static IEnumerable<RepositoryItem> GetAllRepositories(IRepository repository)
         {
-            // Any repository failure is turned into null, and callers such as
-            // GetSpecificRepositoryItems call ToList on the result.
+            // A repository failure is passed on to the caller with its own error.
             try
             {
                 return repository.GetAllItems();
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
         }
 
@@ -280,16 +279,20 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                     var currentItem = repositories.Find(repoItem => repoItem.InternalID == repoItemId && repoItem.FolderId != folderId);
                     if (currentItem != null)
                     {
+                        // A folder is not moved into itself or one of its own subfolders.
+                        if (RepositoryItemType.IsFolder(currentItem.Type) && Helper.WebRepositoryHelper.IsPasteDestinationSubfolder(repositories, currentItem.InternalID, folderId))
+                        {
+                            return false;
+                        }
                         util.SetItemFolderId(currentItem.InternalID, folderId);
                         // Merging if there is any duplication
                         if (RepositoryItemType.IsFolder(currentItem.Type))
                         {
-                            // Only folders are merged on a name clash. The first merge returns at
-                            // once, so any later ids in the request are not moved.
+                            // Only folders are merged on a name clash; a failed merge ends the move.
                             var duplicatedItem = repositories.FirstOrDefault(item => item.UIName == currentItem.UIName && item.FolderId == folderId && item.InternalID != currentItem.InternalID && RepositoryItemType.IsFolder(item.Type));
-                            if (duplicatedItem != null)
+                            if (duplicatedItem != null && !MergeRepositoryItems(instance, repositories, currentItem.InternalID, duplicatedItem.InternalID))
                             {
-                                return MergeRepositoryItems(instance, repositories, currentItem.InternalID, duplicatedItem.InternalID);
+                                return false;
                             }
                         }
                     }
@@ -447,6 +450,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                     // Rename non-folder item
                     if (duplicates != null && duplicates.Length > 0)
                     {
+                        currentItem.UIName = repoItemNewName;
                         newUIName = WebRepositoryHelper.FindUniqueUIName(allItems, repoItemInternalID);
                     }
                     util.SetItemUIName(repoItemInternalID, newUIName, System.Globalization.CultureInfo.InvariantCulture.LCID);
@@ -529,7 +533,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 var result = new List<RepositoryItem>();
                 var allItems = WebRepositoryHelper.GetSynchronisedItems(instance.FileRepository);
                 // The moving folder
-                var movingFolder = allItems.First(item => item.InternalID == repoItemId);
+                var movingFolder = allItems.FirstOrDefault(item => item.InternalID == repoItemId);
                 // The duplicate is matched by name in the target folder regardless of type, and
                 // the result is either empty or exactly [duplicate, moving].
                 var duplicatedFolder = allItems.FirstOrDefault(item => item.UIName == repositoryItemNewName && item.FolderId == parentId);
@@ -547,8 +551,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
         {
             using (RepositoryImportUtil util = new RepositoryImportUtil(instance.FileRepository))
             {
-                // First throws when the id is missing, so this null check never returns false.
-                var movingFolder = allItems.First(item => item.InternalID == movingFolderId);
+                var movingFolder = allItems.FirstOrDefault(item => item.InternalID == movingFolderId);
                 if (movingFolder == null)
                 {
                     return false;
