@@ -65,6 +65,10 @@ public class ViewerTests : IClassFixture<ExampleHost>
 
         var cancel = await _viewer.Http.GetAsync(ViewerClient.Url("CancelPrint", ("instanceId", id)));
         Assert.Equal("True", cancel.Headers.GetValues("Aborted").Single());
+
+        // A print asked before any page of a new session answers instead of waiting for ever.
+        await _viewer.Start();
+        await _viewer.TriggerPrint("undefined", false).WaitAsync(TimeSpan.FromSeconds(30));
     }
 
     [Fact]
@@ -119,6 +123,15 @@ public class ViewerTests : IClassFixture<ExampleHost>
         var back = await _viewer.Page(1, isBack: true);
         Assert.Contains("Alfred Muller", back);
         Assert.DoesNotContain("Orders of", back);
+        // Going back releases the drill-down's files.
+        Assert.Empty(Directory.GetDirectories(ExampleSetup.ExportPath, id + "_*").SelectMany(d => Directory.GetFiles(d, "*", SearchOption.AllDirectories)));
+
+        // Going back with a range of pages returns to the customers once and gives both their pages.
+        (_, page) = await _viewer.TriggerPrint(ViewerClient.DrillDowns(back)[1], true);
+        Assert.Contains("Orders of Ana Trujillo", (string)page["PageHtml"]);
+        var pages = await _viewer.Json("Pages", ("instanceId", id), ("fromPage", 1), ("toPage", 2), ("isBack", true));
+        Assert.Contains("Alfred Muller", (string)pages[0]["PageHtml"]);
+        Assert.Equal(new[] { "3", "Thomas Hardy", "London", "4", "Maria Larsson", "Berlin" }, ViewerClient.Cells((string)pages[1]["PageHtml"]));
     }
 
     [Fact]

@@ -9,11 +9,12 @@ namespace evrilix.Reporting.Web.WebReportViewer
     {
 
         /// <summary>
-        /// Unlike the ListLabel context, this constructor takes no init flag, so Initializing here
-        /// always stays false.
+        /// As in the ListLabel context, Initializing is fixed at construction and defaults to false.
         /// </summary>
-        internal ProvideRepositoryContext(string projectName, string instanceId, object customData, string clientCustomData, ILlLogger logger) : base(projectName, instanceId, customData, clientCustomData, logger)
-        { }
+        internal ProvideRepositoryContext(string projectName, string instanceId, object customData, string clientCustomData, ILlLogger logger, bool init = false) : base(projectName, instanceId, customData, clientCustomData, logger)
+        {
+            Initializing = init;
+        }
 
 
         /// <summary>

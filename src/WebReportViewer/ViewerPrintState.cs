@@ -52,7 +52,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
         private readonly ConcurrentDictionary<string, object> _llState = new ConcurrentDictionary<string, object>();
         private ConcurrentDictionary<int, string> _pageLinks = new ConcurrentDictionary<int, string>();
         private readonly ConcurrentDictionary<string, string> _userReportParameters = new ConcurrentDictionary<string, string>();
-        private readonly ManualResetEvent _exportFinishedWaitHandle = new ManualResetEvent(false);
+        private readonly ManualResetEvent _exportFinishedWaitHandle = new ManualResetEvent(true);
         private readonly AutoResetEvent _waitForNeededPageWaitHandle = new AutoResetEvent(false);
         private readonly AutoResetEvent _closeMainListLabelWaitHandle = new AutoResetEvent(false);
         private HistoryItem _currentState;
@@ -113,6 +113,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
         internal ViewerPrintState(ViewerPrintState printState, string instanceId, string instanceIdDrillDown) : this(printState.ProjectName, instanceId, instanceIdDrillDown, printState.ViewerOptions, printState.CurrentBackendUrl)
         {
             LlHandle = printState.LlHandle;
+            // The parent's backend URL already holds the route prefix, so it is taken as it is.
+            CurrentBackendUrl = printState.CurrentBackendUrl;
         }
 
         /// <summary>
@@ -676,7 +678,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                     }
                     catch (System.IO.IOException)
                     {
-                        if (attempt < maxAttempts)
+                        if (attempt < maxAttempts - 1)
                         {
                             System.Threading.Thread.Sleep(500);
                             continue;
@@ -994,11 +996,11 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 lock (_exportLocker)
                 {
                     _exportingToFile = false;
-                    // When Dispose ran during this export, this Set releases Dispose's wait inside
+                    // When Dispose ran during this export, this pulse releases Dispose's wait inside
                     // the lock.
                     if (GlobalAborted)
                     {
-                        _closeMainListLabelWaitHandle.Set();
+                        Monitor.Pulse(_exportLocker);
                     }
                 }
             }
@@ -1054,8 +1056,9 @@ namespace evrilix.Reporting.Web.WebReportViewer
                         if (_exportingToFile)
                         {
                             // An export running against the main handle must finish before that
-                            // handle is released; TriggerExport's finally signals this.
-                            _closeMainListLabelWaitHandle.WaitOne();
+                            // handle is released; the wait gives up the lock, so TriggerExport's
+                            // finally can take it and signal this.
+                            Monitor.Wait(_exportLocker);
                         }
 
                         // Releases the export worker's three-hour wait so its List & Label
@@ -1063,8 +1066,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
                         _closeMainListLabelWaitHandle.Set();
                     }
 
-                    // Blocks until an export has set this handle; without any export started this
-                    // wait does not return.
+                    // Blocks while an export runs; the handle starts set, so without any export
+                    // started this wait returns at once.
                     _exportFinishedWaitHandle.WaitOne();
 
                     Thread exportThread = this._exportThread;

@@ -186,16 +186,19 @@ namespace evrilix.Reporting.Web.WebReportViewer
             if (new DirectoryInfo(providePrintDocumentContext.ExportPath).Name.StartsWith("WRV_"))
             {
                 string parentFolder = Path.GetFullPath(Path.Combine(providePrintDocumentContext.ExportPath, ".."));
-                if (!_cleanedParentFolders.Contains(parentFolder))
+                lock (_cleanedParentFolders)
                 {
-                    if (Directory.Exists(parentFolder))
+                    if (!_cleanedParentFolders.Contains(parentFolder))
                     {
-                        var oldInstanceFolders = Directory.GetDirectories(parentFolder, "WRV_*", SearchOption.TopDirectoryOnly);
-                        foreach (var folder in oldInstanceFolders)
+                        if (Directory.Exists(parentFolder))
                         {
-                            Directory.Delete(folder, true);
+                            var oldInstanceFolders = Directory.GetDirectories(parentFolder, "WRV_*", SearchOption.TopDirectoryOnly);
+                            foreach (var folder in oldInstanceFolders)
+                            {
+                                Directory.Delete(folder, true);
+                            }
+                            _cleanedParentFolders.Add(parentFolder);
                         }
-                        _cleanedParentFolders.Add(parentFolder);
                     }
                 }
             }
@@ -203,7 +206,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
             args.NewInstance = providePrintDocumentContext.NewInstance;
             args.ExportPath = providePrintDocumentContext.ExportPath;
 
-            var context = new ProvideRepositoryContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger);
+            var context = new ProvideRepositoryContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
             OnProvideRepository(context);
             if (context.FileRepository == null && args.NewInstance.FileRepository == null && string.IsNullOrEmpty(args.NewInstance.AutoProjectFile))
             {
@@ -522,8 +525,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
         {
             if (isBack && !isThumbnail)
             {
-                // Pop state from stack as we are "going back".
-                PopState(instanceId);
+                // Pop state from stack as we are "going back"; the popped state is released.
+                PopState(instanceId)?.Dispose();
             }
 
             ViewerPrintState state = GetViewerPrintState(instanceId);
@@ -605,7 +608,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
             var listOfPageHtmls = new List<ObjectPageModel>();
             for (int i = fromPage; i <= toPage; i++)
             {
-                listOfPageHtmls.Add(GetPage(instanceId, i, isBack, false));
+                // Only the first page goes back; the others are pages of the state it returns to.
+                listOfPageHtmls.Add(GetPage(instanceId, i, isBack && i == fromPage, false));
             }
 
             return listOfPageHtmls;
@@ -642,6 +646,10 @@ namespace evrilix.Reporting.Web.WebReportViewer
         public IActionResult DownloadExported(string instanceId, string target)
         {
             ViewerPrintState state = GetViewerPrintState(instanceId);
+            if (state == null)
+            {
+                return WebControllerHelper.ResultValue(HttpStatusCode.Gone);
+            }
             state.ViewerOptions.Logger.Debug(LogCategory.WebReportViewerControl, "WebReportViewer({0}): Controller.DownloadExported(target: {1})", new object[] { instanceId, target });
 
             string localFullPath = state.GetFullReportPath(target);
@@ -978,7 +986,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                                     }
                                     else
                                     {
-                                        (currentDepends as Dictionary<string, IEnumerable>).Clear();
+                                        currentDepends = new Dictionary<string, IEnumerable>();
 
                                         var dic = filteredDepends as Dictionary<string, IEnumerable>;
                                         foreach (var part in dic)
@@ -1047,7 +1055,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
             IActionResult result = WebControllerHelper.ResultValue(HttpStatusCode.OK);
             WebControllerHelper.AddHeaders(this, result, "Pragma-directive", "no-cache");
             WebControllerHelper.AddHeaders(this, result, "Cache-directive", "no-cache");
-            WebControllerHelper.SetCacheControl(this, result, new CacheControlHeaderValue { NoCache = true, NoStore = true, MaxAge = TimeSpan.MinValue });
+            WebControllerHelper.SetCacheControl(this, result, new CacheControlHeaderValue { NoCache = true, NoStore = true, MaxAge = TimeSpan.Zero });
             WebControllerHelper.AddHeaders(this, result, "Pragma", "no-cache");
 
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);

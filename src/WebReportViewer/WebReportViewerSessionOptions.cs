@@ -151,7 +151,7 @@ public class WebReportViewerSessionOptions
     /// <summary>
     /// Links for the export button.
     /// </summary>
-    public IList<ViewerExportLink> ExportLinks { get; } = null!;
+    public IList<ViewerExportLink> ExportLinks { get; set; } = null!;
 
     /// <summary>
     /// Forwards add and remove to OnProvideListLabelDelegate, so handlers added through the event
