@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using evrilix.Reporting.DataProviders;
@@ -41,6 +42,18 @@ public class WindowsClientTests : IClassFixture<ExampleHost>
     }
 
     [Fact]
+    public void A_client_that_accepts_gzip_gets_the_data_compressed()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, _url + "WindowsClientWebDesigner/WindowsClientWebDesigner/GetDatasourcePreparationData/" + _session + "/_");
+        request.Headers.AcceptEncoding.ParseAdd("gzip");
+        using var response = _http.SendAsync(request).Result;
+
+        Assert.Equal(new[] { "gzip" }, response.Content.Headers.ContentEncoding);
+        using var reader = new StreamReader(new GZipStream(response.Content.ReadAsStreamAsync().Result, CompressionMode.Decompress));
+        Assert.Contains("\"TableName\":\"Customers\"", reader.ReadToEnd());
+    }
+
+    [Fact]
     public void Filter_sort_and_maximum_record_count_narrow_the_rows_and_the_option_reaches_the_host()
     {
         using var data = WindowsClientDesigner.OpenData(_http, _url, _session);
@@ -69,6 +82,11 @@ public class WindowsClientTests : IClassFixture<ExampleHost>
 
         ITableRow order106 = data.GetTable("Orders").Rows.Last();
         Assert.Equal("Maria Larsson", order106.GetParentRow(relation).Columns.First(c => c.ColumnName == "Name").Content);
+
+        // the schema rows (the first rows) as well
+        Assert.Equal("Alfred Muller", data.GetTable("Orders").SchemaRow.GetParentRow(relation).Columns.First(c => c.ColumnName == "Name").Content);
+        var schemaProducts = data.GetTable("Customers").SchemaRow.GetChildTable(relation).Rows.Select(r => r.Columns.First(c => c.ColumnName == "Product").Content);
+        Assert.Equal(new object[] { "Tea", "Coffee" }, schemaProducts);
     }
 
     [Fact]

@@ -174,7 +174,10 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Client
                 throw new ListLabelException(resp.Result.ToString());
 
             GetSchemaRowAndSortDescriptionResult result = resp.ReadFromJson<GetSchemaRowAndSortDescriptionResult>();
-       
+            // as for the rows: Client and DataProviderGuid are not in the JSON
+            result.SchemaRow.Client = this.Client;
+            result.SchemaRow.DataProviderGuid = this.DataProviderGuid;
+
             this._schemaRow = result.SchemaRow;
             this._sortDescriptions = new System.Collections.ObjectModel.ReadOnlyCollection<string>(result.SortDescriptions);
         }

@@ -58,6 +58,12 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
                 }
             }
 
+            // the schema row is asked for by its guid as well (the client fetches it apart from the rows)
+            if (result == null && _schemaRow != null && _schemaRow.rowGuid == id)
+            {
+                result = _schemaRow;
+            }
+
             return result;
         }
 

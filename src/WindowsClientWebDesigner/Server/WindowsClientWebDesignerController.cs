@@ -238,12 +238,13 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
                 {
                     Microsoft.Extensions.Primitives.StringValues acceptEncoding;
                     actContext.HttpContext.Request.Headers.TryGetValue("Accept-Encoding", out acceptEncoding);
-                    if (acceptEncoding.Contains("gzip", StringComparer.InvariantCultureIgnoreCase))
+                    // the body is not written yet: the text of the action's result is compressed and sent in its place
+                    if (acceptEncoding.Contains("gzip", StringComparer.InvariantCultureIgnoreCase) && actContext.Result is ContentResult result && result.Content != null)
                     {
-                        Stream st = actContext.HttpContext.Response.Body;
-                        byte[] originalBytes = st.ReadAsByteArray();
-                        byte[] compressedBytes = originalBytes == null ? new byte[0] : CompressGzip(originalBytes);
-                        actContext.HttpContext.Response.Body.Write(originalBytes, 0, originalBytes != null ? originalBytes.Length : 0);
+                        byte[] originalBytes = System.Text.Encoding.UTF8.GetBytes(result.Content);
+                        byte[] compressedBytes = CompressGzip(originalBytes);
+                        actContext.Result = new FileContentResult(compressedBytes, result.ContentType ?? "text/plain; charset=utf-8");
+                        actContext.HttpContext.Response.StatusCode = result.StatusCode ?? (int)HttpStatusCode.OK;
                         actContext.HttpContext.Response.Headers.Add("Content-Encoding", "gzip");
                     }
                 }
