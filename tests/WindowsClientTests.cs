@@ -105,8 +105,10 @@ public class WindowsClientTests : IClassFixture<ExampleHost>
     public void Dispose_ends_the_session_and_an_unknown_session_is_refused()
     {
         var data = WindowsClientDesigner.OpenData(_http, _url, _session);
-        _ = data.Tables;
+        ITable customers = data.GetTable("Customers");
         data.Dispose();
+
+        Assert.Throws<Exception>(() => customers.Rows.ToList()); // the session's tables are gone with it
 
         var again = Assert.Throws<Exception>(() => WindowsClientDesigner.OpenData(_http, _url, _session).Tables);
         Assert.Contains("BadRequest", again.Message);

@@ -465,7 +465,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Client
             {
                 // Like the maximum record count, this is kept for the next row request and sets no
                 // option on the server now.
-                _pendingDistinctToSet = true;
+                _pendingDistinctToSet = Convert.ToBoolean(value);
                 return true; 
             }
 

@@ -172,7 +172,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             }
             catch (Exception ex)
             {
-                this.Logger.Error(LogCategory.WebApi, "RepositoryController: SetLockState(ClientInstance: {0}, RepoItem: '{1}', AcquireLock: {2}): Error while (un)locking item: {3}", id, repoItemID, setLockParams.AquireLock, ex);
+                this.Logger.Error(LogCategory.WebApi, "RepositoryController: SetLockState(ClientInstance: {0}, RepoItem: '{1}', AcquireLock: {2}): Error while (un)locking item: {3}", id, repoItemID, setLockParams?.AquireLock, ex);
 
                 return this.SerializeException(ex);
             }

@@ -33,8 +33,9 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
     public class WindowsClientWebDesignerController : ControllerBase
     {
         internal static event EventHandler<CloseClientSessionEventArgs> OnCloseWindowsClientWebDesignerDataProvider;
-        private object _locker = new object();
-        private object _locker2 = new object();
+        // a new controller serves every request: the locks are shared by all of them
+        private static object _locker = new object();
+        private static object _locker2 = new object();
 
         /// <summary>
         /// Constructor that configures DI. Do Not Declare additional ctors
@@ -173,20 +174,23 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         private void AddObjectToCache(string requestId, string objectId, object obj)
         {
             var cacheObj = new LlCacheObject(objectId, obj);
-            var dict = GetObjectByIdFromCache<Dictionary<string, LlCacheObject>>(requestId);
-            
-            if (dict == null)
+            lock (_locker)
             {
-                dict = new Dictionary<string, LlCacheObject>();
-                AddObjectListToCache(requestId, dict);
+                var dict = GetObjectByIdFromCache<Dictionary<string, LlCacheObject>>(requestId);
+
+                if (dict == null)
+                {
+                    dict = new Dictionary<string, LlCacheObject>();
+                    AddObjectListToCache(requestId, dict);
+                }
+
+                dict.Add(objectId, cacheObj);
             }
-            
-            dict.Add(objectId, cacheObj);
         }
 
         private T GetObjectByIdFromCache<T>(string requestId, string objectId = null) where T : class
         {
-            lock (_locker2)
+            lock (_locker)
             {
                 object objlist = DefaultCache.Get(requestId + "_webdesignerprovider_objects");
 
@@ -225,8 +229,11 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             lock (_locker)
             {
                 var dict = GetObjectByIdFromCache<Dictionary<string, LlCacheObject>>(requestId);
-                dict.Remove(objectId);
-                AddObjectListToCache(requestId, dict);
+                if (dict != null)
+                {
+                    success = dict.Remove(objectId);
+                    AddObjectListToCache(requestId, dict);
+                }
             }
             return success;
         }
@@ -681,6 +688,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             WindowsClientWebDesignerConfig.Logger.Info(LogCategory.WebDesignerRESTCalls, "Requested to remove designer instance " + requestId);
 
             DefaultCache.Remove(requestId);
+            DefaultCache.Remove(requestId + "_webdesignerprovider_objects");
 
             new Task(() =>
             {
