@@ -174,7 +174,10 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Client
                 throw new ListLabelException(resp.Result.ToString());
 
             GetSchemaRowAndSortDescriptionResult result = resp.ReadFromJson<GetSchemaRowAndSortDescriptionResult>();
-       
+            // as for the rows: Client and DataProviderGuid are not in the JSON
+            result.SchemaRow.Client = this.Client;
+            result.SchemaRow.DataProviderGuid = this.DataProviderGuid;
+
             this._schemaRow = result.SchemaRow;
             this._sortDescriptions = new System.Collections.ObjectModel.ReadOnlyCollection<string>(result.SortDescriptions);
         }
@@ -462,7 +465,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Client
             {
                 // Like the maximum record count, this is kept for the next row request and sets no
                 // option on the server now.
-                _pendingDistinctToSet = true;
+                _pendingDistinctToSet = Convert.ToBoolean(value);
                 return true; 
             }
 
