@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text;
 using evrilix.Reporting.Web.Tests.Support;
+using evrilix.Reporting.Web.WebReportDesigner.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -187,5 +188,25 @@ public class DesignerOutputTests : IClassFixture<ExampleHost>
         var plain = new ViewerClient(_host.CreateClient());
         await plain.Start(id);
         Assert.DoesNotContain("Clients of", await plain.Page(1));
+    });
+
+    [Fact]
+    public Task D20_PreviewPagesOutliveAnExportInANewTempDirectory() => OnCustomers(async (c, id, _) =>
+    {
+        string temp = WebReportDesignerConfig.TempDirectory;
+        WebReportDesignerConfig.TempDirectory = Path.Combine(_host.RepositoryFolder, "temp");
+        try
+        {
+            var viewer = _host.CreateClient();
+            var init = JObject.Parse(await viewer.GetStringAsync(DesignerClient.Url("InitWRV", new { projectName = id, customData = c.InstanceId })));
+            string page = DesignerClient.Url("Page", new { instanceId = (string)init["InstanceID"], pageNum = 1, isBack = false });
+            Assert.Contains("Alfred Muller", (string)JObject.Parse(await viewer.GetStringAsync(page))["PageHtml"]);
+            Assert.Equal(HttpStatusCode.OK, (await c.PostAsync("ExportAs", new JObject { ["exportTarget"] = "XML", ["pdfConformance"] = "" }.ToString())).StatusCode);
+            Assert.Contains("Alfred Muller", (string)JObject.Parse(await viewer.GetStringAsync(page))["PageHtml"]);
+        }
+        finally
+        {
+            WebReportDesignerConfig.TempDirectory = temp;
+        }
     });
 }

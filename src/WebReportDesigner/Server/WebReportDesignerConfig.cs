@@ -24,6 +24,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         private static bool _backupDirectoryCleaned = false;
         private static string _tempDirectory = Path.GetTempPath();
         private static bool _tempDirectoryCleaned = false;
+        private static readonly object _tempDirectoryLock = new object();
         private static ILlLogger _defaultLogger = null;
 
         internal static string WebReportDesignerRouteName { get; private set; }
@@ -40,7 +41,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
         /// <summary>
         /// The first read after TempDirectory is set deletes the whole evrilix/WRD subtree once,
-        /// so leftovers from earlier runs are wiped. There is no locking around the flag.
+        /// so leftovers from earlier runs are wiped.
         /// </summary>
         internal static string ResolvedTempDirectory
         {
@@ -50,11 +51,14 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
                 var tmpPath = Path.GetFullPath(Path.Combine(path, "evrilix", "WRD"));
 
-                // If the folder does not exist, the flag stays false and a later read that finds
-                // it will delete it.
-                if (!_tempDirectoryCleaned && Directory.Exists(tmpPath))
+                // The flag is set even when the folder does not exist yet, so a later read never
+                // deletes what this run has written there.
+                lock (_tempDirectoryLock)
                 {
-                    Directory.Delete(tmpPath, recursive: true);
+                    if (!_tempDirectoryCleaned && Directory.Exists(tmpPath))
+                    {
+                        Directory.Delete(tmpPath, recursive: true);
+                    }
                     _tempDirectoryCleaned = true;
                 }
 
