@@ -65,7 +65,7 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         Assert.Equal("Orders.CustomerID", Contents(line)[3]);
         var change = new { SubItemId = (string)line["Fields"][3]["InternalId"] + "|Data", NewContent = "Orders.Amount * 2", SubObjType = "ReportContainerSubObject" };
         Assert.Equal("Orders.Amount * 2", (string)(await c.PostJsonAsync("ChangeContentOfSubItem", JObject.FromObject(change).ToString()))["Contents"]);
-        Assert.Equal("OrderTable", (string)(await c.GetJsonAsync("GetObject", new { objectID = dataId }))["Name"]);
+        Assert.Equal(dataId, (string)(await c.GetJsonAsync("GetObject", new { objectID = dataId }))["InternalId"]);
         var chart = await c.GetJsonAsync("CreateNewTableFieldChart", new { destinationLineID = dataId, objectType = "CircleDonut", fieldIndex = 0 });
         Assert.Equal((string)chart["ChartInternalId"], (string)chart["ResultTableLine"]["Fields"][1]["InternalId"]);
         line = await c.PostJsonAsync("CreateTableFieldsFromDataStructures", new JArray("Customers.Orders.Amount", "Customers.Name").ToString(), new { destinationLineID = dataId, fieldIndex = -2 });

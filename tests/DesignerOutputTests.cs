@@ -66,7 +66,8 @@ public class DesignerOutputTests : IClassFixture<ExampleHost>
         Assert.Contains("Customers.CustomerID | Customers.Name | Customers.City", (string)drawn["SVG"]);
 
         var multiple = (JArray)await c.PostJsonAsync("GetMultipleSVGs", new JArray(
-            new JObject { ["InternalID"] = titleId }, new JObject { ["InternalID"] = containerId, ["SubId"] = (string)table["InternalId"] }).ToString());
+            new JObject { ["InternalID"] = titleId }, new JObject { ["InternalID"] = containerId, ["SubId"] = (string)table["InternalId"] },
+            new JObject { ["InternalID"] = "deleted" }).ToString());
         Assert.Equal(new[] { titleId, (string)table["InternalId"] }, multiple.Select(s => (string)s["InternalID"]));
 
         var fields = (JArray)await c.GetJsonAsync("GetTableFieldSVGsFromReportContainer", new { reportContainerId = containerId, subContainerId = "" });

@@ -237,7 +237,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 }
             }
 
-            // Null means no matching object was found; GetMultipleSVGs does not check for this.
+            // Null means no matching object was found; GetMultipleSVGs leaves such an id out.
             return null;
         }
 
@@ -274,7 +274,11 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 // A non-empty SubId means the entry is a table sub-item and is looked up by that
                 // id instead of InternalID.
                 var newSvg = GetSVGForObject(instance, objectId, objectIsSubItem, true);
-                // If no object matches the id, newSvg is null and this assignment throws.
+                // An id that no longer matches an object (e.g. a deleted one) is left out.
+                if (newSvg == null)
+                {
+                    continue;
+                }
                 newSvg.SubId = svg.SubId;
                 svgs.Add(newSvg);
             }          

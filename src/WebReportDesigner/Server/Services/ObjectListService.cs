@@ -149,7 +149,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 DomItem domItem = ObjectListIterator.FindDomItemInObject(item, objectID, typeof(EnumPropertiesToIterateForSubItem));
                 if (domItem != null)
                 {
-                    return item;
+                    return domItem;
                 }
             }
 
