@@ -91,12 +91,14 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         string extraId = (string)lines["Lines"]["Data"][2]["InternalId"];
         lines = await c.GetJsonAsync("DeleteTableLine", new { destinationTableID = tableId, objectID = (string)lines["Lines"]["Data"][1]["InternalId"], objectType = "TableLineData" });
         Assert.Equal(new[] { "Data", "Extra" }, lines["Lines"]["Data"].Select(l => (string)l["Name"]));
+        line = await c.PostJsonAsync("CreateTableFieldsFromDataStructures", new JArray("Orders.Amount", "Orders.OrderID").ToString(), new { destinationLineID = extraId, fieldIndex = -1 });
+        Assert.Equal(new[] { "Orders.Product", "Orders.Amount", "Orders.OrderID" }, Contents(line));
 
         await c.GetJsonAsync("SaveProject");
         await c.OpenAsync(id);
         var saved = (await Container(c, "OrderTable"))["SubItems"][0]["Lines"];
         Assert.Equal(new[] { "Customers.Orders.Amount", "Orders.OrderID", "Orders.Product" }, Contents(saved["Data"][0]).Take(3));
-        Assert.Equal(new[] { "Orders.Product" }, Contents(saved["Data"][1]));
+        Assert.Equal(new[] { "Orders.Product", "Orders.Amount", "Orders.OrderID" }, Contents(saved["Data"][1]));
         Assert.Equal(4, saved["Header"][0]["Fields"].Count());
     });
 

@@ -455,9 +455,9 @@ internal class ReportContainerService : IReportContainerService
 
         if (currentLine is TableLineBase tableLineBase)
         {
-            // fieldsToCopy is enumerated without a null check. Enum.Parse throws if
-            // ObjectTypeForPropertyGrid does not name an EnumTableFieldType member.
-            foreach (var field in fieldsToCopy)
+            // No fieldsToCopy copies nothing. Enum.Parse throws if ObjectTypeForPropertyGrid does
+            // not name an EnumTableFieldType member.
+            foreach (var field in fieldsToCopy ?? [])
             {
                 TableField? newField = null;
                 switch (Enum.Parse<EnumTableFieldType>(field.ObjectTypeForPropertyGrid))
@@ -535,17 +535,17 @@ internal class ReportContainerService : IReportContainerService
                     // The copied field was just appended. For fieldIndex 0 or more,
                     // currentFieldIndex moves forward after each copy, so the fields stay in order
                     // after the target. For example, with fieldIndex 1 the copies land at 2, 3, 4
-                    // and so on. With -2, each copy is moved to 0, so copies end up in reverse
-                    // order.
+                    // and so on. With -2 the copies land at 0, 1, 2 and so on.
                     var lastFieldIndex = tableLineBase.Fields.Count - 1;
                     if (fieldIndex >= 0)
                     {
                         tableLineBase.Fields.Move(lastFieldIndex, currentFieldIndex + 1);
                         currentFieldIndex++;
                     }
-                    else if (fieldIndex == -2 && lastFieldIndex > 0)
+                    else if (fieldIndex == -2)
                     {
-                        tableLineBase.Fields.Move(lastFieldIndex, 0);
+                        tableLineBase.Fields.Move(lastFieldIndex, currentFieldIndex + 2);
+                        currentFieldIndex++;
                     }
                 }
             }
@@ -580,8 +580,12 @@ internal class ReportContainerService : IReportContainerService
 
         // The columns are reversed in place, which changes the caller's list. Each field is moved
         // to fieldIndex + 1, or to 0 for -2, so every new field lands ahead of the ones added
-        // before it. Reversing first keeps the final order the same as the given order.
-        columns.Reverse();
+        // before it. Reversing first keeps the final order the same as the given order. Other
+        // values such as -1 append the fields, so the given order is kept as it is.
+        if (fieldIndex >= 0 || fieldIndex == -2)
+        {
+            columns.Reverse();
+        }
         
         if (currentLine is TableLineBase tableLineBase)
         {
