@@ -297,6 +297,27 @@ public class DesignerEditingTests : IClassFixture<ExampleHost>
     }
 
     [Fact]
+    public async Task LabelDefinitionsWithDecimalPointsAreReadOnADecimalCommaServer()
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "cmll2801.ltpl");
+        string shipped = File.ReadAllText(file, System.Text.Encoding.Latin1);
+        var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+        File.WriteAllText(file, shipped.Replace("=70000,37000,", "=70000.5,37000,"), System.Text.Encoding.Latin1);
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var label = await OpenNewAsync("F-Labels-Decimal", 1);
+            var format = Find((await label.GetJsonAsync("GetLabelDefinitions"))["LabelDefinitions"], "ProductCode", "EO-3x8");
+            Assert.Equal((70000.5f, 37000f), ((float)format["SizeWidth"], (float)format["SizeHeight"]));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+            File.WriteAllText(file, shipped, System.Text.Encoding.Latin1);
+        }
+    }
+
+    [Fact]
     public async Task PropertyGridDescribesObjectsParagraphsRegionsAndProjectParameters()
     {
         var d = await OpenNewAsync("F-Grid");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -198,17 +199,16 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                         // acts on every occurrence, the same text appearing later in the key is
                         // removed as well.
                         string writeOut6 = writeOut2[0].Replace(writeOut3[0].Split(' ')[0], "");
-                        // The numbers are parsed with the current culture, so a server culture
-                        // that uses a decimal comma reads values such as "2.5" differently or
-                        // fails.
-                        float intW = float.Parse(writeOut4[0]);
-                        float intH = float.Parse(writeOut4[1]);
-                        float intT = float.Parse(writeOut4[2]);
-                        float intL = float.Parse(writeOut4[3]);
+                        // The file writes decimal points, so the sizes are parsed with the
+                        // invariant culture whatever the server's culture is.
+                        float intW = float.Parse(writeOut4[0], CultureInfo.InvariantCulture);
+                        float intH = float.Parse(writeOut4[1], CultureInfo.InvariantCulture);
+                        float intT = float.Parse(writeOut4[2], CultureInfo.InvariantCulture);
+                        float intL = float.Parse(writeOut4[3], CultureInfo.InvariantCulture);
                         int intX = int.Parse(writeOut4[4]);
                         int intY = int.Parse(writeOut4[5]);
-                        float num = float.Parse(writeOut4[6]);
-                        float num2 = float.Parse(writeOut4[7]);
+                        float num = float.Parse(writeOut4[6], CultureInfo.InvariantCulture);
+                        float num2 = float.Parse(writeOut4[7], CultureInfo.InvariantCulture);
                         // A new Guid is made on every call, so the ids of the same definition
                         // differ between calls and cannot be used to match results from separate
                         // requests.
