@@ -103,6 +103,27 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
     });
 
     [Fact]
+    public Task ReportContainerColumnsShareItsWidthOnADecimalCommaServer() => OnSample(_host, "Orders", async (c, id) =>
+    {
+        var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var made = await c.PostJsonAsync("CreateReportContainerWithFields", new JObject
+            {
+                ["contents"] = new JArray("Orders.OrderID", "Orders.Product", "Orders.Amount"), ["tableId"] = "Orders", ["addObjAs"] = "SubTable", ["relationId"] = "",
+                ["position"] = JObject.FromObject(new { Left = "0", Top = "0", Width = "100000", Height = "50000" })
+            }.ToString());
+            string width = (string)made["SubItems"][0]["Lines"]["Data"][0]["Fields"][0]["Width"];
+            Assert.Equal(33333.33, double.Parse(width, System.Globalization.CultureInfo.InvariantCulture), 2);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
+    });
+
+    [Fact]
     public Task ReportContainerTablesAndSubItemsChange() => OnSample(_host, "Orders", async (c, id) =>
     {
         // A container made from the data structure: header captions, data fields naming the columns, a sum of an int column.

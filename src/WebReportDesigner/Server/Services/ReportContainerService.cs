@@ -2,6 +2,7 @@ using evrilix.Reporting.Dom;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Enums;
 using evrilix.Reporting.Web.WebReportDesigner.Server.Helper;
 using evrilix.Reporting.Web.WebReportDesigner.Server.JsonModels;
+using System.Globalization;
 
 namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services;
 
@@ -1295,7 +1296,7 @@ internal class ReportContainerService : IReportContainerService
     {
         // Column width is the container width divided by the column count. An empty contents array
         // divides by zero, and float division turns that into "∞" rather than throwing.
-        var columnWidth = (float.Parse(newReportContainer.Position.Width) / newItemInfo.contents.Length).ToString();
+        var columnWidth = (float.Parse(newReportContainer.Position.Width, CultureInfo.InvariantCulture) / newItemInfo.contents.Length).ToString(CultureInfo.InvariantCulture);
         
         SubItemTable? stTable = null;
         // A sub-table is nested under parentTableId only when the container already has sub-items
