@@ -73,15 +73,16 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return null;
             }
             var regions = instance.CurrentProject.Regions;
-            // The list is emptied first, so FindItemInList always searches an empty array. Every
-            // incoming region is therefore added as new and copied from the model.
+            // The list is emptied first and refilled in the model's order: a region that already
+            // exists is put back and updated, any other one is added as new.
+            var currentRegions = regions.ToArray();
             regions.Clear();
 
             foreach (Region updatedRegion in updatedRegionObjectModel.RegionsList)
             {
                 string internalId = updatedRegion.InternalId;
 
-                var currentRegion = ObjectListIterator.FindItemInList(internalId, regions.ToArray());
+                var currentRegion = ObjectListIterator.FindItemInList(internalId, currentRegions);
 
                 if (currentRegion == null)
                 {
@@ -90,6 +91,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 }
                 else
                 {
+                    regions.Add((Region)currentRegion);
                     currentRegion.CopyFrom(updatedRegion, true);
                 }
 
