@@ -83,32 +83,32 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                     ll.ExportOptions.Add(LlExportOption.AcrobatKeywords, exportAsModel.PdfKeywords);
                     ll.ExportOptions.Add(LlExportOption.AcrobatConformance, exportAsModel.PdfConformance);
                     ll.ExportOptions.Add(LlExportOption.PictureQuality, exportAsModel.PictureJpegQuality.ToString());
-                    // Encryption options are added only when the conformance string starts with
-                    // "PDF/A-"; for other conformance values none of them are passed.
-                    if (exportAsModel.PdfConformance.StartsWith("PDF/A-"))
+                    // PDF/A forbids encryption, so the encryption options are added only when the
+                    // conformance string does not start with "PDF/A-".
+                    if (!exportAsModel.PdfConformance.StartsWith("PDF/A-"))
                     {
                         ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionEncryptFile, exportAsModel.PdfEncryptionEncryptFile);
                         ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionUserPassword, exportAsModel.PdfUserPassword);
                         ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionOwnerPassword, exportAsModel.PdfOwnerPassword);
                         // Filling forms is passed only when annotating is also enabled; permission
-                        // flags other than "1" are left out completely, not passed as "0".
-                        if (exportAsModel.PdfEncryptionEnableAnnotating.Equals("1", StringComparison.Ordinal))
+                        // flags other than "1" (or not sent) are left out completely, not passed as "0".
+                        if (string.Equals(exportAsModel.PdfEncryptionEnableAnnotating, "1", StringComparison.Ordinal))
                         {
                             ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionEnableAnnotating, exportAsModel.PdfEncryptionEnableAnnotating);
-                            if (exportAsModel.PdfEncryptionEnableFillingForms.Equals("1", StringComparison.Ordinal))
+                            if (string.Equals(exportAsModel.PdfEncryptionEnableFillingForms, "1", StringComparison.Ordinal))
                             {
                                 ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionEnableFillingForms, exportAsModel.PdfEncryptionEnableFillingForms);
                             }
                         }
-                        if (exportAsModel.PdfEncryptionEnablePrinting.Equals("1", StringComparison.Ordinal))
+                        if (string.Equals(exportAsModel.PdfEncryptionEnablePrinting, "1", StringComparison.Ordinal))
                         {
                             ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionEnablePrinting, exportAsModel.PdfEncryptionEnablePrinting);
                         }
-                        if (exportAsModel.PdfEncryptionEnableChanging.Equals("1", StringComparison.Ordinal))
+                        if (string.Equals(exportAsModel.PdfEncryptionEnableChanging, "1", StringComparison.Ordinal))
                         {
                             ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionEnableChanging, exportAsModel.PdfEncryptionEnableChanging);
                         }
-                        if (exportAsModel.PdfEncryptionEnableCopying.Equals("1", StringComparison.Ordinal))
+                        if (string.Equals(exportAsModel.PdfEncryptionEnableCopying, "1", StringComparison.Ordinal))
                         {
                             ll.ExportOptions.Add(LlExportOption.AcrobatEncryptionEnableCopying, exportAsModel.PdfEncryptionEnableCopying);
                         }
