@@ -81,7 +81,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 	public class ProvideWebReportDesignerSessionOptionsContext : ProvideInformationReadOnlyBase
 	{
 		private ProvideWebReportDesignerSessionOptionsContext() { }
-		internal ProvideWebReportDesignerSessionOptionsContext(string instanceId, string repositoryId, string tempDirectory, string backupDirectory, int autoBackupInterval, object customData, string clientCustomData, ILlLogger logger) : base(instanceId, repositoryId, tempDirectory, backupDirectory, autoBackupInterval, customData, clientCustomData, logger) { }
+		internal ProvideWebReportDesignerSessionOptionsContext(string instanceId, string repositoryId, string tempDirectory, string backupDirectory, int autoBackupInterval, object customData, string clientCustomData, ILlLogger logger, IPrincipal userContext) : base(instanceId, repositoryId, tempDirectory, backupDirectory, autoBackupInterval, customData, clientCustomData, logger)
+		{
+			UserContext = userContext;
+		}
 
 		/// <summary>
 		/// If authentication is enabled, you can access the current principal to retrieve credentials, identity or any other authentication data used within the current request.

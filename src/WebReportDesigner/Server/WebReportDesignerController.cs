@@ -603,7 +603,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
                 currentInstance.ID, "", WebReportDesignerConfig.TempDirectory,
                 WebReportDesignerConfig.BackupDirectory, WebReportDesignerConfig.AutoBackupInterval,
                 null, customData,
-                WebReportDesignerConfig.Logger);
+                WebReportDesignerConfig.Logger,
+                User);
             OnProvideWebReportDesignerSessionOptions(provideWebReportDesignerSessionOptionsContext);
 
             var provideRepositoryContext = new ProvideRepositoryContext(currentInstance.ID, "",
