@@ -233,8 +233,14 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                 {
                     var cancelSyntaxChecking = core.LlGetOption(FormulaSyntaxCheckOption);
                     core.LlSetOption(FormulaSyntaxCheckOption, 1);
-                    item.SetProperty(propertyName, newValue);
-                    core.LlSetOption(FormulaSyntaxCheckOption, cancelSyntaxChecking);
+                    try
+                    {
+                        item.SetProperty(propertyName, newValue);
+                    }
+                    finally
+                    {
+                        core.LlSetOption(FormulaSyntaxCheckOption, cancelSyntaxChecking);
+                    }
                 }
                 else
                 {

@@ -265,7 +265,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                                 }
                                 catch (Exception ex) when (ex is LL_InvalidOperation_Exception || ex is System.ArgumentException || ex is System.ArgumentNullException)
                                 {
-                                    string error = ex.Message;
+                                    WebReportDesignerConfig.Logger.Debug(LogCategory.WebReportDesigner, "[WebReportDesigner] Project parameter " + projectParameter.Name + " left out of the property grid: " + ex.Message);
                                 }
                             }
                         }
