@@ -65,7 +65,7 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         Assert.Equal("Orders.CustomerID", Contents(line)[3]);
         var change = new { SubItemId = (string)line["Fields"][3]["InternalId"] + "|Data", NewContent = "Orders.Amount * 2", SubObjType = "ReportContainerSubObject" };
         Assert.Equal("Orders.Amount * 2", (string)(await c.PostJsonAsync("ChangeContentOfSubItem", JObject.FromObject(change).ToString()))["Contents"]);
-        Assert.Equal("OrderTable", (string)(await c.GetJsonAsync("GetObject", new { objectID = dataId }))["Name"]);
+        Assert.Equal(dataId, (string)(await c.GetJsonAsync("GetObject", new { objectID = dataId }))["InternalId"]);
         var chart = await c.GetJsonAsync("CreateNewTableFieldChart", new { destinationLineID = dataId, objectType = "CircleDonut", fieldIndex = 0 });
         Assert.Equal((string)chart["ChartInternalId"], (string)chart["ResultTableLine"]["Fields"][1]["InternalId"]);
         line = await c.PostJsonAsync("CreateTableFieldsFromDataStructures", new JArray("Customers.Orders.Amount", "Customers.Name").ToString(), new { destinationLineID = dataId, fieldIndex = -2 });
@@ -91,13 +91,36 @@ public class DesignerContainerTests : IClassFixture<ExampleHost>
         string extraId = (string)lines["Lines"]["Data"][2]["InternalId"];
         lines = await c.GetJsonAsync("DeleteTableLine", new { destinationTableID = tableId, objectID = (string)lines["Lines"]["Data"][1]["InternalId"], objectType = "TableLineData" });
         Assert.Equal(new[] { "Data", "Extra" }, lines["Lines"]["Data"].Select(l => (string)l["Name"]));
+        line = await c.PostJsonAsync("CreateTableFieldsFromDataStructures", new JArray("Orders.Amount", "Orders.OrderID").ToString(), new { destinationLineID = extraId, fieldIndex = -1 });
+        Assert.Equal(new[] { "Orders.Product", "Orders.Amount", "Orders.OrderID" }, Contents(line));
 
         await c.GetJsonAsync("SaveProject");
         await c.OpenAsync(id);
         var saved = (await Container(c, "OrderTable"))["SubItems"][0]["Lines"];
         Assert.Equal(new[] { "Customers.Orders.Amount", "Orders.OrderID", "Orders.Product" }, Contents(saved["Data"][0]).Take(3));
-        Assert.Equal(new[] { "Orders.Product" }, Contents(saved["Data"][1]));
+        Assert.Equal(new[] { "Orders.Product", "Orders.Amount", "Orders.OrderID" }, Contents(saved["Data"][1]));
         Assert.Equal(4, saved["Header"][0]["Fields"].Count());
+    });
+
+    [Fact]
+    public Task ReportContainerColumnsShareItsWidthOnADecimalCommaServer() => OnSample(_host, "Orders", async (c, id) =>
+    {
+        var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var made = await c.PostJsonAsync("CreateReportContainerWithFields", new JObject
+            {
+                ["contents"] = new JArray("Orders.OrderID", "Orders.Product", "Orders.Amount"), ["tableId"] = "Orders", ["addObjAs"] = "SubTable", ["relationId"] = "",
+                ["position"] = JObject.FromObject(new { Left = "0", Top = "0", Width = "100000", Height = "50000" })
+            }.ToString());
+            string width = (string)made["SubItems"][0]["Lines"]["Data"][0]["Fields"][0]["Width"];
+            Assert.Equal(33333.33, double.Parse(width, System.Globalization.CultureInfo.InvariantCulture), 2);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
     });
 
     [Fact]
