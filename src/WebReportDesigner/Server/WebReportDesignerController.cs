@@ -884,7 +884,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         [HttpGet]
         [ActionName("GetRetRepresentationCode")]
         public int GetRetRepresentationCode() =>
-            (int) _currentInstance.Ll.Core.LlGetOption(LlOption.Format);
+            (int) _currentInstance.Ll.Core.LlGetOption(LlOption.RetRepresentationCode);
 
         #endregion ControllerFormulaEditorActions
 

@@ -194,7 +194,7 @@ namespace evrilix.Reporting
     /// </summary>
     public enum LlOption
     {
-        Format,
+        RetRepresentationCode,
         Language,
         ActiveUiLanguage,
         CompanyLcid,

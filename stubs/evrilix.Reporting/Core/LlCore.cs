@@ -153,8 +153,8 @@ namespace evrilix.Reporting
 
         public string LlExprEvaluate(nint expression)
         {
-            // The type of the last evaluated result is how it is represented; the option Format holds it.
-            _options[(int)LlOption.Format] = (nint)(int)_expressions.GetType(expression);
+            // The type of the last evaluated result is how it is represented; the option RetRepresentationCode holds it.
+            _options[(int)LlOption.RetRepresentationCode] = (nint)(int)_expressions.GetType(expression);
             return _expressions.Evaluate(expression);
         }
 
