@@ -219,7 +219,7 @@ namespace evrilix.Reporting.Web
         public IActionResult GetPage(string instanceId, int pageNum, bool isBack, bool isTN)
         {
             if (isBack && isTN == false)
-                PopState(instanceId);
+                PopState(instanceId)?.Dispose();
 
             ViewerPrintState state = GetViewerPrintState(instanceId);
             if (state == null)
@@ -575,7 +575,9 @@ namespace evrilix.Reporting.Web
 
             try
             {
-                var fullImagePath = Path.Combine(state.ExportPath, picName);
+                var fullImagePath = Path.GetFullPath(Path.Combine(state.ExportPath, picName));
+                if (!fullImagePath.StartsWith(Path.GetFullPath(state.ExportPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    throw new ArgumentException("Invalid picture name.", nameof(picName));
 
                 IActionResult iActionResult = WebControllerHelper.ResultValue(HttpStatusCode.OK);
                 WebControllerHelper.AddHeaders(this, iActionResult, "Pragma-directive", "no-cache");
@@ -679,7 +681,7 @@ namespace evrilix.Reporting.Web
         [NonAction]
         IActionResult GetFormattedErrorMessage(Exception ex, ViewerPrintState state)
         {
-            return GetFormattedErrorMessage(ex.Message, ex.StackTrace, state);
+            return GetFormattedErrorMessage(System.Web.HttpUtility.HtmlEncode(ex.Message), System.Web.HttpUtility.HtmlEncode(ex.StackTrace), state);
         }
         internal static string GetTranslatedStringFromButton(string instanceId, uint stringRessourceID)
         {

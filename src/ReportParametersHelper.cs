@@ -42,7 +42,7 @@ namespace evrilix.Reporting.Web
             {
                 // Example: "a{:}1{-}b{:}2" gives the entries "a{:}1" and "b{:}2".
                 // StringSplitOptions.None keeps empty entries, so a trailing "{-}" yields an empty
-                // entry with no "{:}" in it.
+                // entry with no "{:}" in it; entries without "{:}" name no value and are skipped.
                 var singleParams = reportParamsToSet.Split(new[] { "{-}" }, StringSplitOptions.None);
 
                 // Clearing happens only when the input is non-blank, so a blank string leaves the
@@ -51,6 +51,8 @@ namespace evrilix.Reporting.Web
                 foreach (var singleParam in singleParams)
                 {
                     var split = singleParam.Split(new[] { "{:}" }, StringSplitOptions.None);
+                    if (split.Length < 2)
+                        continue;
                     var colonSep = split;
                     // The part before "{:}" must match the Guid of a known parameter, because
                     // First() throws when none does.

@@ -69,7 +69,8 @@ namespace evrilix.Reporting.Web
 		private bool _exportingToFile;
 		private ConcurrentDictionary<string, string> _userReportParameters = new ConcurrentDictionary<string, string>();
 		private IReportParameterRenderer _reportParamRenderer;
-		private ManualResetEvent _exportFinishedWaitHandle = new ManualResetEvent(false);
+		// Set while no export runs, so Dispose and TriggerPrint of a state that never exported do not wait.
+		private ManualResetEvent _exportFinishedWaitHandle = new ManualResetEvent(true);
 		private AutoResetEvent _waitForNeededPageWaitHandle = new AutoResetEvent(false);
 		private AutoResetEvent _closeMainListLabelWaitHandle = new AutoResetEvent(false);
 
@@ -554,12 +555,12 @@ namespace evrilix.Reporting.Web
 		{
 
 			string html = "<table><tr><td class='ui-icon-alert ui-alt-icon ui-btn-icon-left ui-nodisc-icon'>" +
-				"</td><td><div>" + message + "</div>";
+				"</td><td><div>" + System.Web.HttpUtility.HtmlEncode(message) + "</div>";
 			// The stack trace is added only when the running instance has debug output enabled or
 			// ShowStacktrace is set.
 			if ((_ll != null && _ll.Debug != LlDebug.None) || ViewerOptions.ShowStacktrace)
 			{
-				html += "<br /><div class='stacktrace'>" + stackTrace + "</div>";
+				html += "<br /><div class='stacktrace'>" + System.Web.HttpUtility.HtmlEncode(stackTrace) + "</div>";
 			}
             html += "</td></tr></table>";
 			return html;
@@ -589,9 +590,9 @@ namespace evrilix.Reporting.Web
 
 		public int GetPageNumberById(string pageId)
 		{
-			// Polls every 500 ms, with no timeout, until a page whose file name without extension
-			// equals pageId has been exported.
-			while (_pageLinks.Where(i => Path.GetFileNameWithoutExtension(i.Value) == pageId).Count() == 0)
+			// Polls every 500 ms until a page whose file name without extension equals pageId has
+			// been exported, or no job is printing any more; an unknown id then fails in First().
+			while (_pageLinks.Where(i => Path.GetFileNameWithoutExtension(i.Value) == pageId).Count() == 0 && IsPrinting())
 				Thread.Sleep(500);
 			return _pageLinks.Where(i => Path.GetFileNameWithoutExtension(i.Value) == pageId).First().Key;
 		}
@@ -904,6 +905,8 @@ namespace evrilix.Reporting.Web
 				lock (_exportLocker)
 				{
 					_exportingToFile = false;
+					// Wakes a Dispose that waits for this export to end.
+					Monitor.PulseAll(_exportLocker);
 					// If Dispose ran during this export, the close handle is set so the export
 					// thread's wait can end.
 					if (GlobalAborted)
@@ -957,9 +960,10 @@ namespace evrilix.Reporting.Web
 					}
 					lock (_exportLocker)
 					{
-						if (_exportingToFile)
+						// Monitor.Wait gives up the lock, so TriggerExport can finish and pulse.
+						while (_exportingToFile)
 						{
-							_closeMainListLabelWaitHandle.WaitOne();
+							Monitor.Wait(_exportLocker);
 						}
 						// The export thread waits on this AutoResetEvent in its finally block, so
 						// this Set lets it release its instance and exit instead of holding it for

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using evrilix.Reporting.Web.Example.Data;
 using evrilix.Reporting.Web.Tests.Support;
 using Xunit;
 
@@ -61,7 +62,11 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         Assert.Contains("Thomas Hardy", thumbnail);
         Assert.Equal("_2", await Finished(id));
         Assert.Equal("2", await Text("PageIdToNumber", id, "&pageId=page2"));
+        // A page id the finished job never exported, and a missing picture, come back as error boxes.
+        var unknownPage = await Get("PageIdToNumber", id, "&pageId=page9").WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("1", unknownPage.Headers.GetValues("error-message").Single());
         Assert.Contains("CUSTOMERS-2", await Text("Picture", id, "&picName=page2_2.svg"));
+        Assert.Contains("Tom&amp;Jerry.svg", await Text("Picture", id, "&picName=" + Uri.EscapeDataString("Tom&Jerry.svg")));
         Assert.Equal("true", await Text("PrintNotAborted", id));
         Assert.Equal("True", (await Get("CancelPrint", id, "&isDrillDown=false")).Headers.GetValues("Aborted").Single());
 
@@ -76,6 +81,8 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         Assert.Equal("1", back.Headers.GetValues("CurrentPage").Single());
         Assert.Equal("2", back.Headers.GetValues("PageCount").Single());
         Assert.Contains("Ana Trujillo", await back.Content.ReadAsStringAsync());
+        var drillDownFolder = Path.Combine(ExampleSetup.ExportPath, id + "_1");
+        Assert.Empty(Directory.Exists(drillDownFolder) ? Directory.GetFiles(drillDownFolder, "*", SearchOption.AllDirectories) : []);
 
         Assert.Equal("true", await Text("PreventViewerPrintCacheExpiration", id));
         await Text("Cleanup", id);
@@ -98,6 +105,36 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         // A format that was not exported has no file: an error box instead of a download.
         var missing = await Get("Download", id, "&target=json");
         Assert.Equal("1", missing.Headers.GetValues("error-message").Single());
+
+        // A viewer closed before its first page, or while it exports, is released; the export still answers.
+        var hold = new SemaphoreSlim(0);
+        var exporting = new SemaphoreSlim(0);
+        var disposed = new SemaphoreSlim(0);
+        var options = new Html5ViewerOptions
+        {
+            OnListLabelRequestDelegate = (sender, e) =>
+            {
+                ExampleSetup.OnHtml5ViewerListLabelRequest(sender, e);
+                if (hold.Wait(0))
+                {
+                    exporting.Release();
+                    hold.Wait();
+                }
+            },
+            OnDisposeCallback = () => disposed.Release()
+        };
+        await Text("Cleanup", Html5ViewerController.CreateInstance(ExampleSetup.CustomersReport, options));
+        Assert.True(await disposed.WaitAsync(10000));
+        var closed = Html5ViewerController.CreateInstance(ExampleSetup.CustomersReport, options);
+        await Text("Page", closed, "&pageNum=1&isBack=false");
+        hold.Release();
+        var export = Text("TriggerExport", closed, "&target=xml");
+        Assert.True(await exporting.WaitAsync(10000));
+        await Text("Cleanup", closed);
+        await Task.Delay(500);
+        hold.Release();
+        Assert.Equal("", await export.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.True(await disposed.WaitAsync(10000));
     }
 
     [Fact]
@@ -128,6 +165,10 @@ public class Html5ViewerTests : IClassFixture<ExampleHost>
         var box = await bad.Content.ReadAsStringAsync();
         Assert.Contains("City: Choose a city from the list.", box);
         Assert.DoesNotContain("[non-loaded resource", box);
+
+        // A parameter string may end with the entry delimiter.
+        var madrid = await (await Print(id, "undefined", false, $"{City}{{:}}Madrid{{-}}{Customer}{{:}}{{-}}")).Content.ReadAsStringAsync();
+        Assert.Contains("Ana Trujillo", madrid);
     }
 
     [Fact]

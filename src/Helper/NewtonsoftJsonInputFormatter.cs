@@ -218,11 +218,16 @@ namespace evrilix.Reporting.Web.Helper
                         }
                         writer.WriteEndArray();
                     }
+                    else
+                    {
+                        writer.WriteNull();
+                    }
                 }
                 else
                 {
                     writer.WritePropertyName(prop.Name);
-                    var obj = JObject.FromObject(prop.GetValue(value));
+                    var propValue = prop.GetValue(value);
+                    var obj = propValue == null ? JValue.CreateNull() : (JToken)JObject.FromObject(propValue);
                     obj.WriteTo(writer);
                 }
             }
