@@ -56,6 +56,9 @@ public class ViewerTests : IClassFixture<ExampleHost>
         Assert.Equal(2, (int)state["PageCount"]);
         Assert.True((bool)state["Finished"]);
         Assert.Equal("2", await _viewer.Text("PageIdToNumber", ("instanceId", id), ("pageId", "page2")));
+        // A page id the finished job never exported is refused instead of waited for.
+        var unknownPage = await _viewer.Http.GetAsync(ViewerClient.Url("PageIdToNumber", ("instanceId", id), ("pageId", "page9"))).WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.False(unknownPage.IsSuccessStatusCode);
 
         // The barcode is printed as a picture with its formula's value on each page.
         var picture = await _viewer.Http.GetAsync(ViewerClient.Url("Picture", ("instanceId", id), ("picName", "page2_2.svg")));

@@ -649,12 +649,12 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 // Pages are matched by file name without extension, for example "page3" matches
                 // ".../page3.html".
                 pages = _pageLinks.Where(i => Path.GetFileNameWithoutExtension(i.Value) == pageId);
-                if (pages.Any())
+                if (pages.Any() || !IsPrinting())
                 {
                     break;
                 }
-                // Polls every 500 ms until the page has been rendered; an ID that never appears
-                // keeps this call waiting indefinitely.
+                // Polls every 500 ms until the page has been rendered or no job prints any more;
+                // an ID that never appeared then fails in First().
                 System.Threading.Thread.Sleep(500);
             }
             return pages.First().Key;
@@ -678,7 +678,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                     }
                     catch (System.IO.IOException)
                     {
-                        if (attempt < maxAttempts - 1)
+                        if (attempt < maxAttempts)
                         {
                             System.Threading.Thread.Sleep(500);
                             continue;
