@@ -438,7 +438,7 @@ internal class ReportContainerService : IReportContainerService
         }
 
         DomItem? currentLine = null;
-        var currentFieldIndex = fieldIndex;
+        var currentFieldIndex = fieldIndex == -2 ? -1 : fieldIndex;
 
         foreach (var item in instance.CurrentProject.Objects)
         {
@@ -536,16 +536,11 @@ internal class ReportContainerService : IReportContainerService
                     // The copied field was just appended. For fieldIndex 0 or more,
                     // currentFieldIndex moves forward after each copy, so the fields stay in order
                     // after the target. For example, with fieldIndex 1 the copies land at 2, 3, 4
-                    // and so on. With -2 the copies land at 0, 1, 2 and so on.
+                    // and so on. -2 starts before the first field, so the copies land at 0, 1, 2.
                     var lastFieldIndex = tableLineBase.Fields.Count - 1;
-                    if (fieldIndex >= 0)
+                    if (fieldIndex >= 0 || fieldIndex == -2)
                     {
                         tableLineBase.Fields.Move(lastFieldIndex, currentFieldIndex + 1);
-                        currentFieldIndex++;
-                    }
-                    else if (fieldIndex == -2)
-                    {
-                        tableLineBase.Fields.Move(lastFieldIndex, currentFieldIndex + 2);
                         currentFieldIndex++;
                     }
                 }
