@@ -131,10 +131,11 @@ namespace evrilix.Reporting.Web
 
 		public void Abort()
 		{
-			if (_ll != null)
+			var ll = _ll;
+			if (ll != null)
 			{
 				ViewerOptions.Logger.Debug(LogCategory.WebService, "Html5Viewer({0}): Aborting running LL job.", InstanceId);
-                _ll.Core.LlPrintAbort();
+                ll.Core.LlPrintAbort();
 			}
 		}
 
@@ -741,7 +742,8 @@ namespace evrilix.Reporting.Web
 		public bool IsDrillDownInstance { get { return !string.IsNullOrEmpty(InstanceIdDrillDown); } }
 		private bool IsPrinting()
 		{
-			return _ll != null && _ll.Core.IsPrinting;
+			var ll = _ll;
+			return ll != null && ll.Core.IsPrinting;
 		}
 
 		private bool IsInsideExportFolder(string folderName)

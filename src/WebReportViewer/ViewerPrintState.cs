@@ -122,10 +122,11 @@ namespace evrilix.Reporting.Web.WebReportViewer
         /// </summary>
         public void Abort()
         {
-            if (_ll != null)
+            var ll = _ll;
+            if (ll != null)
             {
                 ViewerOptions.Logger.Debug(LogCategory.Viewer, "WebReportViewer({0}): Aborting running LL job.", InstanceId);
-                _ll.Core.LlPrintAbort();
+                ll.Core.LlPrintAbort();
             }
         }
 
@@ -837,7 +838,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
 
         private bool IsPrinting()
         {
-            return _ll != null && _ll.Core.IsPrinting;
+            var ll = _ll;
+            return ll != null && ll.Core.IsPrinting;
         }
 
         public static readonly uint[] _resourceStringIDs = {
