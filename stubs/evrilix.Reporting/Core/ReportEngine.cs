@@ -128,12 +128,14 @@ namespace evrilix.Reporting
                 {
                     throw new LL_User_Aborted_Exception();
                 }
+                // Raised while the job still counts as printing, so no caller sees a job that
+                // neither prints nor has finished.
+                listLabel.OnPrintingFinished();
             }
             finally
             {
                 core.IsPrinting = false;
             }
-            listLabel.OnPrintingFinished();
         }
 
         private static void Print(ListLabel listLabel, PrintJob job, PrintRequest request, string target, string folder, string fileName, ExportOptionCollection options)
