@@ -108,7 +108,7 @@ namespace evrilix.Reporting.Web
                     throw new ListLabelException("Please handle the OnListLabelRequest event and set the ExportPath there");
             }
 
-            args.NewInstance.AutoBoxType = (LlBoxType)(-1);
+            args.NewInstance.AutoBoxType = LlBoxType.Undefined;
             args.NewInstance.AutoShowPrintOptions = false;
             args.NewInstance.AutoShowSelectFile = false;
             args.NewInstance.Core.LlSetOption(LlOption.NoPageLength, 1);

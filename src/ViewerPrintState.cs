@@ -484,7 +484,7 @@ namespace evrilix.Reporting.Web
 							{
 								_ll = ll;
 
-								var exportConfig = new ExportConfiguration(LlExportTarget.Html, Path.Combine(ExportPath, _fullReportFileName), ll.AutoProjectFile) { ShowResult = false, BoxType = (LlBoxType)(-1) };
+								var exportConfig = new ExportConfiguration(LlExportTarget.Html, Path.Combine(ExportPath, _fullReportFileName), ll.AutoProjectFile) { ShowResult = false, BoxType = LlBoxType.Undefined };
 								exportConfig.ExportOptions.Add("Export.CustomTarget", _html5ExportTarget);
 								exportConfig.ExportOptions.Add(LlExportOption.DpiX, "300");
 								if (ViewerOptions.UseOriginalURLsForImages)
