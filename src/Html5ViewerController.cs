@@ -148,9 +148,7 @@ namespace evrilix.Reporting.Web
             ViewerStack<ViewerPrintState> viewerPrintStateStack = cache.Get(instanceId) as ViewerStack<ViewerPrintState>;
             if (viewerPrintStateStack != null && viewerPrintStateStack.Count > 0)
             {
-                var retVal = viewerPrintStateStack.Pop();
-
-                return retVal;
+                return viewerPrintStateStack.Pop();
             }
             else
             {
@@ -328,8 +326,7 @@ namespace evrilix.Reporting.Web
             {
                 state.TriggerExport(target, data);
 
-                IActionResult result = WebControllerHelper.ResultValue(string.Empty);
-                return result;
+                return WebControllerHelper.ResultValue(string.Empty);
             }
             catch (Exception ex)
             {
@@ -421,7 +418,6 @@ namespace evrilix.Reporting.Web
                 if (state != null)
                     state.ReportParamsSaved = savedReportParamsContainerHtml;
 
-                ViewerPrintState state2 = state;
                 IMemoryCache cache = Html5ViewerController.GetCache();
                 ViewerStack<ViewerPrintState> viewerPrintStateStack = cache.Get(instanceId) as ViewerStack<ViewerPrintState>;
                 if (viewerPrintStateStack != null && viewerPrintStateStack.Count > 0)
@@ -430,7 +426,7 @@ namespace evrilix.Reporting.Web
                 }
                 DrillDownLevel++;
 
-                state = new ViewerPrintState(state2, instanceId, instanceId + GetDrillDownLevel());
+                state = new ViewerPrintState(state, instanceId, instanceId + GetDrillDownLevel());
                 PushState(instanceId, state, DrillDownLevel);
             }
 
@@ -650,9 +646,6 @@ namespace evrilix.Reporting.Web
                         reportFileRepItem = llInstance.FileRepository.GetItem(llInstance.AutoProjectFile);
 
                     string reportFile = reportFileRepItem?.ExtractDisplayName();
-                    string reportFileType = reportFileRepItem?.Type;
-
-                    var language = state.LlLanguagei18n;
 
                     message = string.Format(message, reportFile);
                 }
@@ -685,9 +678,7 @@ namespace evrilix.Reporting.Web
         }
         internal static string GetTranslatedStringFromButton(string instanceId, uint stringRessourceID)
         {
-            string splitString = "\t";
-            string removeString = "&";
-            return GetTranslatedStringFromButton(instanceId, stringRessourceID, splitString, removeString);
+            return GetTranslatedStringFromButton(instanceId, stringRessourceID, "\t", "&");
         }
 
         internal static string GetTranslatedStringFromButton(string instanceId, uint stringRessourceID, string splitString, string removeString)
