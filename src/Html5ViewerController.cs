@@ -280,7 +280,7 @@ namespace evrilix.Reporting.Web
                         pageNum = state.PageCount;
 
                     string fileName = state.GetPagePath(pageNum);
-                    FileStream tnStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+                    FileStream pageStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
                     if (isTN)
                     {
@@ -289,7 +289,7 @@ namespace evrilix.Reporting.Web
                         // in the listview where the custom page browser is located
 
                         string tnHtmlContent = string.Empty;
-                        using (StreamReader tnSr = new StreamReader(tnStream, Encoding.UTF8))
+                        using (StreamReader tnSr = new StreamReader(pageStream, Encoding.UTF8))
                         {
                             tnHtmlContent = tnSr.ReadToEnd();
                         }
@@ -297,7 +297,7 @@ namespace evrilix.Reporting.Web
                     }
                     else
                     {
-                        result = WebControllerHelper.SetStreamContent(result, tnStream, new MediaTypeHeaderValue("text/html"), null);
+                        result = WebControllerHelper.SetStreamContent(result, pageStream, new MediaTypeHeaderValue("text/html"), null);
                     }
 
                     MediaTypeHeaderValue contentType = new MediaTypeHeaderValue("text/html") { CharSet = "UTF-8" };
@@ -472,8 +472,8 @@ namespace evrilix.Reporting.Web
                             pageNum = state.PageCount;
 
                         string fileName = state.GetPagePath(pageNum);
-                        FileStream tnStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                        actionResult = WebControllerHelper.SetStreamContent(actionResult, tnStream, new MediaTypeHeaderValue("text/html"), null);
+                        FileStream pageStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+                        actionResult = WebControllerHelper.SetStreamContent(actionResult, pageStream, new MediaTypeHeaderValue("text/html"), null);
                         WebControllerHelper.AddHeaders(this, actionResult, "EnableBackButton", "False");
                     }
                     else
@@ -581,8 +581,8 @@ namespace evrilix.Reporting.Web
                 WebControllerHelper.SetCacheControl(this, iActionResult, new CacheControlHeaderValue() { NoCache = true, NoStore = true, MaxAge = TimeSpan.MinValue });
                 WebControllerHelper.AddHeaders(this, iActionResult, "Pragma", "no-cache");
 
-                FileStream tnStream = new FileStream(fullImagePath, FileMode.Open, FileAccess.Read);
-                iActionResult = WebControllerHelper.SetStreamContent(iActionResult, tnStream, new MediaTypeHeaderValue(evrilix.Reporting.Web.Helper.MimeUtility.GetMimeMapping(fullImagePath)), null);
+                FileStream pictureStream = new FileStream(fullImagePath, FileMode.Open, FileAccess.Read);
+                iActionResult = WebControllerHelper.SetStreamContent(iActionResult, pictureStream, new MediaTypeHeaderValue(evrilix.Reporting.Web.Helper.MimeUtility.GetMimeMapping(fullImagePath)), null);
 
                 return iActionResult;
             }
