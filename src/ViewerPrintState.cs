@@ -416,16 +416,16 @@ namespace evrilix.Reporting.Web
 			{
 				try
 				{
-					using (var aLL = GetNewInstance(false))
+					using (var ll = GetNewInstance(false))
 					{
 						try
 						{
 							ViewerOptions.Logger.Debug(LogCategory.WebService, "Html5Viewer({0}): ViewerPrintState.TriggerPrint():  Calling LL.TriggerPrint in child thread.", InstanceId);
-							this._ll = aLL;
+							this._ll = ll;
 							// The print runs on this background thread while the request thread
 							// waits in WaitForPage.
-							aLL.ForceSingleThread = true;					
-							aLL.TriggerPrint(LlHandle, data, _html5ExportTarget, ExportPath, _fullReportFileName, flags);
+							ll.ForceSingleThread = true;					
+							ll.TriggerPrint(LlHandle, data, _html5ExportTarget, ExportPath, _fullReportFileName, flags);
 						}
 						catch (LL_User_Aborted_Exception)
 						{
