@@ -53,13 +53,12 @@ namespace evrilix.Reporting.Web
                     var split = singleParam.Split(new[] { "{:}" }, StringSplitOptions.None);
                     if (split.Length < 2)
                         continue;
-                    var colonSep = split;
                     // The part before "{:}" must match the Guid of a known parameter, because
                     // First() throws when none does.
-                    var currentRpID = colonSep[0];
+                    var currentRpID = split[0];
                     // Only the text between the first and second "{:}" is used, so anything after
                     // a further "{:}" is dropped.
-                    var value = colonSep[1];
+                    var value = split[1];
 
                     var targetParameter = reportParameters.Where(r => r.Guid == currentRpID).First();
 
