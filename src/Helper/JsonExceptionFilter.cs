@@ -17,8 +17,6 @@ namespace evrilix.Reporting.Web.Helper
         public override void OnException(ExceptionContext actionExecutedContext)
         {
             var ex = actionExecutedContext.Exception;
-            dynamic re = new System.Dynamic.ExpandoObject();
-            re.Type = ex.GetType().Name;
             var model = new { Type = ex.GetType().Name, Message = ex.Message, Stack = ex.StackTrace, Exception = ex.InnerException, HResult = ex.HResult, HelpLink = ex.HelpLink };
 
             string json = JsonConvert.SerializeObject(model);
