@@ -14,21 +14,21 @@ namespace evrilix.Reporting.Web.Helper
     [Browsable(false)]
     public sealed class JsonExceptionFilter : ExceptionFilterAttribute
     {
-        public override void OnException(ExceptionContext actionExecutedContext)
+        public override void OnException(ExceptionContext context)
         {
-            var ex = actionExecutedContext.Exception;
+            var ex = context.Exception;
             var model = new { Type = ex.GetType().Name, Message = ex.Message, Stack = ex.StackTrace, Exception = ex.InnerException, HResult = ex.HResult, HelpLink = ex.HelpLink };
 
             string json = JsonConvert.SerializeObject(model);
 
-            actionExecutedContext.Result = new ContentResult
+            context.Result = new ContentResult
             {
                 Content = json,
                 ContentType = "application/json",
                 StatusCode = 500
             };
 
-            actionExecutedContext.ExceptionHandled = true;
+            context.ExceptionHandled = true;
         }
     }
 }
