@@ -90,7 +90,7 @@ namespace evrilix.Reporting.Web.Helper
                     DataStructureField dsField = new DataStructureField();
                     // The field label is translated through the identifier list, while ColumnName
                     // is derived from the field's DisplayName.
-                    dsField.DisplayName = ((IQueryableTranslationList)clientInstance.Ll.Dictionary.Identifiers).GetItemDisplayName(field.Label, true, languageId);
+                    dsField.DisplayName = clientInstance.Ll.Dictionary.Identifiers.GetItemDisplayName(field.Label, true, languageId);
                     dsField.Type = ConvertToLlExprType(field.FieldType);
                     dsField.ColumnName = clientInstance.Ll.Core.LlUtilsIDFromOrgID(field.DisplayName);
                     levels[0].Children.Add(dsField);
@@ -111,7 +111,7 @@ namespace evrilix.Reporting.Web.Helper
 
             #region Constants
             // Reading all constants
-            enumHandle = clientInstance.Ll.Core.LlEnumGetFirstConstant((LlFieldType.User));
+            enumHandle = clientInstance.Ll.Core.LlEnumGetFirstConstant(LlFieldType.User);
             GetVariables(clientInstance.Ll, enumHandle, variables);
             #endregion
 
@@ -122,7 +122,7 @@ namespace evrilix.Reporting.Web.Helper
 
             #region Variables
             // Reading all variables
-            enumHandle = clientInstance.Ll.Core.LlEnumGetFirstVar((LlFieldType.User));
+            enumHandle = clientInstance.Ll.Core.LlEnumGetFirstVar(LlFieldType.User);
             GetVariables(clientInstance.Ll, enumHandle, variables);
             #endregion
 
@@ -139,7 +139,7 @@ namespace evrilix.Reporting.Web.Helper
             // it is absent, the removal below is skipped.
             DataStructureVariable schemeVar = variables[0].Children.FirstOrDefault(child => child.DisplayName == "Scheme");
 
-            schemeVar?.Children.RemoveAll(schemeVar => schemeVar.Name == "LL.Scheme.BackgroundFillMode");
+            schemeVar?.Children.RemoveAll(variable => variable.Name == "LL.Scheme.BackgroundFillMode");
         }
 
         /// <summary>
