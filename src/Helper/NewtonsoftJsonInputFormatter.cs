@@ -151,8 +151,8 @@ namespace evrilix.Reporting.Web.Helper
                         val.Value<string>();
 
                         var valueMethod = typeof(Newtonsoft.Json.Linq.Extensions).GetMethod("Value", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(IEnumerable<JToken>) }, null);
-                        var intRemove = valueMethod.MakeGenericMethod(new Type[] { prop.PropertyType });
-                        var value = intRemove.Invoke(null, new object[] { val });
+                        var typedValueMethod = valueMethod.MakeGenericMethod(new Type[] { prop.PropertyType });
+                        var value = typedValueMethod.Invoke(null, new object[] { val });
                         prop.SetValue(instance, value);
                     }
                     val = null;
