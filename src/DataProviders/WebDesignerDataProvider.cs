@@ -92,7 +92,7 @@ public sealed class WebDesignerDataProvider :
     /// </summary>
     private T GetSingleItem<T>(string action, string id, string? dataProviderGuid = null)
     {
-        object contentItem = null!;
+        T contentItem = default!;
 
         SelratecHttpResponse response = null!;
 
@@ -115,7 +115,7 @@ public sealed class WebDesignerDataProvider :
             throw new Exception("Server connection error (" + response.StatusCode.ToString() + ")");
         }
 
-        return (T)contentItem;
+        return contentItem;
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ public sealed class WebDesignerDataProvider :
     /// </summary>
     private T GetMultipleItems<T>(string action, string? id = null)
     {
-        object contentItem = null!;
+        T contentItem = default!;
 
         SelratecHttpResponse response = null!;
         if (string.IsNullOrEmpty(id))
@@ -144,7 +144,7 @@ public sealed class WebDesignerDataProvider :
             throw new ListLabelException(response.Result.ToString());
         }
 
-        return (T)contentItem;
+        return contentItem;
     }
     #endregion
 
@@ -234,7 +234,7 @@ public sealed class WebDesignerDataProvider :
 
                 if (response.Relations != null)
                 {
-                    _relations = response.Relations.Select(relation => (ITableRelation)CreateRelation(relation)).ToList();
+                    _relations = response.Relations.Select(relation => CreateRelation(relation)).ToList();
                 }
 
                 // _parameters is created only when the server reports parameter support. Otherwise
@@ -363,7 +363,7 @@ public sealed class WebDesignerDataProvider :
             if (disposing)
             {
                 // Calls the controller to remove the data provider from the cache.
-                SelratecHttpResponse response = _httpClient.Get(_httpClient.ConnectionIp, _httpClient.ControllerName, "GetRemoveObjectsByRequestId", _httpClient.DesignerInstanceID.ToString());
+                _httpClient.Get(_httpClient.ConnectionIp, _httpClient.ControllerName, "GetRemoveObjectsByRequestId", _httpClient.DesignerInstanceID.ToString());
             }
 
             // Further Dispose calls do nothing, so the server request is sent at most once.
