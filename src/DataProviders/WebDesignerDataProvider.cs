@@ -177,7 +177,7 @@ public sealed class WebDesignerDataProvider :
 
     #region -- IDataProvider + ISupplyBaseTables members --
 
-    /// <correctComment>Not in IDataProvider</correctComment>
+    /// <summary>Not in IDataProvider</summary>
     public bool SupportsAnyBaseTable { get; private set; }
 
     /// <summary>
