@@ -582,7 +582,7 @@ namespace evrilix.Reporting.Web
                 WebControllerHelper.AddHeaders(this, iActionResult, "Pragma", "no-cache");
 
                 FileStream pictureStream = new FileStream(fullImagePath, FileMode.Open, FileAccess.Read);
-                iActionResult = WebControllerHelper.SetStreamContent(iActionResult, pictureStream, new MediaTypeHeaderValue(evrilix.Reporting.Web.Helper.MimeUtility.GetMimeMapping(fullImagePath)), null);
+                iActionResult = WebControllerHelper.SetStreamContent(iActionResult, pictureStream, new MediaTypeHeaderValue(MimeUtility.GetMimeMapping(fullImagePath)), null);
 
                 return iActionResult;
             }
