@@ -56,10 +56,10 @@ namespace evrilix.Reporting.Web.WebReportViewer
 			{
 				// The controller key is the lowercased type name with "controller" removed, e.g.
 				// "MyViewerController" becomes "myviewer".
-				var routeNamer = item.Name.ToLower().Replace("controller", "");
+				var controllerName = item.Name.ToLower().Replace("controller", "");
 				// Every discovered type is mapped under the same route name and pattern; after the
 				// checks above there is at most one such type.
-				endpointRouteBuilder.MapControllerRoute(routeName, routePrefix + "/{action}/{id?}", defaults: new { controller = routeNamer });
+				endpointRouteBuilder.MapControllerRoute(routeName, routePrefix + "/{action}/{id?}", defaults: new { controller = controllerName });
 			}
         }
 		
@@ -86,11 +86,11 @@ namespace evrilix.Reporting.Web.WebReportViewer
 
 			// Counts only types whose direct base type is not WebReportDesignerController;
 			// matching is by type name alone.
-			int designerImplCount = types.Where(x => x?.BaseType?.Name != nameof(WebReportDesignerController)).Count();
+			int viewerImplCount = types.Where(x => x?.BaseType?.Name != nameof(WebReportDesignerController)).Count();
 
 			// More than one non-designer viewer controller is rejected, because all of them would
 			// share one route name.
-			if (designerImplCount > 1)
+			if (viewerImplCount > 1)
 				throw new InvalidOperationException($"{nameof(WebReportViewerController)} can only be implemented once.");
 
 			// The same filter as the count above, so the types returned are exactly the ones
