@@ -93,20 +93,20 @@ namespace evrilix.Reporting.Web.WebReportViewer
             InstanceIdDrillDown = instanceIdDrillDown;
             ProjectName = projectName;
             ViewerOptions = viewerOptions;
-            var llbePath = string.Empty;
+            var backendUrl = string.Empty;
 
             // A sub-path of length 1 (such as "/") is treated as no sub-path, which avoids a
             // doubled slash.
             if (!string.IsNullOrEmpty(subUrlPath) && subUrlPath.Length > 1)
             {
-                llbePath = subUrlPath + "/" + WebReportViewerConfig.RoutePrefix + "/";
+                backendUrl = subUrlPath + "/" + WebReportViewerConfig.RoutePrefix + "/";
             }
             else
             {
-                llbePath = "/" + WebReportViewerConfig.RoutePrefix + "/";
+                backendUrl = "/" + WebReportViewerConfig.RoutePrefix + "/";
             }
 
-            CurrentBackendUrl = llbePath;
+            CurrentBackendUrl = backendUrl;
             GetNewInstance(true);
         }
 
@@ -532,12 +532,12 @@ namespace evrilix.Reporting.Web.WebReportViewer
                             try
                             {
                                 _ll = ll;
-                                var exportFolder = Path.Combine(ExportPath, _fullReportFileName);
+                                var exportFilePath = Path.Combine(ExportPath, _fullReportFileName);
                                 if (string.IsNullOrEmpty(ll.AutoProjectFile))
                                 {
                                     ll.AutoProjectFile = ProjectName;
                                 }
-                                var exportConfig = new ExportConfiguration(LlExportTarget.XHTML, exportFolder, ll.AutoProjectFile);
+                                var exportConfig = new ExportConfiguration(LlExportTarget.XHTML, exportFilePath, ll.AutoProjectFile);
                                 exportConfig.ShowResult = false;
                                 exportConfig.BoxType = LlBoxType.Frame;
                                 exportConfig.ExportOptions.Add("Export.CustomTarget", _html5ExportTarget);
@@ -959,19 +959,19 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 var fullReportPath = GetFullReportPath(target);
                 var exportFileName = Path.GetFileName(fullReportPath);
 
-                var exportPrintState = new ProvideListLabelEventArgs(ProjectName, InstanceId, ViewerOptions.CustomData, ViewerOptions.ClientCustomData, ViewerOptions.Logger, false);
-                ViewerOptions.OnProvideListLabelDelegate(null, exportPrintState);
+                var exportEventArgs = new ProvideListLabelEventArgs(ProjectName, InstanceId, ViewerOptions.CustomData, ViewerOptions.ClientCustomData, ViewerOptions.Logger, false);
+                ViewerOptions.OnProvideListLabelDelegate(null, exportEventArgs);
 
-                using (var ll = exportPrintState.NewInstance)
+                using (var ll = exportEventArgs.NewInstance)
                 {
-                    var target2 = ExportEnumHelper.GetTargetFromString(target);
+                    var exportTarget = ExportEnumHelper.GetTargetFromString(target);
                     // With the web view option set, a PDF request is exported as HTML5 instead.
-                    if (ll.ExportOptions[LlExportOption.UseWebView] == "1" && target2 == LlExportTarget.PDF)
+                    if (ll.ExportOptions[LlExportOption.UseWebView] == "1" && exportTarget == LlExportTarget.PDF)
                     {
-                        target2 = LlExportTarget.HTML5;
+                        exportTarget = LlExportTarget.HTML5;
                     }
 
-                    if (target2 == LlExportTarget.JSON)
+                    if (exportTarget == LlExportTarget.JSON)
                     {
                         ll.Core.LlXSetParameter(LlExtensionType.Export, target, "XHTML.ToolbarType", "0"); // Uniform
                     }
@@ -986,7 +986,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
 
                     // The extension follows the possibly substituted target, so a PDF turned into
                     // HTML5 gets the HTML5 extension.
-                    exportFileName = Path.ChangeExtension(exportFileName, ExportEnumHelper.GetExtensionFromExportTarget(target2));
+                    exportFileName = Path.ChangeExtension(exportFileName, ExportEnumHelper.GetExtensionFromExportTarget(exportTarget));
                     ll.ForceSingleThread = true;
                     // Uses LlHandle from the main export instance, which stays open while its
                     // worker waits on _closeMainListLabelWaitHandle.
