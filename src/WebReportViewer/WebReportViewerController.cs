@@ -270,8 +270,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
             var viewerPrintStateStack = cache.Get(instanceId) as ViewerStack<ViewerPrintState>;
             if (viewerPrintStateStack != null && viewerPrintStateStack.Count > 0)
             {
-                var viewerPrintState = viewerPrintStateStack.Pop();
-                return viewerPrintState;
+                return viewerPrintStateStack.Pop();
             }
             else
             {
@@ -291,7 +290,6 @@ namespace evrilix.Reporting.Web.WebReportViewer
             webReportViewerContext.Options.ClientCustomData = customData;
 
             string urlPath = string.Empty;
-            var request = HttpContext.Request;
             urlPath = $"{HttpContext.Request.Scheme}://{HttpContext.Request.Host}{HttpContext.Request.PathBase}".TrimEnd('/');
             string id = CreateInstance(instanceId, projectName, webReportViewerContext.Options, urlPath);
             return new Instance
@@ -637,8 +635,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 localFullPath = localFullPath.Replace(oldFileName, fileName);
             }
 
-            IActionResult result = WebControllerHelper.ResultValue(fileName);
-            return result;
+            return WebControllerHelper.ResultValue(fileName);
         }
 
         [HttpGet]
@@ -978,7 +975,6 @@ namespace evrilix.Reporting.Web.WebReportViewer
                                         var dic = filteredDepends as Dictionary<string, IEnumerable>;
                                         foreach (var part in dic)
                                         {
-                                            var key = part.Key;
                                             var list = part.Value as List<string>;
                                             currentDependsFlat.AddRange(list);
                                         }
@@ -991,13 +987,12 @@ namespace evrilix.Reporting.Web.WebReportViewer
                                         var dic = filteredDepends as Dictionary<string, IEnumerable>;
                                         foreach (var part in dic)
                                         {
-                                            var key = part.Key;
                                             var dicValue = part.Value as Dictionary<string, IEnumerable>;
                                             foreach (var part2 in dicValue)
                                             {
-                                                var key2 = part2.Key;
+                                                var key = part2.Key;
                                                 var value = part2.Value;
-                                                (currentDepends as Dictionary<string, IEnumerable>).Add(key2, value);
+                                                (currentDepends as Dictionary<string, IEnumerable>).Add(key, value);
                                             }
                                         }
                                     }
