@@ -171,21 +171,21 @@ namespace evrilix.Reporting.Web.WebReportViewer
         internal void OnProvideListLabel(ProvideListLabelEventArgs args)
         {
             WebReportViewerConfig.Logger.Debug(LogCategory.WebReportViewerControl, "WebReportViewer({0}): Controller.GetNewListLabel()", new object[] { args.InstanceId });
-            var providePrintDocumentContext = new ProvideListLabelContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
-            OnProvideListLabel(providePrintDocumentContext);
-            if (providePrintDocumentContext.NewInstance == null)
+            var provideListLabelContext = new ProvideListLabelContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
+            OnProvideListLabel(provideListLabelContext);
+            if (provideListLabelContext.NewInstance == null)
             {
                 throw new ListLabelException("Please set the NewInstance in OnProvideListLabel(...)");
             }
 
-            if (string.IsNullOrWhiteSpace(providePrintDocumentContext.ExportPath))
+            if (string.IsNullOrWhiteSpace(provideListLabelContext.ExportPath))
             {
                 throw new ListLabelException("Please set the ExportPath in OnProvideListLabel(...)");
             }
 
-            if (new DirectoryInfo(providePrintDocumentContext.ExportPath).Name.StartsWith("WRV_"))
+            if (new DirectoryInfo(provideListLabelContext.ExportPath).Name.StartsWith("WRV_"))
             {
-                string parentFolder = Path.GetFullPath(Path.Combine(providePrintDocumentContext.ExportPath, ".."));
+                string parentFolder = Path.GetFullPath(Path.Combine(provideListLabelContext.ExportPath, ".."));
                 lock (_cleanedParentFolders)
                 {
                     if (!_cleanedParentFolders.Contains(parentFolder))
@@ -203,8 +203,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 }
             }
 
-            args.NewInstance = providePrintDocumentContext.NewInstance;
-            args.ExportPath = providePrintDocumentContext.ExportPath;
+            args.NewInstance = provideListLabelContext.NewInstance;
+            args.ExportPath = provideListLabelContext.ExportPath;
 
             var context = new ProvideRepositoryContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
             OnProvideRepository(context);
