@@ -171,21 +171,21 @@ namespace evrilix.Reporting.Web.WebReportViewer
         internal void OnProvideListLabel(ProvideListLabelEventArgs args)
         {
             WebReportViewerConfig.Logger.Debug(LogCategory.WebReportViewerControl, "WebReportViewer({0}): Controller.GetNewListLabel()", new object[] { args.InstanceId });
-            var providePrintDocumentContext = new ProvideListLabelContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
-            OnProvideListLabel(providePrintDocumentContext);
-            if (providePrintDocumentContext.NewInstance == null)
+            var provideListLabelContext = new ProvideListLabelContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
+            OnProvideListLabel(provideListLabelContext);
+            if (provideListLabelContext.NewInstance == null)
             {
                 throw new ListLabelException("Please set the NewInstance in OnProvideListLabel(...)");
             }
 
-            if (string.IsNullOrWhiteSpace(providePrintDocumentContext.ExportPath))
+            if (string.IsNullOrWhiteSpace(provideListLabelContext.ExportPath))
             {
                 throw new ListLabelException("Please set the ExportPath in OnProvideListLabel(...)");
             }
 
-            if (new DirectoryInfo(providePrintDocumentContext.ExportPath).Name.StartsWith("WRV_"))
+            if (new DirectoryInfo(provideListLabelContext.ExportPath).Name.StartsWith("WRV_"))
             {
-                string parentFolder = Path.GetFullPath(Path.Combine(providePrintDocumentContext.ExportPath, ".."));
+                string parentFolder = Path.GetFullPath(Path.Combine(provideListLabelContext.ExportPath, ".."));
                 lock (_cleanedParentFolders)
                 {
                     if (!_cleanedParentFolders.Contains(parentFolder))
@@ -203,8 +203,8 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 }
             }
 
-            args.NewInstance = providePrintDocumentContext.NewInstance;
-            args.ExportPath = providePrintDocumentContext.ExportPath;
+            args.NewInstance = provideListLabelContext.NewInstance;
+            args.ExportPath = provideListLabelContext.ExportPath;
 
             var context = new ProvideRepositoryContext(args.ProjectName, args.InstanceId, args.CustomData, args.ClientCustomData, args.Logger, args.Initializing);
             OnProvideRepository(context);
@@ -270,8 +270,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
             var viewerPrintStateStack = cache.Get(instanceId) as ViewerStack<ViewerPrintState>;
             if (viewerPrintStateStack != null && viewerPrintStateStack.Count > 0)
             {
-                var viewerPrintState = viewerPrintStateStack.Pop();
-                return viewerPrintState;
+                return viewerPrintStateStack.Pop();
             }
             else
             {
@@ -291,7 +290,6 @@ namespace evrilix.Reporting.Web.WebReportViewer
             webReportViewerContext.Options.ClientCustomData = customData;
 
             string urlPath = string.Empty;
-            var request = HttpContext.Request;
             urlPath = $"{HttpContext.Request.Scheme}://{HttpContext.Request.Host}{HttpContext.Request.PathBase}".TrimEnd('/');
             string id = CreateInstance(instanceId, projectName, webReportViewerContext.Options, urlPath);
             return new Instance
@@ -637,8 +635,7 @@ namespace evrilix.Reporting.Web.WebReportViewer
                 localFullPath = localFullPath.Replace(oldFileName, fileName);
             }
 
-            IActionResult result = WebControllerHelper.ResultValue(fileName);
-            return result;
+            return WebControllerHelper.ResultValue(fileName);
         }
 
         [HttpGet]
@@ -978,7 +975,6 @@ namespace evrilix.Reporting.Web.WebReportViewer
                                         var dic = filteredDepends as Dictionary<string, IEnumerable>;
                                         foreach (var part in dic)
                                         {
-                                            var key = part.Key;
                                             var list = part.Value as List<string>;
                                             currentDependsFlat.AddRange(list);
                                         }
@@ -991,13 +987,12 @@ namespace evrilix.Reporting.Web.WebReportViewer
                                         var dic = filteredDepends as Dictionary<string, IEnumerable>;
                                         foreach (var part in dic)
                                         {
-                                            var key = part.Key;
                                             var dicValue = part.Value as Dictionary<string, IEnumerable>;
                                             foreach (var part2 in dicValue)
                                             {
-                                                var key2 = part2.Key;
+                                                var key = part2.Key;
                                                 var value = part2.Value;
-                                                (currentDepends as Dictionary<string, IEnumerable>).Add(key2, value);
+                                                (currentDepends as Dictionary<string, IEnumerable>).Add(key, value);
                                             }
                                         }
                                     }
