@@ -617,22 +617,22 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             {
                 if (serverTable is IAdvancedFiltering)
                 {
-                    var aiService = (LlExpressionPart)(Convert.ToInt32(postData[0]));
-                    object filterExpression = postData[1] as object;
-                    int filterLevel = Convert.ToInt32(postData[2]);
+                    var part = (LlExpressionPart)(Convert.ToInt32(postData[0]));
+                    object name = postData[1];
+                    int argumentCount = Convert.ToInt32(postData[2]);
 
-                    object[] parameter = null;
+                    object[] arguments = null;
                     using (JsonReader reader = new JsonTextReader(new StringReader(postData[3].ToString())))
                     {
                         reader.DateParseHandling = DateParseHandling.None; // to prevent serilization to be a date always
                         var jarr = JArray.Load(reader);
-                        parameter = jarr.ToObject<object[]>();
+                        arguments = jarr.ToObject<object[]>();
                     }
 
-                    var retVal = (serverTable as IAdvancedFiltering).TranslateFilterSyntax(aiService, ref filterExpression, filterLevel, parameter);
+                    var retVal = (serverTable as IAdvancedFiltering).TranslateFilterSyntax(part, ref name, argumentCount, arguments);
                     if (retVal != null)
                     {
-                        var modVersion = new TransformedFilterSyntaxElement(retVal.ToString(), filterExpression);
+                        var modVersion = new TransformedFilterSyntaxElement(retVal.ToString(), name);
 
                         return WebControllerHelper.ResultValue(JsonConvert.SerializeObject(modVersion), HttpStatusCode.OK);
                     }
