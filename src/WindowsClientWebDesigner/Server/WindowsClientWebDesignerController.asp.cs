@@ -211,7 +211,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
                     requestedObj = obj.StoredObject;
                 }
 
-                return (T)requestedObj; ;
+                return (T)requestedObj;
             }
         }
 
@@ -246,7 +246,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         public IActionResult GetDatasourcePreparationData(string requestId)
         {
             IDataProvider dataprovider = InitializeDataProvider(requestId);
-            string dataproviderGuid = Guid.NewGuid().ToString(); ;
+            string dataproviderGuid = Guid.NewGuid().ToString();
             AddObjectToCache(requestId, dataproviderGuid, dataprovider);
 
             var result = new GetDatasourceInitDataResult();
@@ -564,8 +564,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 
             AddObjectToCache(requestId, rowKey, serVirtualRow);
 
-            var response = WebControllerHelper.ResultValue(JsonConvert.SerializeObject(serVirtualRow), HttpStatusCode.OK);
-            return response;
+            return WebControllerHelper.ResultValue(JsonConvert.SerializeObject(serVirtualRow), HttpStatusCode.OK);
         }
 
 
@@ -649,9 +648,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             var serverTable = GetObjectByIdFromCache<SerializableServerTable>(requestId, id);
 
             var result = new NativeAggregateFunctionResult(serverTable.ExecuteNativeAggregateFunction(new ExecuteNativeAggregateFunctionArguments(args.Function, args.TableName, args.Expression, null, args.Distinct, args.Filter, args.FilterParameters, args.Parameter1, args.Parameter2, args.CurrentId)));
-            var response = WebControllerHelper.CreateResponse(Request, result, HttpStatusCode.OK);
-            
-            return response;
+            return WebControllerHelper.CreateResponse(Request, result, HttpStatusCode.OK);
         }
 
         public IActionResult CheckNativeAggregateFunctionSyntaxArguments(string requestId, string id, [FromBody] SerializableExecuteNativeAggregateFunctionArguments args)
