@@ -35,7 +35,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         internal static event EventHandler<CloseClientSessionEventArgs> OnCloseWindowsClientWebDesignerDataProvider;
         // a new controller serves every request: the locks are shared by all of them
         private static object _locker = new object();
-        private static object _locker2 = new object();
+        private static object _objectListLocker = new object();
 
         /// <summary>
         /// Constructor that configures DI. Do Not Declare additional ctors
@@ -217,7 +217,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 
         private void AddObjectListToCache(string requestId, Dictionary<string, LlCacheObject> objectList)
         {
-            lock (_locker2)
+            lock (_objectListLocker)
             {
                 DefaultCache.Set<Dictionary<string, LlCacheObject>>(requestId + "_webdesignerprovider_objects", objectList, new MemoryCacheEntryOptions() { SlidingExpiration = TimeSpan.FromMinutes(60), Priority = CacheItemPriority.NeverRemove });
             }
