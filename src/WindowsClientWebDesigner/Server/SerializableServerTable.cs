@@ -205,9 +205,9 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         /// <exception cref="NotImplementedException"></exception>
         public object ExecuteNativeAggregateFunction(ExecuteNativeAggregateFunctionArguments args)
         {
-            if (_table is ISupportNativeAggregateFunctions supportNatigeAggregateFuncTable)
+            if (_table is ISupportNativeAggregateFunctions nativeAggregateTable)
             {
-                return supportNatigeAggregateFuncTable.ExecuteNativeAggregateFunction(args);
+                return nativeAggregateTable.ExecuteNativeAggregateFunction(args);
             }
             else
             {
@@ -224,9 +224,9 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         /// <exception cref="NotImplementedException"></exception>
         public bool CheckNativeAggregateFunctionSyntax(CheckNativeAggregateFunctionSyntaxArguments args)
         {
-            if (_table is ISupportNativeAggregateFunctions supportNatigeAggregateFuncTable)
+            if (_table is ISupportNativeAggregateFunctions nativeAggregateTable)
             {
-                return supportNatigeAggregateFuncTable.CheckNativeAggregateFunctionSyntax(args);
+                return nativeAggregateTable.CheckNativeAggregateFunctionSyntax(args);
             }
             else
             {
