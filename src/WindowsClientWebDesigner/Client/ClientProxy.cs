@@ -166,9 +166,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Client
         /// </summary>
         void GetSchemaRowAndSortDescription()
         {
-            SelratecHttpResponse resp = null;
-
-            resp = this.Client.Get(this.Client.ConnectionIp, this.Client.ControllerName, "GetSchemaRowAndSortDescription", this.Client.DesignerInstanceID.ToString(), this.TableGuid);
+            SelratecHttpResponse resp = this.Client.Get(this.Client.ConnectionIp, this.Client.ControllerName, "GetSchemaRowAndSortDescription", this.Client.DesignerInstanceID.ToString(), this.TableGuid);
             
             if (!resp.Success)
                 throw new ListLabelException(resp.Result.ToString());
