@@ -35,7 +35,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         internal static event EventHandler<CloseClientSessionEventArgs> OnCloseWindowsClientWebDesignerDataProvider;
         // a new controller serves every request: the locks are shared by all of them
         private static object _locker = new object();
-        private static object _locker2 = new object();
+        private static object _objectListLocker = new object();
 
         /// <summary>
         /// Constructor that configures DI. Do Not Declare additional ctors
@@ -211,13 +211,13 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
                     requestedObj = obj.StoredObject;
                 }
 
-                return (T)requestedObj; ;
+                return (T)requestedObj;
             }
         }
 
         private void AddObjectListToCache(string requestId, Dictionary<string, LlCacheObject> objectList)
         {
-            lock (_locker2)
+            lock (_objectListLocker)
             {
                 DefaultCache.Set<Dictionary<string, LlCacheObject>>(requestId + "_webdesignerprovider_objects", objectList, new MemoryCacheEntryOptions() { SlidingExpiration = TimeSpan.FromMinutes(60), Priority = CacheItemPriority.NeverRemove });
             }
@@ -246,7 +246,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
         public IActionResult GetDatasourcePreparationData(string requestId)
         {
             IDataProvider dataprovider = InitializeDataProvider(requestId);
-            string dataproviderGuid = Guid.NewGuid().ToString(); ;
+            string dataproviderGuid = Guid.NewGuid().ToString();
             AddObjectToCache(requestId, dataproviderGuid, dataprovider);
 
             var result = new GetDatasourceInitDataResult();
@@ -564,8 +564,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
 
             AddObjectToCache(requestId, rowKey, serVirtualRow);
 
-            var response = WebControllerHelper.ResultValue(JsonConvert.SerializeObject(serVirtualRow), HttpStatusCode.OK);
-            return response;
+            return WebControllerHelper.ResultValue(JsonConvert.SerializeObject(serVirtualRow), HttpStatusCode.OK);
         }
 
 
@@ -617,22 +616,22 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             {
                 if (serverTable is IAdvancedFiltering)
                 {
-                    var aiService = (LlExpressionPart)(Convert.ToInt32(postData[0]));
-                    object filterExpression = postData[1] as object;
-                    int filterLevel = Convert.ToInt32(postData[2]);
+                    var part = (LlExpressionPart)(Convert.ToInt32(postData[0]));
+                    object name = postData[1];
+                    int argumentCount = Convert.ToInt32(postData[2]);
 
-                    object[] parameter = null;
+                    object[] arguments = null;
                     using (JsonReader reader = new JsonTextReader(new StringReader(postData[3].ToString())))
                     {
                         reader.DateParseHandling = DateParseHandling.None; // to prevent serilization to be a date always
                         var jarr = JArray.Load(reader);
-                        parameter = jarr.ToObject<object[]>();
+                        arguments = jarr.ToObject<object[]>();
                     }
 
-                    var retVal = (serverTable as IAdvancedFiltering).TranslateFilterSyntax(aiService, ref filterExpression, filterLevel, parameter);
+                    var retVal = (serverTable as IAdvancedFiltering).TranslateFilterSyntax(part, ref name, argumentCount, arguments);
                     if (retVal != null)
                     {
-                        var modVersion = new TransformedFilterSyntaxElement(retVal.ToString(), filterExpression);
+                        var modVersion = new TransformedFilterSyntaxElement(retVal.ToString(), name);
 
                         return WebControllerHelper.ResultValue(JsonConvert.SerializeObject(modVersion), HttpStatusCode.OK);
                     }
@@ -649,9 +648,7 @@ namespace evrilix.Reporting.Web.WindowsClientWebDesigner.Server
             var serverTable = GetObjectByIdFromCache<SerializableServerTable>(requestId, id);
 
             var result = new NativeAggregateFunctionResult(serverTable.ExecuteNativeAggregateFunction(new ExecuteNativeAggregateFunctionArguments(args.Function, args.TableName, args.Expression, null, args.Distinct, args.Filter, args.FilterParameters, args.Parameter1, args.Parameter2, args.CurrentId)));
-            var response = WebControllerHelper.CreateResponse(Request, result, HttpStatusCode.OK);
-            
-            return response;
+            return WebControllerHelper.CreateResponse(Request, result, HttpStatusCode.OK);
         }
 
         public IActionResult CheckNativeAggregateFunctionSyntaxArguments(string requestId, string id, [FromBody] SerializableExecuteNativeAggregateFunctionArguments args)
