@@ -44,8 +44,6 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
             }
 
             IntPtr parseObj = IntPtr.Zero;
-            string errorMessage;
-            EvaluationExpressionModel resultModel;
 
             try
             {
@@ -53,9 +51,9 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
 
                 if (parseObj == IntPtr.Zero)
                 {
-                    errorMessage = instance.Ll.Core.LlExprError();
+                    string errorMessage = instance.Ll.Core.LlExprError();
 
-                    resultModel = new EvaluationExpressionModel(true, errorMessage, expressionToEvaluate.Expression, false, new List<LlExprType>());                    return resultModel;
+                    return new EvaluationExpressionModel(true, errorMessage, expressionToEvaluate.Expression, false, new List<LlExprType>());
                 }
                 else
                 {
@@ -72,14 +70,12 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                         llValue = GetNullableValue(expressionToEvaluate.GetReturnTypes());
                     }
 
-                    resultModel = new EvaluationExpressionModel(false, llValue, expressionToEvaluate.Expression, isLlConstant, returnTypeList);
-                    return resultModel;
+                    return new EvaluationExpressionModel(false, llValue, expressionToEvaluate.Expression, isLlConstant, returnTypeList);
                 }
             }
             catch (Exception ex) when (ex is LL_InvalidOperation_Exception || ex is LL_Parameter_Exception)
             {
-                resultModel = new EvaluationExpressionModel(true, instance.Ll.Core.LlExprError(), expressionToEvaluate.Expression, false, new List<LlExprType>());
-                return resultModel;
+                return new EvaluationExpressionModel(true, instance.Ll.Core.LlExprError(), expressionToEvaluate.Expression, false, new List<LlExprType>());
             }
             finally
             {
