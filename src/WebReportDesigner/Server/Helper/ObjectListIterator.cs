@@ -40,7 +40,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                         // A match on a direct child returns the item that holds the collection,
                         // not the child. This gives the parent rather than the match. The search
                         // is depth-first and the first match wins.
-                        if (((dynamic)subitem).InternalId == objectId)
+                        if (subitem.InternalId == objectId)
                             return item;
                         else if (FindSubItemParentByInternalID(subitem, objectId) is var recursiveSubItem && recursiveSubItem != null)
                             return recursiveSubItem;
@@ -70,19 +70,19 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
             // Only containers and the two table kinds are accepted. Any other item throws.
             switch (domItem)
             {
-                case ObjectReportContainer stringItem:
-                    SubItemsIterator(obj, stringItem.SubItems);
+                case ObjectReportContainer reportContainer:
+                    SubItemsIterator(obj, reportContainer.SubItems);
                     break;
 
                 #region SubItemTable
-                case SubItemTable stringItem:
-                    SubItemsIterator(obj, stringItem.SubItems);
+                case SubItemTable table:
+                    SubItemsIterator(obj, table.SubItems);
                     break;
                 #endregion
 
                 #region SubItemStaticTable
-                case SubItemStaticTable stringItem:
-                    SubItemsIterator(obj, stringItem.SubItems);
+                case SubItemStaticTable staticTable:
+                    SubItemsIterator(obj, staticTable.SubItems);
                     break;
                 #endregion
 
@@ -118,16 +118,16 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
         {
             // The search is pre-order: an entry is compared before its children, and earlier
             // siblings' subtrees are searched before later siblings.
-            foreach (ObjectListItem Object in objectList)
+            foreach (ObjectListItem listItem in objectList)
             {
-                if (Object.UUID == linkUUID)
+                if (listItem.UUID == linkUUID)
                 {
-                    return Object;
+                    return listItem;
                 }
                 // Entries without children are not descended into, which saves a call per leaf.
-                if (Object.Children.Count > 0)
+                if (listItem.Children.Count > 0)
                 {
-                    ObjectListItem childObject = FindObjectToLinkToRecursively(Object.Children, linkUUID);
+                    ObjectListItem childObject = FindObjectToLinkToRecursively(listItem.Children, linkUUID);
                     if (childObject != null)
                     {
                         return childObject;
@@ -147,7 +147,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
             foreach (SubItemCore child in subItems)
             {
                 var name = GetChildName(child);
-                var type = ((DomItem)child).GetProperty("ObjectType", false);
+                var type = child.GetProperty("ObjectType", false);
 
                 // The blank strings, zero, "False" and "0" are fixed starting values for every
                 // entry built from a sub item.
@@ -176,7 +176,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
             // its Name, or its InternalObjectType when the name is null or empty.
             if (!(child is SubItemBase) && !(child is SubItemSubReport))
             {
-                name = !string.IsNullOrEmpty(child.Name) ? child.Name : ((DomItem)child).InternalObjectType;
+                name = !string.IsNullOrEmpty(child.Name) ? child.Name : child.InternalObjectType;
             }
 
             return name;
@@ -274,8 +274,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
             switch (domItem)
             {
                 #region ObjectReportContainer
-                case ObjectReportContainer stringItem:
-                    foreach (SubItemCore child in stringItem.SubItems)
+                case ObjectReportContainer reportContainer:
+                    foreach (SubItemCore child in reportContainer.SubItems)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
@@ -285,28 +285,28 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                 #region SubItemTable
                 // The table's own sub items are rendered before its lines, which fixes their order
                 // in svgList.
-                case SubItemTable stringItem:
-                    foreach (SubItemCore child in stringItem.SubItems)
+                case SubItemTable table:
+                    foreach (SubItemCore child in table.SubItems)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
-                    GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, stringItem.Lines);
+                    GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, table.Lines);
                     break;
                 #endregion
 
                 #region SubItemStaticTable
-                case SubItemStaticTable stringItem:
-                    foreach (SubItemCore child in stringItem.SubItems)
+                case SubItemStaticTable staticTable:
+                    foreach (SubItemCore child in staticTable.SubItems)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
-                    GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, stringItem.Lines);
+                    GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, staticTable.Lines);
                     break;
                 #endregion
 
                 #region TableLine
-                case TableLineBase stringItem:
-                    foreach (TableField child in stringItem.Fields)
+                case TableLineBase tableLine:
+                    foreach (TableField child in tableLine.Fields)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
@@ -314,26 +314,26 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                 #endregion
 
                 #region PropertyTableLines
-                case PropertyTableLines stringItem:
+                case PropertyTableLines tableLines:
                     // Sections are visited in this order: Header, GroupHeader, Data, Footer,
                     // GroupFooter. The list follows that order rather than the printed layout.
-                    foreach (TableLineBase child in stringItem.Header)
+                    foreach (TableLineBase child in tableLines.Header)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
-                    foreach (TableLineBase child in stringItem.GroupHeader)
+                    foreach (TableLineBase child in tableLines.GroupHeader)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
-                    foreach (TableLineBase child in stringItem.Data)
+                    foreach (TableLineBase child in tableLines.Data)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
-                    foreach (TableLineBase child in stringItem.Footer)
+                    foreach (TableLineBase child in tableLines.Footer)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
-                    foreach (TableLineBase child in stringItem.GroupFooter)
+                    foreach (TableLineBase child in tableLines.GroupFooter)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
@@ -342,8 +342,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
 
                 #region PropertyTableLinesStaticTable
                 // For static tables only the Data lines are walked.
-                case PropertyTableLinesStaticTable stringItem:
-                    foreach (TableLineBase child in stringItem.Data)
+                case PropertyTableLinesStaticTable staticTableLines:
+                    foreach (TableLineBase child in staticTableLines.Data)
                     {
                         GenerateReportContainerFieldSVGsRecursively(svgList, tempDirectory, child);
                     }
@@ -351,7 +351,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                 #endregion
 
                 #region TableFieldBase
-                case TableFieldBase stringItem:
+                case TableFieldBase field:
                     string filePath = tempDirectory;
 
                     // The directory is created on demand, so a missing temp path does not make
@@ -363,7 +363,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                     // A new GUID per field keeps concurrent or repeated renders from writing to
                     // the same file.
                     string filename = Path.Combine(filePath, Guid.NewGuid().ToString() + ".svg");
-                    ((TableField)stringItem).RenderAsSvg(filename);
+                    ((TableField)field).RenderAsSvg(filename);
 
                     // The file is read back in full before it is deleted, so only the text
                     // outlives this call.
@@ -373,7 +373,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                     // page. Only this exact declaration text is matched.
                     file = file.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "");
 
-                    svgList.Add(new ObjectSVGModel { InternalID = stringItem.InternalId, InternalObjectType = stringItem.ObjectTypeForPropertyGrid, RenderIndex = "", SVG = file });
+                    svgList.Add(new ObjectSVGModel { InternalID = field.InternalId, InternalObjectType = field.ObjectTypeForPropertyGrid, RenderIndex = "", SVG = file });
                     break;
                 #endregion
 
