@@ -114,7 +114,7 @@ internal class PropertyGridDefinitionGenerator
         item.GetPropertyCustomCommand(propertyName, "EnableOrDisableSubProps");
         var dropdowns = new List<PropertyGridItemDropdownValue>();
         var indentSize = 0;
-        var drilldownReportType = item.GetPropertyType(propertyName, ref indentSize);
+        var llPropertyType = item.GetPropertyType(propertyName, ref indentSize);
         // A fresh GUID per call, so the key differs every time a definition is generated and
         // cannot be used to match items across requests.
         var key = Guid.NewGuid().ToString();
@@ -129,7 +129,7 @@ internal class PropertyGridDefinitionGenerator
         var editorName = item.GetPropertyEditorName(propertyName);
         var enabled = item.GetPropertyEnabledUI(propertyName, true);
 
-        PropertyGridItem propertyGridItem = new PropertyGridItem(item, pd.Name, pd.PropertyType.Name, dataField, description, editorName, groupName, drilldownReportType, key, dropdowns, new List<PropertyGridItem>(), enabled.Value, indentSize);
+        PropertyGridItem propertyGridItem = new PropertyGridItem(item, pd.Name, pd.PropertyType.Name, dataField, description, editorName, groupName, llPropertyType, key, dropdowns, new List<PropertyGridItem>(), enabled.Value, indentSize);
 
         // Dropdown values and the formula entry are added only for plain values, or for DOM
         // objects that expose a sub-property alias for their contents.
@@ -147,7 +147,7 @@ internal class PropertyGridDefinitionGenerator
                     if (propertyDescriptor.Name == objectSubProperty)
                     {
                         enabled = item.GetPropertyEnabledUI(propertyDescriptor.Name, true);
-                        var subproperty = new PropertyGridItem(dataFieldObject as DomItem, objectSubProperty, propertyDescriptor.PropertyType.Name, "", "", "", "", drilldownReportType, "", null, null, enabled.Value, indentSize);
+                        var subproperty = new PropertyGridItem(dataFieldObject as DomItem, objectSubProperty, propertyDescriptor.PropertyType.Name, "", "", "", "", llPropertyType, "", null, null, enabled.Value, indentSize);
 
                         propertyGridItem.PropertyType = subproperty.PropertyType;
                         if (subproperty.PropertyType != nameof(Boolean))
@@ -197,7 +197,7 @@ internal class PropertyGridDefinitionGenerator
             }
         }
 
-        var enums = propertyType == typeof(CollectionDrillDownLinks);
+        var isDrillDownLinks = propertyType == typeof(CollectionDrillDownLinks);
 
         // Strings, booleans, primitives, enums, byte arrays and drill-down link collections are
         // leaves; every other type is expanded below.
@@ -206,7 +206,7 @@ internal class PropertyGridDefinitionGenerator
             propertyType != typeof(bool) &&
             !propertyType.IsPrimitive &&
             !propertyType.IsEnum &&
-            !enums &&
+            !isDrillDownLinks &&
             propertyType.Name != "Byte[]")
         {
             //other children
@@ -241,21 +241,21 @@ internal class PropertyGridDefinitionGenerator
             {
                 // The array's own scalar properties become Children, but its elements are listed
                 // separately under ArrayChildren, one per index.
-                foreach (PropertyDescriptor subPD1 in TypeDescriptor.GetProperties(pv, new Attribute[]{new BrowsableAttribute(true)}))
+                foreach (PropertyDescriptor arrayPropertyDescriptor in TypeDescriptor.GetProperties(pv, new Attribute[]{new BrowsableAttribute(true)}))
                 {
-                    if (subPD1.Name == objectSubProperty)
+                    if (arrayPropertyDescriptor.Name == objectSubProperty)
                     {
                         continue;
                     }
-                    else if (Enum.IsDefined(typeof(EnumPropertiesNotInPropertyGrid), subPD1.DisplayName))
+                    else if (Enum.IsDefined(typeof(EnumPropertiesNotInPropertyGrid), arrayPropertyDescriptor.DisplayName))
                     {
                         continue;
                     }
 
-                    Type subtype = subPD1.PropertyType;
+                    Type subtype = arrayPropertyDescriptor.PropertyType;
                     if (subtype == typeof(string) || subtype == typeof(bool?) || subtype == typeof(bool) || subtype.IsPrimitive || subtype.IsEnum || subtype.Name == "Byte[]")
                     {
-                        var child = IterateChildren(subPD1, pv as DomItem, clientInstance, groupName);
+                        var child = IterateChildren(arrayPropertyDescriptor, pv as DomItem, clientInstance, groupName);
                         if (child != null)
                         {
                             propertyGridItem.Children.Add(child);
@@ -278,14 +278,14 @@ internal class PropertyGridDefinitionGenerator
                     // Substring(2) assumes the loaded string has at least two leading characters
                     // to drop; a shorter string throws.
                     var groupNameForUi = clientInstance.Ll.Core.LoadString(1304).Substring(2);
-                    LlDomPropertyType arrayDrilldownReportType = 0;
+                    LlDomPropertyType arrayLlPropertyType = LlDomPropertyType.None;
                     var arrayKey = Guid.NewGuid().ToString();
 
-                    var childParent = new PropertyGridItem(di, displayName, dataFieldName, displayNameForUi, arrayDescription, arrayEditorName, groupNameForUi, arrayDrilldownReportType, arrayKey, null, new List<PropertyGridItem>(), false, 0);
+                    var childParent = new PropertyGridItem(di, displayName, dataFieldName, displayNameForUi, arrayDescription, arrayEditorName, groupNameForUi, arrayLlPropertyType, arrayKey, null, new List<PropertyGridItem>(), false, 0);
 
-                    foreach (PropertyDescriptor subPD2 in TypeDescriptor.GetProperties(listItem, new Attribute[]{new BrowsableAttribute(true)}))
+                    foreach (PropertyDescriptor elementPropertyDescriptor in TypeDescriptor.GetProperties(listItem, new Attribute[]{new BrowsableAttribute(true)}))
                     {
-                        var childInner = IterateChildren(subPD2, listItem as DomItem, clientInstance, groupName);
+                        var childInner = IterateChildren(elementPropertyDescriptor, listItem as DomItem, clientInstance, groupName);
 
                         // A child is skipped if another child already has the same UUID, so an
                         // element can't list the same child object twice.
@@ -311,8 +311,7 @@ internal class PropertyGridDefinitionGenerator
                 {
                     // we need to keep the InternalId to be able to retrieve the same child
                     // even if the indexes changed
-                    string id = child.InternalId;
-                    propertyGridItem.UUID = id;
+                    propertyGridItem.UUID = child.InternalId;
                 }
 
                 // Recursion stops only at leaf types; a DOM object graph that refers back to
@@ -324,10 +323,10 @@ internal class PropertyGridDefinitionGenerator
                         continue;
                     }
                     //get and fill child
-                    var child2 = IterateChildren(subtree, pv as DomItem, clientInstance, groupName);
-                    if (child2 != null)
+                    var subtreeChild = IterateChildren(subtree, pv as DomItem, clientInstance, groupName);
+                    if (subtreeChild != null)
                     {
-                        propertyGridItem.Children.Add(child2);
+                        propertyGridItem.Children.Add(subtreeChild);
                     }
                 }
             }
@@ -349,27 +348,27 @@ internal class PropertyGridDefinitionGenerator
         {
             //get type
             var propertyType = pd.PropertyType;
-            var propertyName1 = item.GetLlPropertyNameFromPropertyName(pd.Name);
+            var llPropertyName = item.GetLlPropertyNameFromPropertyName(pd.Name);
             var propertyValue = pd.GetValue(item) as DomItem;
-            if (propertyName1 == propertyName)
+            if (llPropertyName == propertyName)
             {
                 // Conditional formatter collections match on the property name alone, whatever
                 // internalId is given.
                 if (pd.PropertyType == typeof(CollectionConditionalFormatterItems))
                 {
-                    var groupName = item.GetPropertyCategory(propertyName1, "Category");
+                    var groupName = item.GetPropertyCategory(llPropertyName, "Category");
                     groupName = GroupNameWithoutIndex(groupName);
                     foundPGI = IterateChildren(pd, item, clientInstance, groupName);
                     return foundPGI;
                 }
                 else
                 {
-                    Object subObject = item.GetType().GetProperty(propertyName1).GetValue(item, null);
+                    Object subObject = item.GetType().GetProperty(llPropertyName).GetValue(item, null);
                     if ((subObject as DomItem)?.InternalId == internalId || item.InternalId == internalId)
                     {
-                        var groupName1 = item.GetPropertyCategory(propertyName1, "Category");
-                        groupName1 = GroupNameWithoutIndex(groupName1);
-                        foundPGI = IterateChildren(pd, item, clientInstance, groupName1);
+                        var groupName = item.GetPropertyCategory(llPropertyName, "Category");
+                        groupName = GroupNameWithoutIndex(groupName);
+                        foundPGI = IterateChildren(pd, item, clientInstance, groupName);
                         return foundPGI;
                     }
                 }
@@ -512,9 +511,9 @@ internal class PropertyGridDefinitionGenerator
             // The list is rebuilt in place so that references to item.Children held elsewhere stay
             // valid.
             item.Children.Clear();
-            foreach (var childrenWithOutNumericIndexInName1 in childrenWithOutNumericIndexInName)
+            foreach (var child in childrenWithOutNumericIndexInName)
             {
-                item.Children.Add(childrenWithOutNumericIndexInName1);
+                item.Children.Add(child);
             }
         }
 
