@@ -56,8 +56,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
         {
 
             DomItem searchedDomItem = null;
-            CollectionObjectBases arr = clientInstance.CurrentProject.Objects;
-            foreach (ObjectBase obj in arr)
+            CollectionObjectBases objects = clientInstance.CurrentProject.Objects;
+            foreach (ObjectBase obj in objects)
             {
                 if (obj.GetType() == typeof(ObjectReportContainer))
                 {
@@ -98,9 +98,9 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
                 if (propertyDescriptor.Name == propertyName)
                     return value;
 
-                DomItem s = RecursivelyIterateAndGetValue(value, propertyName);
-                if (s != null)
-                    return s;
+                DomItem foundItem = RecursivelyIterateAndGetValue(value, propertyName);
+                if (foundItem != null)
+                    return foundItem;
             }
             return null;
         }
