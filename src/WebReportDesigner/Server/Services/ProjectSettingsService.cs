@@ -112,7 +112,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 
             // The file is read as Latin-1 so that non-ASCII characters in label names come
             // through; GetLabelDefinitions reads it the same way.
-            var writeOut = File.ReadAllLines(ltPlFile, Encoding.GetEncoding("ISO-8859-1"));
+            var lines = File.ReadAllLines(ltPlFile, Encoding.GetEncoding("ISO-8859-1"));
 
             var returnValue = "";
             using (MD5 md5 = MD5.Create())
@@ -121,7 +121,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 // line endings alone gives the same hash, while a change in encoding gives a
                 // different one.
                 using (MemoryStream memoryStream =
-                       new MemoryStream(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(writeOut))))
+                       new MemoryStream(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(lines))))
                 {
                     returnValue = Convert.ToBase64String(md5.ComputeHash(memoryStream));
                 }
@@ -155,33 +155,33 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return labelDefinitions;
             }
 
-            var writeOut = File.ReadAllLines(ltPlFile, Encoding.GetEncoding("ISO-8859-1"));
+            var lines = File.ReadAllLines(ltPlFile, Encoding.GetEncoding("ISO-8859-1"));
 
             string currentGroup = "";
             var regex = new Regex(@"\[.*?\]");
             
             //removes all unnecessary lines at the beginning and the end
-            for (int i = 4; i < writeOut.Length - 4; i++)
+            for (int i = 4; i < lines.Length - 4; i++)
             {
-                var writeLine = writeOut[i];
-                if (regex.Match(writeLine).Success)
+                var line = lines[i];
+                if (regex.Match(line).Success)
                 {
                     //its a lable group
                     
-                    currentGroup = writeLine.Replace("   [", "");
+                    currentGroup = line.Replace("   [", "");
                     currentGroup = currentGroup.Replace("]", "");
                 }
                 else
                 {
-                    if (writeLine == "   \t{")
+                    if (line == "   \t{")
                     {
                         continue;
                     }
-                    else if (writeLine == "\t}")
+                    else if (line == "\t}")
                     {
                         continue;
                     }
-                    else if (writeLine == "\t{")
+                    else if (line == "\t{")
                     {
                         continue;
                     }
@@ -191,30 +191,30 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                         // after it. With fewer, the indexing below throws, and so do the Parse
                         // calls on a value they cannot read, which aborts the whole list rather
                         // than skipping that line.
-                        string[] writeOut2 = writeLine.Split('=');
-                        string[] writeOut3 = writeOut2[0].Split(',');
-                        string[] writeOut4 = writeOut2[1].Split(',');
-                        string writeOut5 = writeOut3[0].Split(' ')[0].Replace("\t", "");
+                        string[] keyAndValues = line.Split('=');
+                        string[] keyParts = keyAndValues[0].Split(',');
+                        string[] values = keyAndValues[1].Split(',');
+                        string productCode = keyParts[0].Split(' ')[0].Replace("\t", "");
                         // Removes the first space-delimited token from the key side. Since Replace
                         // acts on every occurrence, the same text appearing later in the key is
                         // removed as well.
-                        string writeOut6 = writeOut2[0].Replace(writeOut3[0].Split(' ')[0], "");
+                        string description = keyAndValues[0].Replace(keyParts[0].Split(' ')[0], "");
                         // The file writes decimal points, so the sizes are parsed with the
                         // invariant culture whatever the server's culture is.
-                        float intW = float.Parse(writeOut4[0], CultureInfo.InvariantCulture);
-                        float intH = float.Parse(writeOut4[1], CultureInfo.InvariantCulture);
-                        float intT = float.Parse(writeOut4[2], CultureInfo.InvariantCulture);
-                        float intL = float.Parse(writeOut4[3], CultureInfo.InvariantCulture);
-                        int intX = int.Parse(writeOut4[4]);
-                        int intY = int.Parse(writeOut4[5]);
-                        float num = float.Parse(writeOut4[6], CultureInfo.InvariantCulture);
-                        float num2 = float.Parse(writeOut4[7], CultureInfo.InvariantCulture);
+                        float sizeWidth = float.Parse(values[0], CultureInfo.InvariantCulture);
+                        float sizeHeight = float.Parse(values[1], CultureInfo.InvariantCulture);
+                        float distanceWidth = float.Parse(values[2], CultureInfo.InvariantCulture);
+                        float distanceHeight = float.Parse(values[3], CultureInfo.InvariantCulture);
+                        int labelsPerRow = int.Parse(values[4]);
+                        int labelsPerColumn = int.Parse(values[5]);
+                        float marginSizeLeftRight = float.Parse(values[6], CultureInfo.InvariantCulture);
+                        float marginSizeTopBottom = float.Parse(values[7], CultureInfo.InvariantCulture);
                         // A new Guid is made on every call, so the ids of the same definition
                         // differ between calls and cannot be used to match results from separate
                         // requests.
                         var id = Guid.NewGuid().ToString();
-                        var labelDefinition = new LabelDefinition(id, currentGroup, writeOut5, writeOut6, intW, intH, intT,
-                            intL, intX, intY, num, num2);
+                        var labelDefinition = new LabelDefinition(id, currentGroup, productCode, description, sizeWidth, sizeHeight, distanceWidth,
+                            distanceHeight, labelsPerRow, labelsPerColumn, marginSizeLeftRight, marginSizeTopBottom);
                         labelDefinitions.Add(labelDefinition);
                     }
                 }
@@ -294,12 +294,12 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             // Only the chosen orientation is replaced; guides in the other orientation are kept.
             rulerGuideInstance.Clear();
 
-            foreach (var guideVertical in guideList)
+            foreach (var guide in guideList)
             {
                 var ruler = new RulerGuide(rulerGuideInstance);
-                ruler.Position = guideVertical.Position;
-                ruler.Locked = guideVertical.Locked;
-                ruler.CatchRangePixels = guideVertical.CatchRangePixels;
+                ruler.Position = guide.Position;
+                ruler.Locked = guide.Locked;
+                ruler.CatchRangePixels = guide.CatchRangePixels;
             }
             return rulerGuideObj;
         }
