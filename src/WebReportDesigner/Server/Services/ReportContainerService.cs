@@ -153,7 +153,7 @@ internal class ReportContainerService : IReportContainerService
                     return null;
                 }
 
-                ((DomItem)newTableLineBase).CopyFrom(copyFromLine as TableLineData,
+                newTableLineBase.CopyFrom(copyFromLine as TableLineData,
                     forceSaveInvalidFormula);
                 newTableLineBase.Name = copyFromLine.Name + " (" + instance.Ll.Core.LoadString(33740) + ")";
                 return MoveNewCreatedTableLineBehindIndex(staticTableObject, newLineIndex);
@@ -231,7 +231,7 @@ internal class ReportContainerService : IReportContainerService
         }
 
         DomItem? destinationTable = null;
-        DomItem? ll28Object = null;
+        DomItem? lineToDelete = null;
 
         foreach (var item in instance.CurrentProject.Objects)
         {
@@ -243,7 +243,7 @@ internal class ReportContainerService : IReportContainerService
                 {
                     // The line is looked up only inside the table that was found, so an ID from
                     // another table is not removed.
-                    ll28Object = ObjectListIterator.FindDomItemInObject(destinationTable, objectID, typeof(EnumPropertiesToIterateForSubItem));
+                    lineToDelete = ObjectListIterator.FindDomItemInObject(destinationTable, objectID, typeof(EnumPropertiesToIterateForSubItem));
                     break;
                 }
             }
@@ -251,26 +251,26 @@ internal class ReportContainerService : IReportContainerService
         }
 
         // Nothing is removed unless both the table and the line are found.
-        if (destinationTable != null && ll28Object != null)
+        if (destinationTable != null && lineToDelete != null)
         {
             if (destinationTable is SubItemTable tableObject)
             {
                 switch (objectType)
                 {
                     case EnumTableLineType.TableLineHeader:
-                        tableObject.Lines.Header.RemoveDomItem(ll28Object);
+                        tableObject.Lines.Header.RemoveDomItem(lineToDelete);
                         break;
                     case EnumTableLineType.TableLineData:
-                        tableObject.Lines.Data.RemoveDomItem(ll28Object);
+                        tableObject.Lines.Data.RemoveDomItem(lineToDelete);
                         break;
                     case EnumTableLineType.TableLineFooter:
-                        tableObject.Lines.Footer.RemoveDomItem(ll28Object);
+                        tableObject.Lines.Footer.RemoveDomItem(lineToDelete);
                         break;
                     case EnumTableLineType.TableLineGroupHeader:
-                        tableObject.Lines.GroupHeader.RemoveDomItem(ll28Object);
+                        tableObject.Lines.GroupHeader.RemoveDomItem(lineToDelete);
                         break;
                     case EnumTableLineType.TableLineGroupFooter:
-                        tableObject.Lines.GroupFooter.RemoveDomItem(ll28Object);
+                        tableObject.Lines.GroupFooter.RemoveDomItem(lineToDelete);
                         break;
                     default:
                         return null;
@@ -279,7 +279,7 @@ internal class ReportContainerService : IReportContainerService
             }
             if (destinationTable is SubItemStaticTable staticTableObject)
             {
-                staticTableObject.Lines.Data.RemoveDomItem(ll28Object);
+                staticTableObject.Lines.Data.RemoveDomItem(lineToDelete);
                 return staticTableObject;
             }
         }
@@ -689,7 +689,7 @@ internal class ReportContainerService : IReportContainerService
         DomItem? destinationTable = null;
         // Entries may be null when an ID is not found inside the line. They are still passed to
         // RemoveDomItem.
-        var ll27ObjectList = new List<DomItem?>();
+        var fieldsToDelete = new List<DomItem?>();
 
         if (instance != null && objectIDs != null)
         {
@@ -704,20 +704,20 @@ internal class ReportContainerService : IReportContainerService
                     {
                         foreach (var objectID in objectIDs)
                         {
-                            ll27ObjectList.Add(ObjectListIterator.FindDomItemInObject(destinationTable, objectID, typeof(EnumPropertiesToIterateForSubItem)));
+                            fieldsToDelete.Add(ObjectListIterator.FindDomItemInObject(destinationTable, objectID, typeof(EnumPropertiesToIterateForSubItem)));
                         }
                         break;
                     }
                 }
             }
 
-            if (destinationTable != null && ll27ObjectList.Count > 0)
+            if (destinationTable != null && fieldsToDelete.Count > 0)
             {
                 if (destinationTable is TableLineBase targetLine)
                 {
-                    foreach (var ll27Object in ll27ObjectList)
+                    foreach (var fieldToDelete in fieldsToDelete)
                     {
-                        targetLine.Fields.RemoveDomItem(ll27Object); 
+                        targetLine.Fields.RemoveDomItem(fieldToDelete); 
                     }
 
                     return targetLine;
@@ -988,8 +988,8 @@ internal class ReportContainerService : IReportContainerService
             return null;
         }
 
-        DomItem? sIParent = null;
-        DomItem? ll28Object = null;
+        DomItem? subItemParent = null;
+        DomItem? subItemToDelete = null;
 
         foreach (var item in instance.CurrentProject.Objects)
         {
@@ -997,26 +997,26 @@ internal class ReportContainerService : IReportContainerService
             {
                 // The direct parent is located first, so removal happens from the collection that
                 // actually owns the sub-item.
-                sIParent = ObjectListIterator.FindSubItemParentByInternalID(item, objectID);
-                if (sIParent != null)
+                subItemParent = ObjectListIterator.FindSubItemParentByInternalID(item, objectID);
+                if (subItemParent != null)
                 {
-                    ll28Object = ObjectListIterator.FindDomItemInObject(sIParent, objectID, typeof(EnumPropertiesToIterateForSubItem));
+                    subItemToDelete = ObjectListIterator.FindDomItemInObject(subItemParent, objectID, typeof(EnumPropertiesToIterateForSubItem));
                     break;
                 }
             }
         }
 
-        if (sIParent != null && ll28Object != null)
+        if (subItemParent != null && subItemToDelete != null)
         {
-            if (sIParent is ObjectReportContainer rc)
+            if (subItemParent is ObjectReportContainer rc)
             {
-                rc.SubItems.Remove(ll28Object as SubItemCore);
+                rc.SubItems.Remove(subItemToDelete as SubItemCore);
                 return rc;
             }
 
-            if (sIParent is SubItemTableBase sit)
+            if (subItemParent is SubItemTableBase sit)
             {
-                sit.SubItems.Remove(ll28Object as SubItemCore);
+                sit.SubItems.Remove(subItemToDelete as SubItemCore);
                 return sit;
             }
         }
@@ -1051,7 +1051,7 @@ internal class ReportContainerService : IReportContainerService
         {
             if (destinationParent is ObjectReportContainer rc)
             {
-                var destinationObject = (ObjectReportContainer)rc;
+                var destinationObject = rc;
 
                 if (subItem is SubItemTable sitTable)
                 {
@@ -1089,7 +1089,7 @@ internal class ReportContainerService : IReportContainerService
 
             if (destinationParent is SubItemTableBase sit)
             {
-                var destinationObject = (SubItemTableBase)sit;
+                var destinationObject = sit;
 
                 if (subItem is SubItemTable sitTable)
                 {
@@ -1160,14 +1160,12 @@ internal class ReportContainerService : IReportContainerService
             // matches something other than a container or table is returned unchanged.
             if (destinationParent is ObjectReportContainer rc)
             {
-                var destinationObject = rc;
-                destinationObject.SubItems.Move(oldIndex, newIndex);
+                rc.SubItems.Move(oldIndex, newIndex);
             }
 
             if (destinationParent is SubItemTableBase sit)
             {
-                var destinationObject = sit;
-                destinationObject.SubItems.Move(oldIndex, newIndex);
+                sit.SubItems.Move(oldIndex, newIndex);
             }
         }
         return destinationParent;
@@ -1661,7 +1659,7 @@ internal class ReportContainerService : IReportContainerService
                     // copied font.
                     try
                     {
-                        var refFont = new PropertyFontExt((DomItem) typedRefField.GetObject("Font", true));
+                        var refFont = new PropertyFontExt(typedRefField.GetObject("Font", true));
                         if (newCreatedField is TableFieldText typedField)
                         {
                             typedField.Font.CopyFrom(refFont, forceSaveInvalidFormula: false);
