@@ -35,7 +35,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             {
                 // A zero sub-item type means a top-level layout object, which is matched directly
                 // by its InternalId.
-                if (subItemType == 0)
+                if (subItemType == EnumPropertyGridSubObjectType.None)
                 {
                     foreach (var obj in objects)
                     {
@@ -59,10 +59,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                                 // Searches the container's nested items along the properties
                                 // listed by EnumPropertiesToIterateForSubItem; the first container
                                 // that yields a match wins.
-                                DomItem domItemCreated = ObjectListIterator.FindDomItemInObject(obj, objectID, typeof(EnumPropertiesToIterateForSubItem));
-                                if (domItemCreated != null)
+                                DomItem foundItem = ObjectListIterator.FindDomItemInObject(obj, objectID, typeof(EnumPropertiesToIterateForSubItem));
+                                if (foundItem != null)
                                 {
-                                    domItem = domItemCreated;
+                                    domItem = foundItem;
                                     break;
                                 }
                                  
@@ -235,7 +235,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                                     // GetPropertyType reports a value through index, which is then
                                     // passed to the grid item.
                                     var llDomPropertyType = projectParameter.GetPropertyType("", ref index) ;                                    
-                                    string interanalId = Guid.NewGuid().ToString();
+                                    string internalId = Guid.NewGuid().ToString();
                                     string description = projectParameter.GetPropertyDescription("");
                                     string editorName = projectParameter.GetPropertyEditorName("");
 
@@ -243,7 +243,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                                     // item stores the name without it.
                                     string removedIndexGroupName = PropertyGridDefinitionGenerator.GroupNameWithoutIndex(pgg.GroupName);
                                     PropertyGridItem newLlItem = new PropertyGridItem(projectParameter, "", projectParameter.Name.GetType().Name, projectParameter.LocalizedName, description,
-                                        editorName, removedIndexGroupName, llDomPropertyType, interanalId, dropList, new List<PropertyGridItem>(), true, index);
+                                        editorName, removedIndexGroupName, llDomPropertyType, internalId, dropList, new List<PropertyGridItem>(), true, index);
                                     newLlItem.PropertyName = projectParameter.Name;
 
                                    
@@ -316,7 +316,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             var objects = instance.CurrentProject.Objects;
             if (objectType == EnumPropertyGridObjectType.Object)
             {
-                if (subObjectType == 0)
+                if (subObjectType == EnumPropertyGridSubObjectType.None)
                 {
                     foreach (var obj in objects)
                     {
@@ -335,10 +335,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                         {
                             if (obj.GetType() == typeof(ObjectReportContainer))
                             {
-                                DomItem domItemCreated = ObjectListIterator.FindDomItemInObject(obj, objectInternalId, typeof(EnumPropertiesToIterateForSubItem));
-                                if (domItemCreated != null)
+                                DomItem foundItem = ObjectListIterator.FindDomItemInObject(obj, objectInternalId, typeof(EnumPropertiesToIterateForSubItem));
+                                if (foundItem != null)
                                 {
-                                    domItem = domItemCreated;
+                                    domItem = foundItem;
                                     break;
                                 }
 
@@ -486,31 +486,31 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 {
                     if (obj.GetType() == typeof(ObjectReportContainer))
                     {
-                        var domItemCreated = ObjectListIterator.FindDomItemInObject(obj, internalId, typeof(EnumPropertiesToIterateForSubItem));
-                        if (domItemCreated != null)
+                        var foundItem = ObjectListIterator.FindDomItemInObject(obj, internalId, typeof(EnumPropertiesToIterateForSubItem));
+                        if (foundItem != null)
                         {
-                            DomItem domItemServiceCreated = null;
+                            DomItem barcodeSource = null;
 
                             // Any other barcode type leaves the source null, so the loop goes on
                             // and the method may end up returning null.
                             if (barcodeSourceType== LlBarcodeType.PremiumAddress)
                             {
-                                domItemServiceCreated = ((domItemCreated as TableFieldBarcode).Source as PropertyTableFieldPremiumAddressBarcodeSource).PremiumAdress;
+                                barcodeSource = ((foundItem as TableFieldBarcode).Source as PropertyTableFieldPremiumAddressBarcodeSource).PremiumAdress;
                             }
                             else if (barcodeSourceType == LlBarcodeType.Column)
                             {
-                                domItemServiceCreated = (domItemCreated as TableFieldBarcode).Source;
+                                barcodeSource = (foundItem as TableFieldBarcode).Source;
                             }
                             else if (barcodeSourceType == LlBarcodeType.EPC)
                             {
-                                domItemServiceCreated = ((domItemCreated as TableFieldBarcode).Source as PropertyTableFieldEPCBarcodeSource).EPC;
+                                barcodeSource = ((foundItem as TableFieldBarcode).Source as PropertyTableFieldEPCBarcodeSource).EPC;
                             }
 
-                            if (domItemServiceCreated != null)
+                            if (barcodeSource != null)
                             {
-                                PropertyGridDefinitionGenerator pgdg = new(domItemServiceCreated, EnumPropertyGridObjectType.Object);
-                                pgdg.FillFrom(domItemServiceCreated, instance);
-                                pgdg.Definition.ItemID = domItemServiceCreated.InternalId;
+                                PropertyGridDefinitionGenerator pgdg = new(barcodeSource, EnumPropertyGridObjectType.Object);
+                                pgdg.FillFrom(barcodeSource, instance);
+                                pgdg.Definition.ItemID = barcodeSource.InternalId;
                                 // Here the groups are reordered before the properties are, which
                                 // is the opposite order from the other builders.
                                 PropertyGridDefinitionGenerator.ReorderPropertyGridGroups(pgdg.Definition.Groups);
@@ -529,29 +529,29 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 {
                     if (obj.InternalId== internalId)
                     {
-                        DomItem domItemCreated = obj;
-                        if (domItemCreated != null)
+                        DomItem foundItem = obj;
+                        if (foundItem != null)
                         {
-                            DomItem domItemServiceCreated = null;
+                            DomItem barcodeSource = null;
 
                             if (barcodeSourceType == LlBarcodeType.PremiumAddress)
                             {
-                                domItemServiceCreated = ((domItemCreated as ObjectBarcode).Source as PropertyPremiumAddressBarcodeSource).PremiumAdress;
+                                barcodeSource = ((foundItem as ObjectBarcode).Source as PropertyPremiumAddressBarcodeSource).PremiumAdress;
                             }
                             else if (barcodeSourceType == LlBarcodeType.Column)
                             {
-                                domItemServiceCreated = (domItemCreated as ObjectBarcode).Source;
+                                barcodeSource = (foundItem as ObjectBarcode).Source;
                             }
                             else if (barcodeSourceType == LlBarcodeType.EPC)
                             {
-                                domItemServiceCreated = ((domItemCreated as ObjectBarcode).Source as PropertyEPCBarcodeSource).EPC;
+                                barcodeSource = ((foundItem as ObjectBarcode).Source as PropertyEPCBarcodeSource).EPC;
                             }
 
-                            if (domItemServiceCreated != null)
+                            if (barcodeSource != null)
                             {
-                                PropertyGridDefinitionGenerator pgdg = new(domItemServiceCreated, EnumPropertyGridObjectType.Object);
-                                pgdg.FillFrom(domItemServiceCreated, instance);
-                                pgdg.Definition.ItemID = domItemServiceCreated.InternalId;
+                                PropertyGridDefinitionGenerator pgdg = new(barcodeSource, EnumPropertyGridObjectType.Object);
+                                pgdg.FillFrom(barcodeSource, instance);
+                                pgdg.Definition.ItemID = barcodeSource.InternalId;
                                 PropertyGridDefinitionGenerator.ReorderPropertyGridGroups(pgdg.Definition.Groups);
                                 pgdg.ReorderPropertiesAndRemoveNumericIndex();
 
