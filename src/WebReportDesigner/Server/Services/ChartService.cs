@@ -94,24 +94,24 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             // other matched item is returned unchanged.
             if (existingChart != null)
             {
-                var typedChart = existingChart as ObjectChart;
-                if (typedChart != null)
+                var objectChart = existingChart as ObjectChart;
+                if (objectChart != null)
                 {
-                    evrilix.Reporting.Dom.Helper.AdjustChartDefinitionSettings(chartType, typedChart.Definition);
+                    evrilix.Reporting.Dom.Helper.AdjustChartDefinitionSettings(chartType, objectChart.Definition);
                 }
                 else
                 {
-                    var typedChart2 = existingChart as TableFieldChart;
-                    if (typedChart2 != null)
+                    var tableFieldChart = existingChart as TableFieldChart;
+                    if (tableFieldChart != null)
                     {
-                        evrilix.Reporting.Dom.Helper.AdjustChartDefinitionSettings(chartType, typedChart2.Definition);
+                        evrilix.Reporting.Dom.Helper.AdjustChartDefinitionSettings(chartType, tableFieldChart.Definition);
                     }
                     else
                     {
-                        var typedChart3 = existingChart as SubItemChart;
-                        if (typedChart3 != null)
+                        var subItemChart = existingChart as SubItemChart;
+                        if (subItemChart != null)
                         {
-                            evrilix.Reporting.Dom.Helper.AdjustChartDefinitionSettings(chartType, (existingChart as SubItemChart).Definition);
+                            evrilix.Reporting.Dom.Helper.AdjustChartDefinitionSettings(chartType, subItemChart.Definition);
                         }
                     }
                 }
