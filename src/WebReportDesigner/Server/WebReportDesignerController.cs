@@ -2115,8 +2115,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         {
             // When the session has no engine yet, a temporary session-free engine is used and is
             // not stored on the session.
-            var list = _currentInstance.Ll;
-            if (list == null)
+            var ll = _currentInstance.Ll;
+            if (ll == null)
             {
                 var modifiedProvideListLabelContext = new ProvideListLabelContext("",
                     "",
@@ -2129,10 +2129,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
                 OnProvideListLabel_Internal(modifiedProvideListLabelContext, true);
 
-                list = modifiedProvideListLabelContext.NewInstance;
+                ll = modifiedProvideListLabelContext.NewInstance;
             }
 
-            return _repositoryService.CopyRepositoryItemsToFolder(_currentInstance, list, repoItemIds,
+            return _repositoryService.CopyRepositoryItemsToFolder(_currentInstance, ll, repoItemIds,
                 folderId);
         }
 
@@ -2144,8 +2144,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         {
             // As with copying, a temporary engine is used when the session has none, and it is not
             // kept.
-            var list = _currentInstance.Ll;
-            if (list == null)
+            var ll = _currentInstance.Ll;
+            if (ll == null)
             {
                 var modifiedProvideListLabelContext = new ProvideListLabelContext("",
                     "",
@@ -2158,10 +2158,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
                 OnProvideListLabel_Internal(modifiedProvideListLabelContext, true);
 
-                list = modifiedProvideListLabelContext.NewInstance;
+                ll = modifiedProvideListLabelContext.NewInstance;
             }
 
-            return _repositoryService.CreateNewFolder(_currentInstance, list, newFolderName,
+            return _repositoryService.CreateNewFolder(_currentInstance, ll, newFolderName,
                 parentFolderId, merge);
         }
 
