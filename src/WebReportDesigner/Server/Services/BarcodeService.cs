@@ -62,16 +62,16 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 
             // AddNewBarcode already inserts the object into the project. A failure after this line
             // leaves a partly set up barcode behind.
-            var NewObject = instance.CurrentProject.Objects.AddNewBarcode();
-            NewObject.Position.Left = newBarcodeObjectInfo.position.Left;
-            NewObject.Position.Top = newBarcodeObjectInfo.position.Top;
-            NewObject.Position.Width = newBarcodeObjectInfo.position.Width;
-            NewObject.Position.Height = newBarcodeObjectInfo.position.Height;
-            NewObject.Source.Mode = "1";
+            var newBarcode = instance.CurrentProject.Objects.AddNewBarcode();
+            newBarcode.Position.Left = newBarcodeObjectInfo.position.Left;
+            newBarcode.Position.Top = newBarcodeObjectInfo.position.Top;
+            newBarcode.Position.Width = newBarcodeObjectInfo.position.Width;
+            newBarcode.Position.Height = newBarcodeObjectInfo.position.Height;
+            newBarcode.Source.Mode = "1";
             // Only the first dragged content entry becomes the formula, and an empty contents
             // array throws.
-            NewObject.Source.Formula = newBarcodeObjectInfo.contents[0];
-            return NewObject;
+            newBarcode.Source.Formula = newBarcodeObjectInfo.contents[0];
+            return newBarcode;
         }
 
         /// <summary>

@@ -22,8 +22,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             {
                 return null;
             }
-            CollectionObjectBases Objects = instance.CurrentProject.Objects;
-            foreach (ObjectBase item in Objects)
+            CollectionObjectBases objects = instance.CurrentProject.Objects;
+            foreach (ObjectBase item in objects)
             {
                 if (item.InternalId == dataGraphicId)
                 {
@@ -63,8 +63,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return null;
             }
 
-            CollectionObjectBases Objects = instance.CurrentProject.Objects;
-            foreach (ObjectBase item in Objects)
+            CollectionObjectBases objects = instance.CurrentProject.Objects;
+            foreach (ObjectBase item in objects)
             {
                 if (item.InternalId == dataGraphicId)
                 {
@@ -111,8 +111,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return null;
             }
 
-            CollectionObjectBases Objects = instance.CurrentProject.Objects;
-            foreach (ObjectBase item in Objects)
+            CollectionObjectBases objects = instance.CurrentProject.Objects;
+            foreach (ObjectBase item in objects)
             {
                 if (item.InternalId == dataGraphicId)
                 {
@@ -149,8 +149,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return null;
             }
 
-            CollectionObjectBases Objects = instance.CurrentProject.Objects;
-            foreach (ObjectBase item in Objects)
+            CollectionObjectBases objects = instance.CurrentProject.Objects;
+            foreach (ObjectBase item in objects)
             {
                 if (item.InternalId == dataGraphicId)
                 {

@@ -55,7 +55,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return null;
             }
 
-            ObjectText ParentObject = null;
+            ObjectText parentObject = null;
 
             var objects = instance.CurrentProject.Objects;
 
@@ -63,25 +63,25 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             {
                 if (item.InternalId == objectID)
                 {
-                    ParentObject = (ObjectText)item;
+                    parentObject = (ObjectText)item;
                     break;
                 }
             }
 
-            if (ParentObject != null)
+            if (parentObject != null)
             {
                 // An index loop is used so that RemoveAt can delete at the found position.
-                for (int i = 0; i < ParentObject.Paragraphs.Count; i++)
+                for (int i = 0; i < parentObject.Paragraphs.Count; i++)
                 {
-                    if (ParentObject.Paragraphs[i].InternalId == paragraphID)
+                    if (parentObject.Paragraphs[i].InternalId == paragraphID)
                     {
-                        ParentObject.Paragraphs.RemoveAt(i);
-                        return ParentObject;
+                        parentObject.Paragraphs.RemoveAt(i);
+                        return parentObject;
                     }
                 }
             }
 
-            return ParentObject;
+            return parentObject;
         }
 
         /// <summary>
