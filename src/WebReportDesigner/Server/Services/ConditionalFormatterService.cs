@@ -27,8 +27,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 return null;
             }
 
-            CollectionObjectBases Objects = instance.CurrentProject.Objects;
-            foreach (ObjectBase item in Objects)
+            CollectionObjectBases objects = instance.CurrentProject.Objects;
+            foreach (ObjectBase item in objects)
             {
                 if (item.InternalId == mainObjectId)
                 {
@@ -79,8 +79,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 
             // Iterates the live project objects; the first object with a matching id and a found
             // subitem decides the result.
-            CollectionObjectBases Objects = instance.CurrentProject.Objects;
-            foreach (ObjectBase item in Objects)
+            CollectionObjectBases objects = instance.CurrentProject.Objects;
+            foreach (ObjectBase item in objects)
             {
                 if (item.InternalId == mainObjectId)
                 {
@@ -91,15 +91,15 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                         {
                             // The generator is built for the found subitem and objectType, so the
                             // grid entries reflect that subitem, not the main object.
-                            PropertyGridDefinitionGenerator generator2 = new PropertyGridDefinitionGenerator(response, objectType);
+                            PropertyGridDefinitionGenerator generator = new PropertyGridDefinitionGenerator(response, objectType);
                             // Only the property named propertyToUpdate is fetched again, in the
                             // context of the given conditional formatter id.
-                            PropertyGridItem items = generator2.RecursivelyIterateAndFetchPropertyGridItem(response, propertyToUpdate, conditionalFormatterId, instance);
+                            PropertyGridItem propertyGridItem = generator.RecursivelyIterateAndFetchPropertyGridItem(response, propertyToUpdate, conditionalFormatterId, instance);
 
                             // Reorder properties in a nice order and remove numeric indices where possible
-                            generator2.ReorderChildrenPropertiesAndRemoveNumericIndex(items);
+                            generator.ReorderChildrenPropertiesAndRemoveNumericIndex(propertyGridItem);
 
-                            return items;
+                            return propertyGridItem;
                         }
                         else
                         {
