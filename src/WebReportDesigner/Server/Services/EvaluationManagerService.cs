@@ -43,7 +43,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 
                 // A type of 0 counts as invalid; a placeholder value suited to the allowed types
                 // replaces the result, and it is not reported as an error.
-                if (expressionType == 0) // expression Type is invalid (not numeric, not string and not bool), set a dummy value
+                if (expressionType == LlExprType.Undefined) // expression Type is invalid (not numeric, not string and not bool), set a dummy value
                 {
                     evaluationResult = EvaluationHelper.GetNullableValue(expressionTypes);
                     renderTypesSupported.Add(expressionType);
@@ -70,8 +70,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 for (int i = 0; i < matches.Count; i++)
                 {
                     var pos = matches[i].Index + offset;
-                    var newResource = errorMessageResource.Remove(pos, matches[i].Length).Insert(pos, "{" + i + "}");
-                    errorMessageResource = newResource;
+                    errorMessageResource = errorMessageResource.Remove(pos, matches[i].Length).Insert(pos, "{" + i + "}");
                     offset++;
                 }
 
