@@ -117,8 +117,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 
             if (isInvokeUpdateFormularyAndFetchObjectsSubItems)
             {
-                string listOfObjectIDS = instance.CurrentProject.GetPropertyCustomCommand("", "QueryAppValue:_sUpdateLayoutWRDObjectIDs");
-                string query = instance.CurrentProject.GetPropertyCustomCommand("", $"SetAppValue:_sUpdateLayoutWRDObjectIDs:");
+                instance.CurrentProject.GetPropertyCustomCommand("", "QueryAppValue:_sUpdateLayoutWRDObjectIDs");
+                instance.CurrentProject.GetPropertyCustomCommand("", "SetAppValue:_sUpdateLayoutWRDObjectIDs:");
             }
 
             if (regions != null && activeProjectParameter != null)
@@ -149,8 +149,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
 
                     if (isInvokeUpdateFormularyAndFetchObjectsSubItems)
                     {
-                        string listOfObjectIDS = instance.CurrentProject.GetPropertyCustomCommand("", "QueryAppValue:_sUpdateLayoutWRDObjectIDs");
-                        string query = instance.CurrentProject.GetPropertyCustomCommand("", $"SetAppValue:_sUpdateLayoutWRDObjectIDs:");
+                        instance.CurrentProject.GetPropertyCustomCommand("", "QueryAppValue:_sUpdateLayoutWRDObjectIDs");
+                        instance.CurrentProject.GetPropertyCustomCommand("", "SetAppValue:_sUpdateLayoutWRDObjectIDs:");
                     }
 
                     return region;
