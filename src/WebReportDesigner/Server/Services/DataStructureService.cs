@@ -70,17 +70,17 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             // Only the direct children of tableToExpand are returned, each with the name of the
             // relation that leads to it.
             DataProviderHelper.GetChildTableNamesWithRelations(instance.Ll.GetDataProvider(), tableToExpand, ref expandedChildRelations);
-            foreach (var level0Item in expandedChildRelations)
+            foreach (var expandedChildRelation in expandedChildRelations)
             {
                 List<(string TargetTable, ITableRelation Relationship)> childRelations = new List<(string TargetTable, ITableRelation Relationship)>();
                 // Each child's own children are looked up only to set its hasChilds flag for
                 // further lazy expansion.
-                DataProviderHelper.GetChildTableNamesWithRelations(instance.Ll.GetDataProvider(), level0Item.TargetTable, ref childRelations);
+                DataProviderHelper.GetChildTableNamesWithRelations(instance.Ll.GetDataProvider(), expandedChildRelation.TargetTable, ref childRelations);
                 bool hasChilds = childRelations.Count > 0;
                 string guid = System.Guid.NewGuid().ToString();
-                string displayName = instance.Ll.Dictionary.Tables.GetItemDisplayName(level0Item.TargetTable, true);
+                string displayName = instance.Ll.Dictionary.Tables.GetItemDisplayName(expandedChildRelation.TargetTable, true);
 
-                dataStructures.Add(new DataSourceStructureItem(level0Item.TargetTable, level0Item.Relationship.RelationName, displayName, new List<DataSourceStructureItem>(), hasChilds, guid));
+                dataStructures.Add(new DataSourceStructureItem(expandedChildRelation.TargetTable, expandedChildRelation.Relationship.RelationName, displayName, new List<DataSourceStructureItem>(), hasChilds, guid));
             }
 
             return dataStructures;
@@ -131,8 +131,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             // The guid selects which node's fields are loaded; the initial load passes null for
             // the top level.
             List<DataStructureFieldItem> fieldItems = DataRetrievalHelper.GetDelayedFieldsFromProject(instance, guid);
-            var item = new DataStructureListItem(fieldItems);
-            return item;
+            return new DataStructureListItem(fieldItems);
         }
 
         /// <summary>
