@@ -44,8 +44,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 if (updatedReportParameter != null)
                 {
                     PropertyGridDefinitionGenerator pgdg = new PropertyGridDefinitionGenerator(updatedReportParameter, objectType);
-                    var item = pgdg.RecursivelyIterateAndFetchPropertyGridItem(updatedReportParameter, propertyToUpdate, outputFormatterId, instance);
-                    return item;
+                    return pgdg.RecursivelyIterateAndFetchPropertyGridItem(updatedReportParameter, propertyToUpdate, outputFormatterId, instance);
                 }
             } else if (objectType == EnumPropertyGridObjectType.Object)
             {
@@ -68,19 +67,18 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                         var outputFormatter = (objectToIterate as IDomItemWithOutputFormatter)!.OutputFormatter;
                         
                         // remember old formatter type
-                        var oldFormattertype = outputFormatter.FormatterType;
+                        var oldFormatterType = outputFormatter.FormatterType;
                         // set new formatter type
                         outputFormatter.FormatterType = (subDomItem as PropertyOutputFormatterBase)!.FormatterType;
 
                         // ListLabel seems to copy other settings as needed for both types, so we only update our clone if they are equal!
-                        if (oldFormattertype == (subDomItem as PropertyOutputFormatterBase)!.FormatterType)
+                        if (oldFormatterType == (subDomItem as PropertyOutputFormatterBase)!.FormatterType)
                             outputFormatter.CopyFrom(subDomItem, true);
 
                         // The grid item is built from the object after the formatter change, so it
                         // reflects the new formatter type.
                         PropertyGridDefinitionGenerator pgdg = new PropertyGridDefinitionGenerator(objectToIterate, objectType);
-                        var item = pgdg.RecursivelyIterateAndFetchPropertyGridItem(objectToIterate, propertyToUpdate, outputFormatterId, instance);
-                        return item;
+                        return pgdg.RecursivelyIterateAndFetchPropertyGridItem(objectToIterate, propertyToUpdate, outputFormatterId, instance);
                     }
                 }
             }
