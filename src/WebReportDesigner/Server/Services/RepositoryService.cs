@@ -34,7 +34,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
         /// Get report item that is active in current project
         /// </summary>
         /// <returns>Report repository item that is active in current project</returns>
-        public evrilix.Reporting.Repository.RepositoryItem GetActiveRepositoryItem(IWebReportDesignerInstance instance, evrilix.Reporting.Repository.IRepository repository, System.String defaultProjectId)
+        public RepositoryItem GetActiveRepositoryItem(IWebReportDesignerInstance instance, IRepository repository, string defaultProjectId)
         {
             if (instance is null)
             {
@@ -52,9 +52,9 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             }
             else
             {
-                RepositoryItem item2 = repository.GetItem(defaultProjectId);
-                item2.SyncItemFromRepository(false);
-                return item2;
+                RepositoryItem defaultItem = repository.GetItem(defaultProjectId);
+                defaultItem.SyncItemFromRepository(false);
+                return defaultItem;
             }
         }
 
@@ -510,11 +510,11 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 }
                 else
                 {
-                    var location = instance.FileRepository.GetItem(itemId);
-                    if (location != null)
+                    var lockedItem = instance.FileRepository.GetItem(itemId);
+                    if (lockedItem != null)
                     {
-                        location.SyncItemFromRepository(false);
-                        resultItems.Add(location.UIName);
+                        lockedItem.SyncItemFromRepository(false);
+                        resultItems.Add(lockedItem.UIName);
                     }
                 }
             }
