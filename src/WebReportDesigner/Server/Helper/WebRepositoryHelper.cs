@@ -104,8 +104,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Helper
 
         public static string GetFileExtensionFromBase64String(string base64String)
         {
-            string pngString = base64String.Substring(0, 5);
-            switch (pngString.ToUpper())
+            string signature = base64String.Substring(0, 5);
+            switch (signature.ToUpper())
             {
                 case "IVBOR":
                     // PNG Picture
