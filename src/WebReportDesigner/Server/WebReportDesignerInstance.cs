@@ -110,7 +110,7 @@ public class WebReportDesignerInstance : IWebReportDesignerInstance, IDisposable
                 }
 
                 CurrentProject?.Dispose();
-                ((Component)Ll)?.Dispose();
+                Ll?.Dispose();
 
                 // Set only on the disposing path, so a finalizer run does nothing and still lets a
                 // later Dispose release everything.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using evrilix.Reporting.Dom;
@@ -92,7 +91,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             designerInstance.CurrentProject?.Dispose();
             if (previousLl != null && !ReferenceEquals(previousLl, ll))
             {
-                ((Component)previousLl).Dispose();
+                previousLl.Dispose();
             }
 
             designerInstance.Ll = ll;
