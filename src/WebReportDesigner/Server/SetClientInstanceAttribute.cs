@@ -19,14 +19,14 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 	{
 		public override void OnActionExecuting(ActionExecutingContext actionContext)
 		{
-			var context = actionContext.Controller as WebReportDesignerController;
-			if (context is null)
+			var controller = actionContext.Controller as WebReportDesignerController;
+			if (controller is null)
 				return;
 
-			var noXIn = (actionContext.ActionDescriptor as ControllerActionDescriptor).MethodInfo.GetCustomAttributes<NoXInstanceRequired>().FirstOrDefault();
+			var noXInstanceRequired = (actionContext.ActionDescriptor as ControllerActionDescriptor).MethodInfo.GetCustomAttributes<NoXInstanceRequired>().FirstOrDefault();
 			// Actions marked NoXInstanceRequired, and viewer controller actions, run without an
 			// instance.
-			if (noXIn != null || (actionContext.ActionDescriptor as ControllerActionDescriptor).MethodInfo.DeclaringType.Name == "WebReportViewerController")
+			if (noXInstanceRequired != null || (actionContext.ActionDescriptor as ControllerActionDescriptor).MethodInfo.DeclaringType.Name == "WebReportViewerController")
 			{
 				base.OnActionExecuting(actionContext);
 				return;
@@ -41,11 +41,11 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 				if (!string.IsNullOrEmpty(instanceId))
 				{
 					WebReportDesignerConfig.Logger.Debug(LogCategory.Controller, "[WebReportDesigner] Get client instance: " + instanceId);
-					var inst = WebReportDesignerConfig.ClientManager.GetClientInstance(instanceId);
-					if (inst != null)
+					var instance = WebReportDesignerConfig.ClientManager.GetClientInstance(instanceId);
+					if (instance != null)
 					{
 						hasInstance = true;
-						context._currentInstance = inst;
+						controller._currentInstance = instance;
 						base.OnActionExecuting(actionContext);
 					}
 				}

@@ -13,8 +13,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 	{
 		public override void OnActionExecuting(ActionExecutingContext actionContext)
 		{
-			var context = actionContext.Controller as WebReportDesignerController;
-			var xInstance = context?._currentInstance as WebReportDesignerInstance;
+			var controller = actionContext.Controller as WebReportDesignerController;
+			var xInstance = controller?._currentInstance as WebReportDesignerInstance;
 			if (xInstance is not null)
 			{
 				int activeRequests = xInstance.IncrementActiveRequests();
@@ -28,8 +28,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
 		public override void OnActionExecuted(ActionExecutedContext actionExecutedContext)
 		{
-			var context = actionExecutedContext.Controller as WebReportDesignerController;
-			var xInstance = context?._currentInstance as WebReportDesignerInstance;
+			var controller = actionExecutedContext.Controller as WebReportDesignerController;
+			var xInstance = controller?._currentInstance as WebReportDesignerInstance;
 			if (xInstance is not null)
 			{
 				Monitor.Exit(xInstance);
