@@ -1660,13 +1660,13 @@ internal class ReportContainerService : IReportContainerService
                     try
                     {
                         var refFont = new PropertyFontExt(typedRefField.GetObject("Font", true));
-                        if (newCreatedField is TableFieldText typedField)
+                        if (newCreatedField is TableFieldText textField)
                         {
-                            typedField.Font.CopyFrom(refFont, forceSaveInvalidFormula: false);
+                            textField.Font.CopyFrom(refFont, forceSaveInvalidFormula: false);
                         }
-                        else if (newCreatedField is TableFieldBarcode typedField2)
+                        else if (newCreatedField is TableFieldBarcode barcodeField)
                         {
-                            typedField2.Font.CopyFrom(refFont, forceSaveInvalidFormula: false);
+                            barcodeField.Font.CopyFrom(refFont, forceSaveInvalidFormula: false);
                         }
                     }
                     catch(LL_UnknownProperty_Exception)
