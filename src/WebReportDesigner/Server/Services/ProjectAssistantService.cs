@@ -22,7 +22,7 @@ internal class ProjectAssistantService : IProjectAssistantService
         // Null instance means nothing is created and the caller gets null.
         if (instance == null) return null;
 
-        List<PrefetchedObjectModel> idList = new List<PrefetchedObjectModel>();
+        List<PrefetchedObjectModel> prefetchedObjects = new List<PrefetchedObjectModel>();
 
         var objects = instance.CurrentProject.Objects;
         // Label projects take their size from the first region's Layout, while list and card
@@ -115,7 +115,7 @@ internal class ProjectAssistantService : IProjectAssistantService
         foreach (var o in objects)
         {
             // use everything we should need. Could be changed upon feedback...
-            idList.Add(new PrefetchedObjectModel()
+            prefetchedObjects.Add(new PrefetchedObjectModel()
             {
                 InternalId = o.InternalId, InternalObjectType = o.InternalObjectType,
                 ObjectTypeForPropertyGrid = o.ObjectTypeForPropertyGrid, Position = o.Position, LayerId = o.LayerId
@@ -123,7 +123,7 @@ internal class ProjectAssistantService : IProjectAssistantService
             });
         }
 
-        return idList;
+        return prefetchedObjects;
     }
 
     /// <summary>
@@ -136,7 +136,7 @@ internal class ProjectAssistantService : IProjectAssistantService
     {
         if (instance == null) return null;
 
-        List<PrefetchedObjectModel> idList = new List<PrefetchedObjectModel>();
+        List<PrefetchedObjectModel> prefetchedObjects = new List<PrefetchedObjectModel>();
 
         var objects = instance.CurrentProject.Objects; 
 
@@ -247,7 +247,7 @@ internal class ProjectAssistantService : IProjectAssistantService
         foreach (var o in objects)
         {
             // use everything we should need. Could be changed upon feedback...
-            idList.Add(new PrefetchedObjectModel()
+            prefetchedObjects.Add(new PrefetchedObjectModel()
             {
                 InternalId = o.InternalId,
                 InternalObjectType = o.InternalObjectType,
@@ -257,7 +257,7 @@ internal class ProjectAssistantService : IProjectAssistantService
             });
         }
 
-        return idList;
+        return prefetchedObjects;
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ internal class ProjectAssistantService : IProjectAssistantService
     {
         if (instance == null) return null;
 
-        List<PrefetchedObjectModel> idList = new List<PrefetchedObjectModel>();
+        List<PrefetchedObjectModel> prefetchedObjects = new List<PrefetchedObjectModel>();
 
         var objects = instance.CurrentProject.Objects;
         var paper = instance.CurrentProject.Regions[0].Paper;
@@ -350,7 +350,7 @@ internal class ProjectAssistantService : IProjectAssistantService
         foreach (var o in objects)
         {
             // use everything we should need. Could be changed upon feedback...
-            idList.Add(new PrefetchedObjectModel()
+            prefetchedObjects.Add(new PrefetchedObjectModel()
             {
                 InternalId = o.InternalId,
                 InternalObjectType = o.InternalObjectType,
@@ -360,6 +360,6 @@ internal class ProjectAssistantService : IProjectAssistantService
             });
         }
 
-        return idList;
+        return prefetchedObjects;
     }
 }
