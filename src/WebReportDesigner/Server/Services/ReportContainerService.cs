@@ -1291,7 +1291,7 @@ internal class ReportContainerService : IReportContainerService
         // divides by zero, and float division turns that into "∞" rather than throwing.
         var columnWidth = (float.Parse(newReportContainer.Position.Width, CultureInfo.InvariantCulture) / newItemInfo.contents.Length).ToString(CultureInfo.InvariantCulture);
         
-        SubItemTable? stTable = null;
+        SubItemTable? newTable = null;
         // A sub-table is nested under parentTableId only when the container already has sub-items
         // and that parent is found. Otherwise a top-level table is added.
         if (newItemInfo.addObjAs == EnumAddObjectAs.SubTable && newReportContainer.SubItems.Count > 0)
@@ -1299,24 +1299,24 @@ internal class ReportContainerService : IReportContainerService
             var parent = ObjectListIterator.FindDomItemInObject(newReportContainer, parentTableId, typeof(EnumPropertiesToIterateForSubItem));
             if (parent != null)
             {
-                stTable = ((SubItemTableBase)parent).SubItems.AddNewTable();
+                newTable = ((SubItemTableBase)parent).SubItems.AddNewTable();
             }
         }
 
-        if (stTable == null)
+        if (newTable == null)
         {
-            stTable = newReportContainer.SubItems.AddNewTable();
+            newTable = newReportContainer.SubItems.AddNewTable();
         }
         
-        FillNewTableWithContent(instance, stTable, newItemInfo.tableId, newItemInfo.contents, columnWidth);
-        stTable.TableId = newItemInfo.tableId;
+        FillNewTableWithContent(instance, newTable, newItemInfo.tableId, newItemInfo.contents, columnWidth);
+        newTable.TableId = newItemInfo.tableId;
         
         if (newItemInfo.filterCondition != null)
         {
-            stTable.Filter = newItemInfo.filterCondition;
+            newTable.Filter = newItemInfo.filterCondition;
         }
         
-        stTable.RelationId = newItemInfo.relationId;
+        newTable.RelationId = newItemInfo.relationId;
     }
 
     private void FillNewTableWithContent(IWebReportDesignerInstance instance, SubItemTable newTable, string dataSource,
@@ -1569,7 +1569,7 @@ internal class ReportContainerService : IReportContainerService
                     }
                 }
             }
-            else if (tableBase is SubItemStaticTable sist)
+            else if (tableBase is SubItemStaticTable staticTable)
             {
                 int targetIndex = newLineIndex + 1;
                 if (newLineIndex == -2)
@@ -1579,7 +1579,7 @@ internal class ReportContainerService : IReportContainerService
 
                 if (targetIndex >= 0)
                 {
-                    sist.Lines.Data.Move(sist.Lines.Data.Count - 1,
+                    staticTable.Lines.Data.Move(staticTable.Lines.Data.Count - 1,
                         targetIndex);
                 }
             }
