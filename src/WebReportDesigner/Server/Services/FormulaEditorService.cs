@@ -59,22 +59,22 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             List<String> list = new List<String>();
             foreach (string format in formats)
             {
-                IntPtr tmpExpr = IntPtr.Zero;
-                String tmpStr = "";
+                IntPtr parsedExpression = IntPtr.Zero;
+                String description = "";
                 try
                 {
                     var exprTxt = "Date$(Now(), \"" + format + "\")";
 
-                    tmpExpr = instance.Ll.Core.LlExprParse(exprTxt, true);
-                    tmpStr = instance.Ll.Core.LlExprEvaluate(tmpExpr);
+                    parsedExpression = instance.Ll.Core.LlExprParse(exprTxt, true);
+                    description = instance.Ll.Core.LlExprEvaluate(parsedExpression);
 
-                    list.Add(tmpStr);
+                    list.Add(description);
                 }
                 finally
                 {
                     // Frees the parsed expression even when evaluation throws; the handle starts
                     // as IntPtr.Zero so a failed parse still reaches this call.
-                    instance.Ll.Core.LlExprFree(tmpExpr);
+                    instance.Ll.Core.LlExprFree(parsedExpression);
                 }
             }
             return list;
@@ -90,22 +90,22 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             List<String> list = new List<String>();
             foreach (string format in formats)
             {
-                IntPtr tmpExpr = IntPtr.Zero;
-                String tmpStr = "";
+                IntPtr parsedExpression = IntPtr.Zero;
+                String description = "";
                 try
                 {
                     // Every number format is previewed with the same fixed sample value 3145.21,
                     // so results can be compared side by side.
                     var exprTxt = "Fstr$(3145.21, \"" + format + "\")";
 
-                    tmpExpr = instance.Ll.Core.LlExprParse(exprTxt, true);
-                    tmpStr = instance.Ll.Core.LlExprEvaluate(tmpExpr);
+                    parsedExpression = instance.Ll.Core.LlExprParse(exprTxt, true);
+                    description = instance.Ll.Core.LlExprEvaluate(parsedExpression);
 
-                    list.Add(tmpStr);
+                    list.Add(description);
                 }
                 finally
                 {
-                    instance.Ll.Core.LlExprFree(tmpExpr);
+                    instance.Ll.Core.LlExprFree(parsedExpression);
                 }
             }
             return list;
@@ -122,14 +122,14 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
                 throw new PlatformNotSupportedException("Platform not supported by List & Label");
             }
 
-            var pTmpExpr = IntPtr.Zero;
+            var parsedExpression = IntPtr.Zero;
 
             try
             {
                 // Null content is parsed as an empty expression.
-                pTmpExpr = instance.Ll.Core.LlExprParse((content == null ? "" : content), true);
+                parsedExpression = instance.Ll.Core.LlExprParse((content == null ? "" : content), true);
 
-                return instance.Ll.Core.LlExprType(pTmpExpr);
+                return instance.Ll.Core.LlExprType(parsedExpression);
             }
             catch (Exception)
             {
@@ -139,7 +139,7 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             }
             finally
             {
-                instance.Ll.Core.LlExprFree(pTmpExpr);
+                instance.Ll.Core.LlExprFree(parsedExpression);
             }
         }
     }
