@@ -29,8 +29,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
             var tables = instance.Ll.GetDataProvider().Tables;
             // The first entry is a fixed top node whose name and display name both come from the
             // numeric string resource; it has no guid and is marked as having no children.
-            string expression = instance.Ll.Core.LoadString(67079);
-            dataStructures.Add(new DataSourceStructureItem(expression, "", expression, new List<DataSourceStructureItem>(), false, ""));
+            string staticTableName = instance.Ll.Core.LoadString(67079);
+            dataStructures.Add(new DataSourceStructureItem(staticTableName, "", staticTableName, new List<DataSourceStructureItem>(), false, ""));
             foreach (var dataStructureTable in tables)
             {
                 List<(string TargetTable, ITableRelation Relationship)> childRelations = new List<(string TargetTable, ITableRelation Relationship)>();
