@@ -2066,13 +2066,13 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
             // Characters that are invalid in file names are replaced with "_". For example "a/b:c"
             // becomes "a_b_c". The result is Base64-encoded for the header.
-            var filename = String.Join("_", repositoryItemData.Item2.Split(Path.GetInvalidFileNameChars()));
+            var filename = String.Join("_", repositoryItemData.FileName.Split(Path.GetInvalidFileNameChars()));
             filename = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(filename));
 
             Response.Headers.Add("X-Filename", filename);
             Response.Headers.Add("Access-Control-Expose-Headers", "X-Filename");
 
-            return File(repositoryItemData.Item1, "application/octet-stream");
+            return File(repositoryItemData.Content, "application/octet-stream");
         }
 
 

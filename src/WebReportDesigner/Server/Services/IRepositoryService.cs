@@ -27,7 +27,7 @@ internal interface IRepositoryService
   /// <summary>
   /// The item's content and its file name.
   /// </summary>
-  (byte[] Item1, string Item2) ExportFile(ListLabel ll, string repoItemId);
+  (byte[] Content, string FileName) ExportFile(ListLabel ll, string repoItemId);
   string GetItemBase64String(IWebReportDesignerInstance instance, string repositoryItemId);
   List<string> AnyFolderContainsLockedRepositoryItems(IWebReportDesignerInstance instance, string[] folderIds);
   bool MoveRepositoryItemsToFolder(IWebReportDesignerInstance instance, string[] repoItemIds, string folderId);

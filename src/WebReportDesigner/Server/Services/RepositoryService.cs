@@ -203,10 +203,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server.Services
         /// Export a repository item
         /// </summary>
         /// <returns>
-        /// Item1: file content in bytes
-        /// Item2: filename
+        /// Content: file content in bytes
+        /// FileName: filename
         /// </returns>
-        public (byte[] Item1, string Item2) ExportFile(ListLabel ll, string repoItemId)
+        public (byte[] Content, string FileName) ExportFile(ListLabel ll, string repoItemId)
         {
             return Helper.WebRepositoryHelper.ExportFile(ll, repoItemId);
         }
