@@ -92,16 +92,16 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
             {
                 var path = WebReportDesignerConfig.BackupDirectory;
 
-                var tmpPath = Path.Combine(path, "evrilix", "WRDBackups");
+                var backupPath = Path.Combine(path, "evrilix", "WRDBackups");
 
                 // Nothing in this class sets _backupDirectoryCleaned, so cleanup runs on every
                 // read while the folder exists.
-                if (!_backupDirectoryCleaned && Directory.Exists(tmpPath))
+                if (!_backupDirectoryCleaned && Directory.Exists(backupPath))
                 {
-                    AutoBackupHelper.CleanUpBackupFiles(tmpPath);
+                    AutoBackupHelper.CleanUpBackupFiles(backupPath);
                 }
 
-                return tmpPath;
+                return backupPath;
             }
         }
         /// <summary>
