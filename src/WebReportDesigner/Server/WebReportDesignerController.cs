@@ -2066,13 +2066,13 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
             // Characters that are invalid in file names are replaced with "_". For example "a/b:c"
             // becomes "a_b_c". The result is Base64-encoded for the header.
-            var filename = String.Join("_", repositoryItemData.Item2.Split(Path.GetInvalidFileNameChars()));
+            var filename = String.Join("_", repositoryItemData.FileName.Split(Path.GetInvalidFileNameChars()));
             filename = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(filename));
 
             Response.Headers.Add("X-Filename", filename);
             Response.Headers.Add("Access-Control-Expose-Headers", "X-Filename");
 
-            return File(repositoryItemData.Item1, "application/octet-stream");
+            return File(repositoryItemData.Content, "application/octet-stream");
         }
 
 
@@ -2115,8 +2115,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         {
             // When the session has no engine yet, a temporary session-free engine is used and is
             // not stored on the session.
-            var list = _currentInstance.Ll;
-            if (list == null)
+            var ll = _currentInstance.Ll;
+            if (ll == null)
             {
                 var modifiedProvideListLabelContext = new ProvideListLabelContext("",
                     "",
@@ -2129,10 +2129,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
                 OnProvideListLabel_Internal(modifiedProvideListLabelContext, true);
 
-                list = modifiedProvideListLabelContext.NewInstance;
+                ll = modifiedProvideListLabelContext.NewInstance;
             }
 
-            return _repositoryService.CopyRepositoryItemsToFolder(_currentInstance, list, repoItemIds,
+            return _repositoryService.CopyRepositoryItemsToFolder(_currentInstance, ll, repoItemIds,
                 folderId);
         }
 
@@ -2144,8 +2144,8 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
         {
             // As with copying, a temporary engine is used when the session has none, and it is not
             // kept.
-            var list = _currentInstance.Ll;
-            if (list == null)
+            var ll = _currentInstance.Ll;
+            if (ll == null)
             {
                 var modifiedProvideListLabelContext = new ProvideListLabelContext("",
                     "",
@@ -2158,10 +2158,10 @@ namespace evrilix.Reporting.Web.WebReportDesigner.Server
 
                 OnProvideListLabel_Internal(modifiedProvideListLabelContext, true);
 
-                list = modifiedProvideListLabelContext.NewInstance;
+                ll = modifiedProvideListLabelContext.NewInstance;
             }
 
-            return _repositoryService.CreateNewFolder(_currentInstance, list, newFolderName,
+            return _repositoryService.CreateNewFolder(_currentInstance, ll, newFolderName,
                 parentFolderId, merge);
         }
 
