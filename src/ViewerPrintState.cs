@@ -274,8 +274,12 @@ namespace evrilix.Reporting.Web
 				}
 			}
 			ViewerOptions.Logger.Debug(LogCategory.WebService, "Html5Viewer({0}): ViewerPrintState._neededPage = {2}, waiting for page...", InstanceId, pageNumber, _neededPage);
-			// AutoResetEvent: one Set releases exactly one waiting request and resets the event.
-			_waitForNeededPageWaitHandle.WaitOne();
+			// AutoResetEvent: one Set releases exactly one waiting request and resets the event. A Set
+			// left by a page that no request waited for releases the wait early, so it goes on while
+			// the job prints and has not reached the page.
+			do
+				_waitForNeededPageWaitHandle.WaitOne();
+			while (!_waitFull && IsPrinting() && !_pageLinks.Keys.Any(page => page >= pageNumber));
 			ViewerOptions.Logger.Debug(LogCategory.WebService, "Html5Viewer({0}): <ViewerPrintState.WaitForPage(page: {1}) -->  waiting is over.", InstanceId, pageNumber, _neededPage);
 		}
 

@@ -277,8 +277,11 @@ namespace evrilix.Reporting.Web.WebReportViewer
 
             ViewerOptions.Logger.Debug(LogCategory.Viewer, "WebReportViewer({0}): ViewerPrintState._neededPage = {2}, waiting for page...", InstanceId, pageNumber, _neededPage);
             // AutoResetEvent: exactly one waiter is released per Set, so only one WaitForPage call
-            // should be waiting at a time.
-            _waitForNeededPageWaitHandle.WaitOne();
+            // should be waiting at a time. A Set left by a page that no request waited for releases
+            // the wait early, so it goes on while the job prints and has not reached the page.
+            do
+                _waitForNeededPageWaitHandle.WaitOne();
+            while (!_waitFull && IsPrinting() && !_pageLinks.Keys.Any(page => page >= pageNumber));
             ViewerOptions.Logger.Debug(LogCategory.Viewer, "WebReportViewer({0}): <ViewerPrintState.WaitForPage(page: {1}) -->  waiting is over.", InstanceId, pageNumber, _neededPage);
         }
 
